@@ -3,43 +3,22 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using Galmevo.EVLibrary;
-using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraGrid.Views.BandedGrid;
 using System.ComponentModel;
-using DevExpress.Data.Filtering;
 using DevExpress.XtraEditors;
-using DAL = Galmevo.SHOTPlusUG.DAL;
 using Galmevo.SPUground.Printing;
 using DevExpress.XtraPrinting;
-using DevExpress.Utils;
 using DevExpress.XtraBars;
-using Galmevo.SPUground.DeltaHole.Models;
-using Galmevo.SPUground.DeltaHole.TheTool;
 using System.Linq;
-using Galmevo.SPUground.Classes.BDD;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
-using Galmevo.SPUground.Deltas;
 using Galmevo.SPUground.Tools;
-using Galmevo.EVLibrary;
-using Adapa.Utils.IO;
-using Adapa.WinForms;
-using Adapa.WinForms.ImageDisplay;
-using Galmevo.CommonDesign.Classes;
-using Cosmos;
-using Adapa.WinForms;
+using Calnoza.Utils.IO;
+using Calnoza.WinForms;
 using Galmevo.CommonDesign;
-using static Galmevo.SPUground.Classes.BDD.TREntitiesFilter;
 using System.Diagnostics;
 using Galmevo.Utils;
 using Galmevo.SPUground.Forms;
-using Cosmos;
 using Fis.Updater;
-using Adapa.WinForms;
-using Galmevo.SPUground.UI;
-using Galmevo.CommonDesign.Classes.SPUGE;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Entities;
 using Galmevo.SPUground.Imports.DXF;
@@ -47,7 +26,7 @@ using Galmevo.SPUground.Cosmos;
 
 namespace Galmevo.SHOTPlusUG
 {
-    public partial class SPUGMainForm : DevExpress.XtraEditors.XtraForm, ISynchronizeInvoke, Adapa.WinForms.INotifyObserver
+    public partial class SPUGMainForm : DevExpress.XtraEditors.XtraForm, ISynchronizeInvoke, Calnoza.WinForms.INotifyObserver
     {
         #region "UI - Menu Events"
 
@@ -94,7 +73,7 @@ namespace Galmevo.SHOTPlusUG
             }
             catch (Exception ex)
             {
-                Adapa.Utils.IO.LogFile.Add(LogLevel.error, ("Error reading DXF " + ex.ToString()));
+                Calnoza.Utils.IO.LogFile.Add(LogLevel.error, ("Error reading DXF " + ex.ToString()));
                 XtraMessageBox.Show(this, String.Join(Environment.NewLine, new[] { Properties.strResources.stErrorReadDXF, ex.Message }), Properties.strResources.stError);
             }
             finally
@@ -114,9 +93,9 @@ namespace Galmevo.SHOTPlusUG
             }
             else
             {
-                if (Adapa.WinForms.MessageBoxEnh.Show(this, string.Format(Properties.strResources.stDXFImportResult, Path.GetFileName(fileName), pointCount.ToString(), entCount.ToString(), failCount.ToString()), Properties.strResources.stDXFImportCaption, null, MessageBoxIcon.Warning,
-                                                    new Adapa.WinForms.MessageBoxEnhButton(Properties.strResources.stZoomAll, 1, "", false, false),
-                                                    new Adapa.WinForms.MessageBoxEnhButton(Properties.strResources.stKeepView, 2, "", true, false)) == 1)
+                if (Calnoza.WinForms.MessageBoxEnh.Show(this, string.Format(Properties.strResources.stDXFImportResult, Path.GetFileName(fileName), pointCount.ToString(), entCount.ToString(), failCount.ToString()), Properties.strResources.stDXFImportCaption, null, MessageBoxIcon.Warning,
+                                                    new Calnoza.WinForms.MessageBoxEnhButton(Properties.strResources.stZoomAll, 1, "", false, false),
+                                                    new Calnoza.WinForms.MessageBoxEnhButton(Properties.strResources.stKeepView, 2, "", true, false)) == 1)
                     glControl1.ZoomAll();
             }
         }
@@ -291,7 +270,7 @@ namespace Galmevo.SHOTPlusUG
 
         private void MnuEditBlastProperties_ItemClick(object sender, ItemClickEventArgs e)
         {
-            if (Adapa.WinForms.AppSettingsMgr.EditDataCaption(Properties.strResources.stEditBlastProperties) == DialogResult.OK)
+            if (Calnoza.WinForms.AppSettingsMgr.EditDataCaption(Properties.strResources.stEditBlastProperties) == DialogResult.OK)
             {
                 if (_Project != null)
                 {
@@ -300,7 +279,7 @@ namespace Galmevo.SHOTPlusUG
                 }
 
                 // Notify and Update Blast Statistics Headers
-                Adapa.WinForms.NotificationMgr.PostNotification(new NotifyPreferencesUpdated());
+                Calnoza.WinForms.NotificationMgr.PostNotification(new NotifyPreferencesUpdated());
             }
         }
 
@@ -453,7 +432,7 @@ namespace Galmevo.SHOTPlusUG
             // The update check runs only after any unsaved changes have been saved or discarded.
             if (CheckSave(Properties.strResources.stWishToSaveBeforeCheckingUpdates) > 0)
             {
-                Adapa.WinForms.AppUtils.LogDebug("End CheckSave()");
+                Calnoza.WinForms.AppUtils.LogDebug("End CheckSave()");
 
                 try
                 {
@@ -708,7 +687,7 @@ namespace Galmevo.SHOTPlusUG
             }
             // The menu shows a path shortened to 50 characters. _MRUFiles keeps the full path,
             // which is what MnuFileRecentFiles_ListItemClick opens by index.
-            list.Strings.Insert(0, Adapa.Utils.AdapaUtils.LimitFilePathToNChars(name, 50));
+            list.Strings.Insert(0, Calnoza.Utils.CalnozaUtils.LimitFilePathToNChars(name, 50));
             _MRUFiles.Insert(0, name);
         }
 

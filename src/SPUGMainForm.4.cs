@@ -11,31 +11,22 @@ using System.Drawing.Drawing2D;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Docking;
 using DevExpress.XtraEditors;
-using DevExpress.Skins;
 
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 
 using Calnoza.Utils.IO;
-using Calnoza.Utils.Dxf;
 using Calnoza.WinForms;
 
 using Galmevo.Utils;
-using Galmevo.Utils.Dxf;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Controls;
-using Galmevo.CommonDesign.DataUtil;
-using Galmevo.CommonDesign.CAD;
 using Galmevo.EVLibrary;
-using Galmevo.GL.API;
 using Galmevo.SPUground.Classes;
-using Galmevo.SPUground.Common;
 using Galmevo.SPUground.Entities;
-using Galmevo.SPUground.Utils;
 using Galmevo.SPUground.Controls;
 using Galmevo.SHOTPlusUG.Properties;
 using Galmevo.SHOTPlusUG.Forms;
-using Galmevo.SHOTPlusUG.Controls;
 
 using SHOTPlus.Services;
 using SHOTPlus.Utils;

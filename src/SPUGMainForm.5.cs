@@ -7,31 +7,19 @@ using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using System.IO;
 using Galmevo.Utils;
-using Galmevo.Shared;
 using Galmevo.SPUground.Entities;
 using Calnoza.Utils;
-using Calnoza.Condor;
-using Calnoza.GalmevoProt;
-using Calnoza.GalmevoUtils;
 using Galmevo.EVLibrary;
 using System.Drawing.Imaging;
 using System.Linq;
 using DevExpress.XtraEditors.Repository;
-using Calnoza.Shared;
-using Calnoza.Shotplus.Dialogs;
-using Calnoza.SHOTPlusPackets;
 using Calnoza.WinForms;
-using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraGrid.Views.Layout;
-using Galmevo.EVLibrary.Forms;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Controls;
-using Galmevo.SPUground.Design;
 using Galmevo.SPUground.Exports.Excel;
 using Galmevo.SPUground.Exports.Quantities;
 using Galmevo.SPUground.Exports.Text;
 using Galmevo.SPUground.Forms;
-using Galmevo.SPUground.Helpers;
 using Galmevo.SPUground.Imports;
 using Galmevo.SHOTPlusUG.Properties;
 using Galmevo.SPUground.Exports.DXF;
@@ -40,8 +28,6 @@ using Galmevo.SPUground.Exports.DXF;
 namespace Galmevo.SHOTPlusUG
 {
     using DevExpress.XtraBars.Docking;
-    using Cosmos.Security.Contracts;
-    using Galmevo.SPUground.Classes.Port;
 
     public partial class SPUGMainForm : XtraForm, ISynchronizeInvoke , INotifyObserver
     {

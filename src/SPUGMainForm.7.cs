@@ -1,9 +1,5 @@
-using Adapa;
-using Adapa.GalmevoProt;
-using Adapa.GalmevoWinForms;
-using Adapa.Utils;
-using Adapa.Utils.Contracts;
-using Adapa.Utils.IO;
+using Calnoza.Utils;
+using Calnoza.Utils.IO;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using System;
@@ -11,14 +7,10 @@ using System.Linq;
 using System.ComponentModel;
 using System.Runtime.Versioning;
 using System.Windows.Forms;
-using Galmevo.SHOTPlus.Utils;
-using Document = Galmevo.SHOTPlusUG.Main.Documents.Document;
+using SHOTPlus.Utils;
 using Galmevo.SHOTPlusUG.Properties;
-using Adapa.WinForms;
-using Fis;
-using Galmevo.SHOTPlusUG.UI;
+using Calnoza.WinForms;
 using DevExpress.XtraPrinting;
-using Galmevo.SHOTPlusUG.UI.VA;
 
 namespace Galmevo.SHOTPlusUG
 {
