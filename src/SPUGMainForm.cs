@@ -22,6 +22,137 @@ namespace Galmevo.SHOTPlusUG
 {
 	public partial class SPUGMainForm : XtraForm, ISynchronizeInvoke, INotifyObserver
 	{
+		private const string APP_DISPLAY_NAME = "SPUG";
+		private const bool START_IN_PERSPECTIVE = false;
+		private const int MAX_RECENT_FILES = 10;
+		// Caption height of a DockPanel (the DevExpress stand-in's header).
+		private const int DOCK_PANEL_HEADER_HEIGHT = 20;
+		// The help and the release notes are files shipped beside the exe.
+		private static readonly string helpAddress = Path.Combine( Application.StartupPath, "SPUG Help.pdf" );
+		private static readonly string releaseNotesAddress = Path.Combine( Application.StartupPath, "Release Notes.pdf" );
+		private const uint WMAPP_FORCECLOSE = 0x8000 + 1; // WM_APP + 1
+
+		private SPUGBlast _Project;
+		private ToolManager _ToolManager;
+		private string _FileName = "", _LastFilePath = "", _LayoutDefaultsRestore = "";
+		private List< string > _MRUFiles = new List< string >();
+		private Dictionary< Bar, bool > _BarVisibility = new Dictionary< Bar, bool >();
+		private bool _UserSetBarVisibility, _ManualSet, _FormClosing, _FormLoaded;
+		private IRingViewable _RingViewItem;
+		private UserInterfacePrefs _UIPrefs;
+		private TaskbarNotifier _TaskbarNotifier;
+		private Control _TaskbarNotifierParent;
+		private string _LastTaskbarNotifierCaption, _LastTaskbarNotifierMessage;
+		private DateTime _LastTaskbatNotifierTime;
+		private T3DVector _DxfImportLastPoint;
+		private double _DxfImportMinDist;
+		private Galmevo.SPUground.Printing.BlastPrintManager _ProjectPrintManager;
+		private frmSingleHoleView _LoadingWindow;
+		private frmLayoutViewWindow _PlanViewWindow;
+		private frmHoleTableView _HoleTableViewWindow;
+		private frmVisualiseTiming _VisualiseTimingWindow;
+		private frmTimingOverlap _TimingOverlapWindow;
+		private TimingOverviewWindow _TimingDependency;
+		private Galmevo.SPUground.Exports.Quantities.frmQuantitiesCalculation _QuantitiesCalculationWindow;
+		private Form _EBSFiringSummaryWindow, _EBSFieldReportWindow, _ProjectCostsWindow;
+		private frmFindHoleByIDDlg findByHoleIDDialog;
+		private frmFindHoleByEBSInitIDDlg findByEBSInitIDDialog;
+		private Tuple< FindHoleMode, string, bool > lastFindHoleCriteria;
+
+		public SPUGMainForm()
+		{
+			InitializeComponent();
+			_ToolManager = new ToolManager();
+			_UIPrefs = new UserInterfacePrefs( this );
+			LoadUserPreferences( false );
+			NotificationMgr.RegisterObserver( this );
+		}
+
+		private void SetModified()
+		{
+			SetFormCaption();
+			if ( _Project != null && _Project.IsDirty )
+				Text += " *";
+		}
+
+		private void SetStatus( string text )
+		{
+			SetStatusSimple( text );
+			statusStrip1.Refresh();
+		}
+
+		private void SetStatusSimple( string text )
+		{
+			statusLabel.Text = text;
+		}
+
+		private void SetProgress( int progress )
+		{
+			statusProgress.Visible = progress >= 0;
+			if ( progress >= 0 )
+				statusProgress.Value = Math.Min( progress, statusProgress.Maximum );
+		}
+
+		private void SetCoordinates( double x, double y, double z )
+		{
+			statusCoordinates.Text = string.Format( "X: {0:F2}  Y: {1:F2}  Z: {2:F2}", UnitsMgr.Convert( x, UnitType.Distance ), UnitsMgr.Convert( y, UnitType.Distance ), UnitsMgr.Convert( z, UnitType.Distance ) );
+		}
+
+		private void PopulateLayerCombo()
+		{
+			repositoryItemComboLayers.Items.Clear();
+			if ( _Project == null )
+				return;
+			// Issue B (B9): needs the layer list of the project's layer manager.
+			throw new NotImplementedException();
+		}
+
+		// Legends are drawn over the 3D view (issues C/F); with no project there is nothing to draw.
+		private void AfterRender( object sender, EventArgs e ) { if ( _Project != null ) throw new NotImplementedException(); }
+		private void AfterRender_HoleLegend( object sender, EventArgs e ) { if ( _Project != null ) throw new NotImplementedException(); }
+		private void AfterRender_HoleColorLegend( object sender, EventArgs e ) { if ( _Project != null ) throw new NotImplementedException(); }
+		private void AfterRender_ExplColorLegend( object sender, EventArgs e ) { if ( _Project != null ) throw new NotImplementedException(); }
+		// Issue G (printing).
+		private void AfterPrintRender( object sender, EventArgs e ) { throw new NotImplementedException(); }
+		// Issue C (view image).
+		private void SaveScreenBitmapToFile( string fileName ) { throw new NotImplementedException(); }
+
+		private static void SafeDelete( string fileName )
+		{
+			try
+			{
+				if ( !string.IsNullOrEmpty( fileName ) )
+					File.Delete( fileName );
+			}
+			catch { }
+		}
+
+		private void mnuDisplayUnits_CheckedChanged( object sender, ItemClickEventArgs e )
+		{
+			UnitsMgr.IsMetric = sender == mnuEditDisplayUnitsMetric;
+			UpdateSelectedDisplayUnits();
+			NotificationMgr.PostNotification( new NotifyPreferencesUpdated() );
+		}
+
+		private void mnuDisplayUnitsImperialFeetAndInches_CheckedChanged( object sender, ItemClickEventArgs e )
+		{
+			UnitsMgr.ImperialFeetAndInches = mnuDisplayUnitsImperialFeetAndInches.Checked;
+			UpdateSelectedDisplayUnits();
+			NotificationMgr.PostNotification( new NotifyPreferencesUpdated() );
+		}
+
+		// Stand-in for user32's PostMessage, which does not exist under Mono: a window of this
+		// process is sent WMAPP_FORCECLOSE by closing its form (posted, not waited for); windows of
+		// other processes and other messages are left alone.
+		private static bool PostMessage( IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam )
+		{
+			Form form = Control.FromHandle( hWnd ) as Form;
+			if ( form == null || msg != WMAPP_FORCECLOSE )
+				return false;
+			form.BeginInvoke( new Action( form.Close ) );
+			return true;
+		}
+
 		private void SPUGMainForm_Load( object sender, EventArgs e )
 		{
 			// Skipped in the designer so no sounds, 3D view or settings are set up there.

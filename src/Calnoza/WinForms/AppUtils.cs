@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Calnoza.Utils.IO;
+
+namespace Calnoza.WinForms
+{
+	public static class AppUtils
+	{
+		public enum TestConfiguration { Release, Development, Test }
+
+		private static IEnumerable<string> _CmdLineParams;
+
+		// The program's folder under the user's application data; read on every call so a test can point XDG_CONFIG_HOME elsewhere first.
+		internal static string ProgramDataFolder { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SPUG"); } }
+
+		// Chosen per machine (MachineData "TestConfiguration"); a release installation has no entry.
+		public static TestConfiguration AppTestConfiguration { get { return (TestConfiguration)MachineData.asEnum("TestConfiguration", typeof(TestConfiguration), TestConfiguration.Release); } }
+		public static bool Full3DRotate { get; set; } = true;
+		public static IEnumerable<string> CmdLineParams { get { return _CmdLineParams ?? Environment.GetCommandLineArgs().Skip(1); } set { _CmdLineParams = value; } }
+		public static PreferenceNode UserData { get { return PreferenceMgr.UserData; } }
+		public static PreferenceNode MachineData { get { return PreferenceMgr.MachineData; } }
+
+		public static string ExePath()
+		{
+			string dir = Path.GetDirectoryName(typeof(AppUtils).Assembly.Location);
+			return dir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? dir : dir + Path.DirectorySeparatorChar;
+		}
+
+		public static string GetAppDataSubfolder(string subFolder) { return Directory.CreateDirectory(Path.Combine(ProgramDataFolder, subFolder)).FullName; }
+		public static void SavePreferences() { UserData.Save(); MachineData.Save(); }
+		public static void LogDebug(string msg) { LogFile.Add(LogLevel.debug, msg); }
+		public static void LogInfo(string msg) { LogFile.Add(LogLevel.info, msg); }
+		public static void LogError(string msg) { LogFile.Add(LogLevel.error, msg); }
+		public static void LogException(Exception ex) { LogFile.Add(LogLevel.error, ex.ToString()); }
+		public static void LogSession(string msg) { LogFile.Instance.AddSession(msg); }
+	}
+
+	// Settings pages of the open project register here; the settings dialogs are issue G.
+	public static class AppSettingsMgr
+	{
+		private static readonly List<object> _DataModules = new List<object>();
+		public static void RegisterDataModule(object module) { if (!_DataModules.Contains(module)) _DataModules.Add(module); }
+		public static void DeRegisterDataModules() { _DataModules.Clear(); }
+		public static System.Windows.Forms.DialogResult EditSettings(string caption, bool noProjectOpen) { throw new NotImplementedException(); }
+		public static System.Windows.Forms.DialogResult EditDataCaption(string caption) { throw new NotImplementedException(); }
+	}
+}

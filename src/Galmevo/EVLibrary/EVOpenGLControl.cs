@@ -1,0 +1,346 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using Calnoza.WinForms;
+using Galmevo.SPUground.Classes;
+using Galmevo.Utils;
+using OpenTK;
+using OpenTK.Graphics;
+using OpenTK.Graphics.OpenGL;
+using OpenTK.Platform;
+
+namespace Galmevo.EVLibrary
+{
+	public enum EVGridDimension { Dim2d, Dim3d }
+	public enum EVGridMode { WOrigin, WRingView }
+	public enum ZoomMode { None, AllDirections }
+
+	public interface IDataViewer { }
+	public interface ITextureProvider { }
+	public interface ILayer { bool Visible { set; } }
+	public interface IEditView { void ZoomAll(); void ZoomIn(); void ZoomOut(); void UndoZoom(); }
+
+	public class EVGrid
+	{
+		private readonly Control _Owner;
+		private EVGridDimension _GridDimension;
+
+		public EVGrid(Control owner) { _Owner = owner; }
+
+		public EVGridDimension GridDimension { get { return _GridDimension; } set { _GridDimension = value; _Owner.Invalidate(); } }
+
+		// The power of ten that puts about five to fifty lines across a view of the given height.
+		public static float Spacing(float viewSize) { return (float)Math.Pow(10, Math.Floor(Math.Log10(Math.Max(viewSize, 1e-3f) / 5))); }
+	}
+
+	// Camera of a view: look-at point, viewing direction, up, height of the view in world units,
+	// projection and the two clip planes (distances along the eye line from the centre).
+	public class EVOpenGLControlState
+	{
+		public const float FarClip = 1e5f;
+		public static readonly float FieldOfView = (float)(Math.PI / 4);
+
+		public Vector3 WorldCentre { get; set; }
+		public Vector3 EyeLine { get; set; } = -Vector3.UnitZ;
+		public Vector3 Up { get; set; } = Vector3.UnitY;
+		public float ViewSize { get; set; } = 100f;
+		public bool Perspective { get; set; }
+		public float ClipFront { get; set; } = -FarClip;
+		public float ClipBack { get; set; } = FarClip;
+
+		public float EyeDistance { get { return Perspective ? ViewSize / 2 / (float)Math.Tan(FieldOfView / 2) : ViewSize; } }
+		public Matrix4 ViewMatrix { get { return Matrix4.LookAt(WorldCentre - EyeLine.Normalized() * EyeDistance, WorldCentre, Up); } }
+
+		public Matrix4 ProjectionMatrix(float aspect)
+		{
+			float d = EyeDistance, n = d + ClipFront, f = d + ClipBack, h = ViewSize / 2;
+			if (!Perspective)
+				return Matrix4.CreateOrthographicOffCenter(-h * aspect, h * aspect, -h, h, n, f);
+			n = Math.Max(n, d / 100);
+			return Matrix4.CreatePerspectiveFieldOfView(FieldOfView, aspect, n, Math.Max(f, n * 2));
+		}
+
+		public void AssignData(EVOpenGLControlState s)
+		{
+			WorldCentre = s.WorldCentre; EyeLine = s.EyeLine; Up = s.Up; ViewSize = s.ViewSize;
+			Perspective = s.Perspective; ClipFront = s.ClipFront; ClipBack = s.ClipBack;
+		}
+
+		public EVOpenGLControlState Clone() { var c = new EVOpenGLControlState(); c.AssignData(this); return c; }
+	}
+
+	// The 3D view. Makes its own OpenTK context on its window handle (GLControl is not available);
+	// without a context it paints its background with GDI.
+	public class EVOpenGLControl : UserControl, IEditView, IDataViewer
+	{
+		private IGraphicsContext _Context;
+		private IWindowInfo _WindowInfo;
+		private readonly EVOpenGLControlState _State = new EVOpenGLControlState();
+		private readonly Stack<EVOpenGLControlState> _ZoomStack = new Stack<EVOpenGLControlState>();
+		private readonly List<object> _ViewObjects = new List<object>();
+		private bool _BlackBackground = true, _ShowGrid, _ShowAxes, _SnapToGrid, _Painted;
+		private float _MinimumZoomSize, _FontSize = 10f;
+		private EVGridMode _GridMode;
+		private ZoomMode _Zoomable;
+		private Vector3 _MouseRef;
+		private object _FocussedObject;
+		private ITextureProvider _TextureProvider;
+		private string _UniqueID;
+		private ToolManager _ToolManager;
+
+		public EVOpenGLControl()
+		{
+			SetStyle(ControlStyles.Opaque | ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint, true);
+			GridObject = new EVGrid(this);
+		}
+
+		public event EventHandler AfterRender;
+
+		public IGraphicsContext Context { get { return _Context; } }
+		public EVGrid GridObject { get; }
+		public EVOpenGLControlState Viewport { get { return _State; } }
+		public EVOpenGLControlState LastViewState { get { return _ZoomStack.Count > 0 ? _ZoomStack.Peek() : null; } }
+		public ICollection<object> ViewObjects { get { return _ViewObjects; } }
+		public float MinimumZoomSize { set { _MinimumZoomSize = value; } }
+		public bool BlackBackground { set { _BlackBackground = value; Invalidate(); } }
+		public bool ShowGrid { get { return _ShowGrid; } set { _ShowGrid = value; Invalidate(); } }
+		public bool ShowAxes { set { _ShowAxes = value; Invalidate(); } }
+		public bool Perspective { set { _State.Perspective = value; Invalidate(); } }
+		public bool ReverseDrawOrder { get; set; }
+		public bool SnapToGrid { set { _SnapToGrid = value; } }
+		public EVGridMode GridMode { set { _GridMode = value; Invalidate(); } }
+		public ZoomMode Zoomable { set { _Zoomable = value; } }
+		public object FocussedObject { set { _FocussedObject = value; Invalidate(); } }
+		public ITextureProvider TextureProvider { set { _TextureProvider = value; } }
+		public string UniqueID { set { _UniqueID = value; } }
+		public ToolManager ToolManager { set { _ToolManager = value; } }
+
+		private Color BackgroundColour { get { return _BlackBackground ? Color.Black : Color.White; } }
+
+		protected override void OnHandleCreated(EventArgs e)
+		{
+			base.OnHandleCreated(e);
+			try
+			{
+				if (Type.GetType("Mono.Runtime") == null)
+					_WindowInfo = OpenTK.Platform.Utilities.CreateWindowsWindowInfo(Handle);
+				else
+				{
+					Type x11 = Type.GetType("System.Windows.Forms.XplatUIX11, System.Windows.Forms", true);
+					Func<string, object> f = n => x11.GetField(n, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(null);
+					_WindowInfo = OpenTK.Platform.Utilities.CreateX11WindowInfo((IntPtr)f("DisplayHandle"), (int)f("ScreenNo"), Handle, (IntPtr)f("RootWindow"), IntPtr.Zero);
+				}
+				_Context = new GraphicsContext(GraphicsMode.Default, _WindowInfo);
+				_Context.MakeCurrent(_WindowInfo);
+				((IGraphicsContextInternal)_Context).LoadAll();
+			}
+			catch (Exception ex)
+			{
+				_Context = null;
+				AppUtils.LogError("No OpenGL context for the 3D view: " + ex.Message);
+				LoadNoGL();
+			}
+		}
+
+		[System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Winapi)]
+		private delegate IntPtr GetStringDelegate(int name);
+		private static readonly GetStringDelegate _NoString = n => IntPtr.Zero;
+		private static GraphicsContext _NoGL;
+
+		// Without any context the GL entry points stay unset and any GL call (GL.GetString in the
+		// form's OpenGL log) would crash the process: load them as "glGetString gives null, nothing else".
+		private static void LoadNoGL()
+		{
+			if (_NoGL != null || GraphicsContext.CurrentContext != null)
+				return;
+			var h = new ContextHandle(new IntPtr(1));
+			IntPtr gs = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(_NoString);
+			_NoGL = new GraphicsContext(h, n => n == "glGetString" ? gs : IntPtr.Zero, () => h);
+			((IGraphicsContextInternal)_NoGL).LoadAll();
+		}
+
+		protected override void OnHandleDestroyed(EventArgs e)
+		{
+			_Context?.Dispose();
+			_Context = null;
+			base.OnHandleDestroyed(e);
+		}
+
+		// The Paint event (the form's handler calls DoPaint) is raised first; if nobody painted, paint here.
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			_Painted = false;
+			base.OnPaint(e);
+			if (!_Painted)
+				DoPaint();
+		}
+
+		public void DoPaint()
+		{
+			_Painted = true;
+			if (_Context == null)
+			{
+				using (Graphics g = CreateGraphics())
+					g.Clear(BackgroundColour);
+				return;
+			}
+			_Context.MakeCurrent(_WindowInfo);
+			GL.Viewport(0, 0, Math.Max(Width, 1), Math.Max(Height, 1));
+			GL.ClearColor(BackgroundColour);
+			GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
+			Matrix4 p = _State.ProjectionMatrix(Width / (float)Math.Max(Height, 1)), v = _State.ViewMatrix;
+			GL.MatrixMode(MatrixMode.Projection);
+			GL.LoadMatrix(ref p);
+			GL.MatrixMode(MatrixMode.Modelview);
+			GL.LoadMatrix(ref v);
+			GL.Disable(EnableCap.DepthTest);
+			GL.Begin(PrimitiveType.Lines);
+			if (_ShowGrid)
+				DrawGrid();
+			if (_ShowAxes)
+				DrawAxes();
+			GL.End();
+			AfterRender?.Invoke(this, EventArgs.Empty);
+			_Context.SwapBuffers();
+		}
+
+		private void DrawGrid()
+		{
+			float s = EVGrid.Spacing(_State.ViewSize);
+			int n = (int)(_State.ViewSize * Math.Max(1, Width / (float)Math.Max(Height, 1)) / s) + 1;
+			GL.Color3(_BlackBackground ? Color.DimGray : Color.LightGray);
+			if (_GridMode == EVGridMode.WRingView)
+			{
+				Vector3 u = Vector3.Cross(_State.EyeLine, _State.Up).Normalized();
+				GridPlane(_State.WorldCentre, u, Vector3.Cross(u, _State.EyeLine).Normalized(), s, n);
+				return;
+			}
+			Vector3 c = _State.WorldCentre;
+			c = new Vector3((float)Math.Round(c.X / s) * s, (float)Math.Round(c.Y / s) * s, (float)Math.Round(c.Z / s) * s);
+			GridPlane(c, Vector3.UnitX, Vector3.UnitY, s, n);
+			if (GridObject.GridDimension != EVGridDimension.Dim3d)
+				return;
+			GridPlane(c, Vector3.UnitX, Vector3.UnitZ, s, n);
+			GridPlane(c, Vector3.UnitY, Vector3.UnitZ, s, n);
+		}
+
+		private static void GridPlane(Vector3 c, Vector3 u, Vector3 v, float s, int n)
+		{
+			for (int i = -n; i <= n; i++)
+			{
+				GL.Vertex3(c + u * (i * s) - v * (n * s)); GL.Vertex3(c + u * (i * s) + v * (n * s));
+				GL.Vertex3(c + v * (i * s) - u * (n * s)); GL.Vertex3(c + v * (i * s) + u * (n * s));
+			}
+		}
+
+		private void DrawAxes()
+		{
+			float l = _State.ViewSize / 5;
+			GL.Color3(Color.Red); GL.Vertex3(Vector3.Zero); GL.Vertex3(Vector3.UnitX * l);
+			GL.Color3(Color.Lime); GL.Vertex3(Vector3.Zero); GL.Vertex3(Vector3.UnitY * l);
+			GL.Color3(Color.Blue); GL.Vertex3(Vector3.Zero); GL.Vertex3(Vector3.UnitZ * l);
+		}
+
+		public void SetupViewport()
+		{
+			if (_Context != null)
+			{
+				_Context.MakeCurrent(_WindowInfo);
+				GL.Viewport(0, 0, Math.Max(Width, 1), Math.Max(Height, 1));
+			}
+			Invalidate();
+		}
+
+		public void ResizeWindow()
+		{
+			_Context?.Update(_WindowInfo);
+			SetupViewport();
+		}
+
+		public void ProjectionChanged() { Invalidate(); }
+		public void Update(SPInvalidationSet flags) { Invalidate(); }
+		public void RefreshView() { Invalidate(); }
+		public void InvalidateView() { Invalidate(); }
+		public void RefreshViewImmediate() { Refresh(); }
+
+		private void PushView() { _ZoomStack.Push(_State.Clone()); }
+
+		public void SetViewState(EVOpenGLControlState state) { PushView(); _State.AssignData(state); Invalidate(); }
+
+		public void ResetView(bool perspective)
+		{
+			_ZoomStack.Clear();
+			_State.AssignData(new EVOpenGLControlState { Perspective = perspective });
+			Invalidate();
+		}
+
+		public void ResetClipPlanes()
+		{
+			_State.ClipFront = -EVOpenGLControlState.FarClip;
+			_State.ClipBack = EVOpenGLControlState.FarClip;
+			Invalidate();
+		}
+
+		// Depth of a point along the eye line, measured from the view centre (the clip planes' coordinate).
+		public double WorldToClipZ(T3DVector point) { return Vector3.Dot(point.ToVector3() - _State.WorldCentre, _State.EyeLine.Normalized()); }
+
+		public void InitialiseMouseReference() { _MouseRef = _State.WorldCentre; }
+		public void SetMouseRefPoint(Vector3 point, bool redraw) { _MouseRef = point; if (redraw) Invalidate(); }
+
+		public void ZoomAll()
+		{
+			if (_ViewObjects.Count > 0)
+				throw new NotImplementedException();
+			PushView();
+			_State.WorldCentre = Vector3.Zero;
+			_State.ViewSize = 100f;
+			Invalidate();
+		}
+
+		public void ZoomIn() { PushView(); _State.ViewSize = Math.Max(_State.ViewSize / 2, _MinimumZoomSize); Invalidate(); }
+		public void ZoomOut() { PushView(); _State.ViewSize *= 2; Invalidate(); }
+		public void UndoZoom() { if (_ZoomStack.Count > 0) _State.AssignData(_ZoomStack.Pop()); Invalidate(); }
+		public void ZoomTo(T3DVector point) { PushView(); _State.WorldCentre = point.ToVector3(); Invalidate(); }
+		public void DecreaseFontSize() { _FontSize = Math.Max(_FontSize - 1, 4); Invalidate(); }
+		public void IncreaseFontSize() { _FontSize++; Invalidate(); }
+		public void SetViewPlanSkew() { throw new NotImplementedException(); }
+		public Image GetThumbnail() { throw new NotImplementedException(); }
+		public void CopyToClipboard() { throw new NotImplementedException(); }
+
+		public string Describe()
+		{
+			if (_Context == null)
+				return "No OpenGL context";
+			_Context.MakeCurrent(_WindowInfo);
+			return string.Join(Environment.NewLine, GL.GetString(StringName.Vendor), GL.GetString(StringName.Renderer), GL.GetString(StringName.Version), _Context.GraphicsMode.ToString(), "", GL.GetString(StringName.Extensions).Replace(' ', '\n').Replace("\n", Environment.NewLine));
+		}
+	}
+
+	public static class OpenGLTestConsole
+	{
+		private static EVOpenGLControl _Control;
+		private static Form _Form;
+
+		public static void Connect(EVOpenGLControl control) { _Control = control; }
+
+		public static void Show()
+		{
+			if (_Form == null || _Form.IsDisposed)
+			{
+				_Form = new Form { Text = "OpenGL", Size = new Size(520, 420) };
+				_Form.Controls.Add(new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill, Text = _Control == null ? "" : _Control.Describe() });
+			}
+			_Form.Show();
+			_Form.BringToFront();
+		}
+
+		public static void Finish()
+		{
+			if (_Form != null && !_Form.IsDisposed)
+				_Form.Close();
+			_Form = null;
+			_Control = null;
+		}
+	}
+}

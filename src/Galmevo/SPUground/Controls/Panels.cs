@@ -1,0 +1,128 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Galmevo.EVLibrary;
+using Galmevo.RMLibrary;
+using Galmevo.SPUground.Classes;
+using Galmevo.SPUground.Entities;
+using Galmevo.Utils;
+
+namespace Galmevo.SPUground.Controls
+{
+	// Base of the docked panels that show a project: one list filling the panel, empty while no project is open.
+	public class SPPanel : UserControl, IDataViewer
+	{
+		protected readonly Control _Content;
+
+		public SPPanel() : this(new ListView { View = View.Details, FullRowSelect = true }) { }
+
+		protected SPPanel(Control content)
+		{
+			_Content = content;
+			content.Dock = DockStyle.Fill;
+			Controls.Add(content);
+		}
+
+		// With no project the panel is emptied; listing a project's contents comes with issue F (panels) or C (rings).
+		protected void Attach(SPUGBlast project)
+		{
+			if (project != null) throw new NotImplementedException();
+			(_Content as ListView)?.Items.Clear();
+			(_Content as TreeView)?.Nodes.Clear();
+		}
+	}
+
+	public class ucRingManager : SPPanel
+	{
+		public ucRingManager() : base(new TreeView { HideSelection = false }) { }
+		public SPUGBlast Project { set { Attach(value); } }
+		public IRingViewable SelectedRing { set { throw new NotImplementedException(); } }
+		public string TreeListViewState { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
+	}
+
+	public class ucTimingDependency : SPPanel
+	{
+		public ucTimingDependency() : base(new TreeView()) { }
+		public SPUGBlast Project { set { Attach(value); } }
+	}
+
+	public class ucLoggerAssignment : SPPanel
+	{
+		public SPUGBlast Project { set { Attach(value); } }
+	}
+
+	public class ucSPUGViewCustomData : SPPanel
+	{
+		public void Initialise(SPUGBlast project, ToolManager toolManager) { Attach(project); }
+	}
+
+	public class ucFilterAndSearch : SPPanel
+	{
+		public void Initialise(SPUGBlast project, ToolManager toolManager) { Attach(project); }
+	}
+
+	public class frmLayerManager : SPPanel
+	{
+		public frmLayerManager() : base(new ListView { View = View.List, CheckBoxes = true }) { }
+	}
+
+	public class ucEBSTool : UserControl
+	{
+		public ucEBSTool() { Height = 90; }
+	}
+
+	// The EBS hole view chart; drawing a hole's loading comes with issue F.
+	public class LoadingChart : UserControl
+	{
+		private SPUGHole _Hole;
+		public SPUGHole GetHoleData() { return _Hole; }
+		public SPUGHole Loading { set { if (value != null) throw new NotImplementedException(); _Hole = value; Invalidate(); } }
+	}
+
+	// Initiation system palette: one 32-pixel button per delay or product, in a column; its buttons come with issue E.
+	public class ucISPalette : UserControl
+	{
+		private readonly FlowLayoutPanel _Buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
+
+		public event Action ucISPaletteSizeChanged;
+		public int ButtonWidth { get { return 32; } }
+		public int ButtonHeight { get { return 32; } }
+
+		public ucISPalette() { Controls.Add(_Buttons); }
+
+		// Room for the buttons (at least one) with their 2-pixel gaps, plus the palette's border.
+		public int NecessaryWidth() { return ButtonWidth + 2 + 6; }
+		public int NecessaryHeight() { return Math.Max(1, _Buttons.Controls.Count) * (ButtonHeight + 2) + 3; }
+
+		public void Initialize(SPResources resources, PickLists pickLists)
+		{
+			if (resources != null || pickLists != null) throw new NotImplementedException();
+			_Buttons.Controls.Clear();
+			ucISPaletteSizeChanged?.Invoke();
+		}
+
+		public void Sync(SPResources resources) { throw new NotImplementedException(); }
+	}
+
+	// Ring view controls (depth trackbar, current ring only); ring view comes with issue C.
+	public class ucRingViewControls : UserControl
+	{
+		private EVOpenGLControl _GlControl;
+		private ToolManager _ToolManager;
+
+		public ucRingViewControls()
+		{
+			MaximumSize = Size = new Size(525, 48);
+			Controls.Add(new TrackBar { Dock = DockStyle.Fill, Enabled = false, TickStyle = TickStyle.None });
+		}
+
+		public EVOpenGLControl GlControl { set { _GlControl = value; } }
+		public ToolManager ToolManager { set { _ToolManager = value; } }
+		public bool ShowCurrentOnly { get; set; }
+		public SPUGBlast Project { set { if (value != null) throw new NotImplementedException(); } }
+		public IRingViewable SelectedRing { set { throw new NotImplementedException(); } }
+		public void ResetTrackbarLimits(double min, double max) { throw new NotImplementedException(); }
+		public void ResetTrackbarLimits() { throw new NotImplementedException(); }
+		public void SetRingViewDirection(T3DVector direction) { throw new NotImplementedException(); }
+	}
+}

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Media;
+using Calnoza.WinForms;
+
+namespace Galmevo.Utils
+{
+	public enum UnitType { Distance }
+
+	// Internal values are metric; imperial shows feet. The choice lives in UserData General/Units.
+	public static class UnitsMgr
+	{
+		private const double METRES_PER_FOOT = 0.3048;
+		public static bool IsMetric { get { return AppUtils.UserData.asBool("General/Units/Metric", true); } set { AppUtils.UserData.SetValue("General/Units/Metric", value); } }
+		public static bool ImperialFeetAndInches { get { return !IsMetric && AppUtils.UserData.asBool("General/Units/FeetAndInches", false); } set { AppUtils.UserData.SetValue("General/Units/FeetAndInches", value); } }
+		public static double Convert(double value, UnitType type) { return IsMetric ? value : value / METRES_PER_FOOT; }
+		public static double ConvertExternal(double value, UnitType type) { return IsMetric ? value : value * METRES_PER_FOOT; }
+	}
+
+	// Filter strings for file dialogs ("Text (*.csv;*.txt)|*.csv;*.txt").
+	public static class Utilities
+	{
+		public static string BuildFilter(string description, string pattern) { return description + " (" + pattern + ")|" + pattern; }
+		public static string BuildFilterAllFiles(string description, params string[] patterns) { return BuildFilter(description, string.Join(";", patterns)) + "|All files (*.*)|*.*"; }
+	}
+
+	// Named sounds; a sound whose file is missing or cannot be played is skipped silently.
+	public static class SoundManager
+	{
+		private static readonly Dictionary<string, SoundPlayer> _Sounds = new Dictionary<string, SoundPlayer>(StringComparer.OrdinalIgnoreCase);
+
+		public static void Initialize() { foreach (SoundPlayer p in _Sounds.Values) p.Dispose(); _Sounds.Clear(); }
+
+		public static void RegisterSound(string name, string path, bool preload)
+		{
+			path = path.Replace('\\', Path.DirectorySeparatorChar);
+			if (!File.Exists(path)) return;
+			SoundPlayer p = new SoundPlayer(path);
+			_Sounds[name] = p;
+			if (preload) try { p.Load(); } catch (Exception ex) when (ex is InvalidOperationException || ex is IOException || ex is TimeoutException) { _Sounds.Remove(name); }
+		}
+
+		public static void Play(string name)
+		{
+			SoundPlayer p;
+			if (_Sounds.TryGetValue(name, out p)) try { p.Play(); } catch (Exception ex) when (ex is InvalidOperationException || ex is IOException || ex is TimeoutException) { }
+		}
+	}
+
+	// Screen recording is not offered; Initialize records whether it is enabled.
+	public static class AviRecorder
+	{
+		private static bool _Enabled;
+		public static void Initialize(bool flag) { _Enabled = flag; }
+	}
+
+	public class FileHeader
+	{
+		public string Title { get; set; } = "";
+		public string Description { get; set; } = "";
+		public string Author { get; set; } = "";
+		public string ApplicationVersion { get; set; } = typeof(FileHeader).Assembly.GetName().Version.ToString();
+	}
+
+	// Recovery copies of unsaved projects live in the Recovery folder of the program's data; the project's own file handling is issue B.
+	public class DataFileMgr
+	{
+		public static List<string> CheckForRecovery()
+		{
+			return new DirectoryInfo(AppUtils.GetAppDataSubfolder("Recovery")).GetFiles().OrderByDescending(f => f.LastWriteTimeUtc).Select(f => f.FullName).ToList();
+		}
+
+		public static void RemoveRecoveryFile(string path)
+		{
+			try { File.Delete(path); }
+			catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { AppUtils.LogError("Cannot remove recovery file " + path + ": " + ex.Message); }
+		}
+
+		public string Filename { set { throw new NotImplementedException(); } }
+		public bool ReadOnly { get { throw new NotImplementedException(); } }
+		public Image Thumbnail { set { throw new NotImplementedException(); } }
+		public void ReadPreferences() { throw new NotImplementedException(); }
+		public void CloseFile() { throw new NotImplementedException(); }
+		public void ClearRecoveryFile() { throw new NotImplementedException(); }
+	}
+}
