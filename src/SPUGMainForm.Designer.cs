@@ -94,6 +94,7 @@ namespace Galmevo.SHOTPlusUG
 		private void InitializeComponent()
 		{
 			components = new Container();
+			var resources = new ComponentResourceManager( typeof( SPUGMainForm ) );
 			BarManager m = barManager1 = new BarManager( components );
 			dockManager1 = new DockManager( components );
 			defaultLookAndFeel1 = new DefaultLookAndFeel( components );
@@ -285,9 +286,11 @@ namespace Galmevo.SHOTPlusUG
 			radioGridSpacing = new RadioGroup { Dock = DockStyle.Fill };
 			// One item per EVGridDimension value, in the enum's order (the index is cast to it).
 			foreach ( EVGridDimension d in Enum.GetValues( typeof( EVGridDimension ) ) )
-				radioGridSpacing.Properties.Items.Add( new RadioGroupItem( d, d.ToString() ) );
+				radioGridSpacing.Properties.Items.Add( new RadioGroupItem( d, resources.GetString( "GridDimension." + d ) ?? d.ToString() ) );
+			// Set before the handler is wired: the view starts with a 3D grid (SPUGMainForm_Load).
+			radioGridSpacing.SelectedIndex = (int)EVGridDimension.Dim3d;
 			radioGridSpacing.SelectedIndexChanged += radioGridSpacing_SelectedIndexChanged;
-			popupControlContainer2 = Popup( mnuViewGrid, new Size( 140, 30 + 22 * radioGridSpacing.Properties.Items.Count ), radioGridSpacing );
+			popupControlContainer2 = Popup( mnuViewGrid, new Size( 120, 6 + 22 * radioGridSpacing.Properties.Items.Count ), radioGridSpacing );
 			popupControlContainer2.Popup += popupControlContainer2_Popup;
 
 			spinTargetRadius = new SpinEdit { Dock = DockStyle.Fill };
@@ -328,7 +331,7 @@ namespace Galmevo.SHOTPlusUG
 			glControl1.Paint += GlControl1_Paint;
 			glControl1.Resize += GlControl1_Resize;
 			Controls.Add( glControl1 );
-			statusStrip1 = new StatusStrip();
+			statusStrip1 = new StatusStrip { MinimumSize = new Size( 0, 22 ) };
 			statusStrip1.Items.AddRange( new ToolStripItem[] {
 				statusLabel = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft },
 				statusProgress = new ToolStripProgressBar { Visible = false },
@@ -376,7 +379,6 @@ namespace Galmevo.SHOTPlusUG
 			DragOver += SPUGMainForm_DragOver;
 
 			// Every bar item and control gets its field's name; captions and texts come by that name.
-			var resources = new ComponentResourceManager( typeof( SPUGMainForm ) );
 			resources.ApplyResources( this, "$this" );
 			foreach ( Bar bar in m.Bars )
 				resources.ApplyResources( bar, bar.BarName );

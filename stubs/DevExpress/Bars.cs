@@ -126,7 +126,7 @@ namespace DevExpress.XtraBars
 		{
 			return new XDocument(new XElement("BarLayout",
 				Bars.Select(b => new XElement("Bar", new XAttribute("Name", b.BarName ?? ""), new XAttribute("Visible", b.Visible))),
-				Items.Where(i => i.Name != "").Select(i => new XElement("Item", new XAttribute("Name", i.Name), new XAttribute("Visibility", i.Visibility)))));
+				Items.Where(i => !string.IsNullOrEmpty(i.Name)).Select(i => new XElement("Item", new XAttribute("Name", i.Name), new XAttribute("Visibility", i.Visibility)))));
 		}
 
 		private void Apply(XDocument d)
@@ -448,9 +448,10 @@ namespace DevExpress.XtraBars
 	public class PopupControlContainer : Panel
 	{
 		private ToolStripDropDown _Drop;
+		private BarManager _Manager;
 
 		public PopupControlContainer() { BorderStyle = BorderStyle.FixedSingle; }
-		public BarManager Manager { get => null; set => value?.Container?.Add(this); }
+		public BarManager Manager { get => _Manager; set { _Manager = value; value?.Container?.Add(this); } }
 		public event EventHandler Popup;
 		protected override void Dispose(bool disposing) { if (disposing) _Drop?.Dispose(); base.Dispose(disposing); }
 		public void HidePopup() => _Drop?.Close();
