@@ -252,6 +252,7 @@ namespace Galmevo.SHOTPlusUG
             if (!Forms.frmEULA.Execute(this))
             {
                 Close();
+                return;
             }
             bool cefResult = frmCEIP.Execute(this);
 

@@ -107,6 +107,7 @@ namespace DevExpress.XtraBars
 		{
 			if (_Area == null) return;
 			ToolStrip s = bar.MakeStrip();
+			s.MouseUp += ShowBarsMenu;
 			if (!bar.IsMainMenu)
 			{
 				_Area.Controls.Add(s);
@@ -115,6 +116,17 @@ namespace DevExpress.XtraBars
 			_Form.Controls.Add(s);
 			_Form.MainMenuStrip = (MenuStrip)s;
 			s.SendToBack();
+		}
+
+		// A right click on a bar lists the toolbars, checked when shown; choosing one shows or hides it.
+		private void ShowBarsMenu(object sender, MouseEventArgs e)
+		{
+			if (e.Button != MouseButtons.Right) return;
+			var menu = new ContextMenuStrip();
+			foreach (Bar b in Bars.Where(x => !x.IsMainMenu))
+				menu.Items.Add(new ToolStripMenuItem(b.Text, null, (o, a) => b.Visible = !b.Visible) { Checked = b.Visible });
+			menu.Closed += (o, a) => menu.BeginInvoke(new Action(menu.Dispose));
+			menu.Show((Control)sender, e.Location);
 		}
 
 		public void SaveLayoutToXml(string xmlFile) => Layout().Save(xmlFile);
@@ -133,7 +145,7 @@ namespace DevExpress.XtraBars
 		{
 			foreach (XElement e in d.Root.Elements("Bar"))
 				foreach (Bar b in Bars.Where(x => x.BarName == (string)e.Attribute("Name")))
-					b.Visible = (bool)e.Attribute("Visible");
+					b.SetVisible((bool)e.Attribute("Visible"), false);
 			foreach (XElement e in d.Root.Elements("Item"))
 				foreach (BarItem i in Items.Where(x => x.Name == (string)e.Attribute("Name")))
 					i.Visibility = (BarItemVisibility)Enum.Parse(typeof(BarItemVisibility), (string)e.Attribute("Visibility"));
@@ -156,16 +168,15 @@ namespace DevExpress.XtraBars
 		public string Text { get => _Text; set { _Text = value; if (_Strip != null) _Strip.Text = value; } }
 		public BarItemLinkReadOnlyCollection VisibleLinks => new BarItemLinkReadOnlyCollection(_Items.Count(i => i.IsShown));
 
-		public bool Visible
+		public bool Visible { get => _Visible; set => SetVisible(value, true); }
+
+		// A restored layout is no user's choice: it sets the visibility without raising VisibleChanged.
+		internal void SetVisible(bool value, bool raise)
 		{
-			get => _Visible;
-			set
-			{
-				if (_Visible == value) return;
-				_Visible = value;
-				if (_Strip != null) _Strip.Visible = value;
-				VisibleChanged?.Invoke(this, EventArgs.Empty);
-			}
+			if (_Visible == value) return;
+			_Visible = value;
+			if (_Strip != null) _Strip.Visible = value;
+			if (raise) VisibleChanged?.Invoke(this, EventArgs.Empty);
 		}
 
 		public BarItemLink AddItem(BarItem item)

@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Calnoza.WinForms;
+using Galmevo.SHOTPlusUG;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SPUG.Tests
+{
+	// Runs the program's own code in a temporary application-data folder, as a user would start it.
+	internal static class TestApp
+	{
+		private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		public static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "spug-tests-" + Guid.NewGuid().ToString("N"));
+
+		static TestApp()
+		{
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataFolder);
+			Answered(true);
+		}
+
+		// The preferences of a user who has already accepted the EULA and answered the CEIP question.
+		public static void Answered(bool answered)
+		{
+			AppUtils.UserData.SetValue("General/EULAAccepted", answered);
+			AppUtils.UserData.SetValue("General/CEIPAnswered", answered);
+			AppUtils.UserData.SetValue("General/ShowProgramStartup", false);
+		}
+
+		public static SPUGMainForm Start(params string[] args)
+		{
+			AppUtils.CmdLineParams = args;
+			var form = new SPUGMainForm();
+			form.Show();
+			Application.DoEvents();
+			return form;
+		}
+
+		public static T Get<T>(object o, string name)
+		{
+			FieldInfo f = o.GetType().GetField(name, Any);
+			return (T)(f != null ? f.GetValue(o) : o.GetType().GetProperty(name, Any).GetValue(o));
+		}
+
+		public static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethods(Any).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
+		}
+
+		// Clicks the button with the given text on the next modal dialog that shows one; returns its text.
+		public static Func<string> Answer(string buttonText)
+		{
+			string seen = null;
+			var timer = new Timer { Interval = 100 };
+			timer.Tick += (s, e) =>
+			{
+				foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
+				{
+					Control button = All(f).FirstOrDefault(c => c is Button && c.Text.Replace("&", "") == buttonText);
+					if (button == null) continue;
+					seen = string.Join(" ", All(f).Where(c => c is Label || c is TextBoxBase).Select(c => c.Text));
+					timer.Stop();
+					((Button)button).PerformClick();
+					return;
+				}
+			};
+			timer.Start();
+			return () => seen;
+		}
+
+		private static System.Collections.Generic.IEnumerable<Control> All(Control c)
+		{
+			return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+		}
+	}
+}
