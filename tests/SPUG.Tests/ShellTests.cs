@@ -98,6 +98,12 @@ namespace SPUG.Tests
 			{
 				TestApp.Call(form, "SetStatus", "Ready");
 				Assert.Equal("Ready", TestApp.Get<ToolStripStatusLabel>(form, "statusLabel").Text);
+				TestApp.Call(form, "SetProgress", 40);
+				Assert.Equal(40, TestApp.Get<ToolStripProgressBar>(form, "statusProgress").Value);
+				var view = TestApp.Get<Control>(form, "glControl1");
+				TestApp.Call(view, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, view.Width / 2 + 50, view.Height / 2, 0));
+				float x = (view.Width / 2 + 50 - view.Width / 2f) * 100f / view.Height, y = -(view.Height / 2 - view.Height / 2f) * 100f / view.Height;
+				Assert.Equal(string.Format("X: {0:F2}  Y: {1:F2}  Z: 0.00", x, y), TestApp.Get<ToolStripStatusLabel>(form, "statusCoordinates").Text);
 
 				NotificationMgr.PostNotification(new NotificationInformError { InformMessage = "Disk full" });
 				Application.DoEvents();

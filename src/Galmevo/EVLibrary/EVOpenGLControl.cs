@@ -139,25 +139,7 @@ namespace Galmevo.EVLibrary
 			{
 				_Context = null;
 				AppUtils.LogError("No OpenGL context for the 3D view: " + ex.Message);
-				LoadNoGL();
 			}
-		}
-
-		[System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Winapi)]
-		private delegate IntPtr GetStringDelegate(int name);
-		private static readonly GetStringDelegate _NoString = n => IntPtr.Zero;
-		private static GraphicsContext _NoGL;
-
-		// Without any context the GL entry points stay unset and any GL call (GL.GetString in the
-		// form's OpenGL log) would crash the process: load them as "glGetString gives null, nothing else".
-		private static void LoadNoGL()
-		{
-			if (_NoGL != null || GraphicsContext.CurrentContext != null)
-				return;
-			var h = new ContextHandle(new IntPtr(1));
-			IntPtr gs = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(_NoString);
-			_NoGL = new GraphicsContext(h, n => n == "glGetString" ? gs : IntPtr.Zero, () => h);
-			((IGraphicsContextInternal)_NoGL).LoadAll();
 		}
 
 		protected override void OnHandleDestroyed(EventArgs e)
@@ -165,6 +147,16 @@ namespace Galmevo.EVLibrary
 			_Context?.Dispose();
 			_Context = null;
 			base.OnHandleDestroyed(e);
+		}
+
+		// The point under the mouse on the plane through the view centre that faces the viewer goes to the status bar.
+		protected override void OnMouseMove(MouseEventArgs e)
+		{
+			base.OnMouseMove(e);
+			Vector3 right = Vector3.Cross(_State.EyeLine, _State.Up).Normalized(), up = Vector3.Cross(right, _State.EyeLine).Normalized();
+			float scale = _State.ViewSize / Math.Max(Height, 1);
+			Vector3 p = _State.WorldCentre + right * ((e.X - Width / 2f) * scale) - up * ((e.Y - Height / 2f) * scale);
+			NotificationMgr.PostNotification(new NotifyMouseRealCoords { X = p.X, Y = p.Y, Z = p.Z });
 		}
 
 		// The Paint event (the form's handler calls DoPaint) is raised first; if nobody painted, paint here.
