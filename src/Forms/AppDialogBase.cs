@@ -29,11 +29,5 @@ namespace Galmevo.SHOTPlusUG.Forms
 			_Buttons.Controls.Add(button);
 			return button;
 		}
-
-		// After a declined EULA the main window closes itself; nothing more is asked then.
-		protected static bool OwnerGone(IWin32Window owner)
-		{
-			return owner is Control c && (c.IsDisposed || c.Disposing);
-		}
 	}
 }

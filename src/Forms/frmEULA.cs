@@ -27,8 +27,6 @@ namespace Galmevo.SHOTPlusUG.Forms
 		{
 			if (AppUtils.UserData.asBool(PREF_ACCEPTED, false))
 				return true;
-			if (OwnerGone(owner))
-				return false;
 			using (var dlg = new frmEULA())
 				if (dlg.ShowDialog(owner) != DialogResult.OK)
 					return false;
@@ -54,7 +52,7 @@ namespace Galmevo.SHOTPlusUG.Forms
 		public static bool Execute(IWin32Window owner)
 		{
 			var prefs = AppUtils.UserData;
-			if (!prefs.asBool(PREF_ANSWERED, false) && !OwnerGone(owner))
+			if (!prefs.asBool(PREF_ANSWERED, false))
 			{
 				bool joined;
 				using (var dlg = new frmCEIP())

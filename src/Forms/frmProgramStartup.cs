@@ -10,7 +10,6 @@ namespace Galmevo.SHOTPlusUG.Forms
 	public class frmProgramStartup : AppDialogBase
 	{
 		private readonly ListBox _RecentFiles;
-		private readonly CheckBox _ShowAtStart;
 		private string _Result = "";
 
 		private frmProgramStartup() : base("Start", 480, 300)
@@ -20,10 +19,8 @@ namespace Galmevo.SHOTPlusUG.Forms
 			// "Files/MainFileMRU" is stored oldest first (SaveUserPreferences); newest is shown first.
 			_RecentFiles.Items.AddRange(AppUtils.UserData.asStringArray("Files/MainFileMRU").Reverse().Where(File.Exists).Distinct().ToArray());
 			_RecentFiles.DoubleClick += (s, e) => OpenRecent();
-			_ShowAtStart = new CheckBox { Name = "chkShowAtStart", Text = "Show this dialog at program start", Checked = true, Dock = DockStyle.Bottom, Padding = new Padding(6, 0, 0, 0) };
 			Controls.Add(_RecentFiles);
 			Controls.Add(new Label { Text = "Recent files:", Dock = DockStyle.Top, Height = 22, Padding = new Padding(6, 6, 0, 0) });
-			Controls.Add(_ShowAtStart);
 			CancelButton = AddButton("btnCancel", "Cancel", DialogResult.Cancel);
 			AddButton("btnOpenRecent", "Open recent", DialogResult.None).Click += (s, e) => OpenRecent();
 			AddButton("btnOpen", "Open...", DialogResult.None).Click += (s, e) => OpenOther();
@@ -60,11 +57,6 @@ namespace Galmevo.SHOTPlusUG.Forms
 			using (var dlg = new frmProgramStartup())
 			{
 				dlg.ShowDialog();
-				if (!dlg._ShowAtStart.Checked)
-				{
-					AppUtils.UserData.SetValue("General/ShowProgramStartup", false);
-					AppUtils.SavePreferences();
-				}
 				return dlg._Result;
 			}
 		}
