@@ -63,6 +63,8 @@ namespace SPUG.Tests
 				bar.Visible = false;    // the user closes the EBS bar
 				TestApp.Get<DockPanel>(form, "dockRingManager").Visibility = DockVisibility.Hidden;
 				TestApp.Call(form, "AddToMostRecentFiles", recent, TestApp.Get<BarListItem>(form, "mnuFileRecentFiles"));
+				TestApp.Call(form, "AddToMostRecentFiles", recent, TestApp.Get<BarListItem>(form, "mnuFileRecentFiles"));
+				form.Bounds = new System.Drawing.Rectangle(40, 30, 900, 700);
 				form.Close();
 			}
 			Assert.Equal(new[] { recent }, AppUtils.UserData.asStringArray("Files/MainFileMRU"));
@@ -73,6 +75,7 @@ namespace SPUG.Tests
 				Assert.True(visibility[TestApp.Get<Bar>(form, "barViewTools")]);
 				Assert.Equal(DockVisibility.Hidden, TestApp.Get<DockPanel>(form, "dockRingManager").Visibility);
 				Assert.Equal(recent, TestApp.Get<System.Collections.Generic.List<string>>(form, "_MRUFiles").Single());
+				Assert.Equal(new System.Drawing.Rectangle(40, 30, 900, 700), form.Bounds);
 				TestApp.Get<DockPanel>(form, "dockRingManager").Visibility = DockVisibility.Visible;
 				form.Close();
 			}
