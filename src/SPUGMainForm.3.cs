@@ -264,7 +264,7 @@ namespace Galmevo.SHOTPlusUG
 
         private void mnuEditTemplates_ItemClick(object sender, ItemClickEventArgs e)
         {
-            Galmevo.SPUground.Forms.frmTemplateList.Execute(this, "suz");
+            Galmevo.SPUground.Forms.frmTemplateList.Execute(this, SPTemplateMgr.FILE_EXT);
             AppUtils.LogSession("Completed edit templates");
         }
 

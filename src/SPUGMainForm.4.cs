@@ -84,6 +84,7 @@ namespace Galmevo.SHOTPlusUG
 			_Project.FileHeader.Description = desc;
 			_Project.FileHeader.Author = author;
 
+            _Project.BlastHeader.Customer = reference;
             _Project.BlastHeader.Mine = mine;
             _Project.BlastHeader.Location = location;
             _Project.BlastHeader.Comment = comment;

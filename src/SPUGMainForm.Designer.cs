@@ -192,7 +192,7 @@ namespace Galmevo.SHOTPlusUG
 				mnuViewAll = B( MnuViewAll_ItemClick ),
 				mnuViewViewEverything = B( MnuViewViewEverything_ItemClick ),
 				mnuViewCollarsOnly = B( MnuViewCollarsOnly_ItemClick ),
-				mnuViewHoleIdsAtCollar = B(),
+				mnuViewHoleIdsAtCollar = B( MnuViewHoleIdsAtCollar_ItemClick ),
 				mnuViewReverseDrawOrder = C( MnuViewReverseDrawOrder_ItemClick ),
 				mnuViewZoomAll = B( MnuViewZoomAll_ItemClick ),
 				mnuViewZoomIn = B( MnuViewZoomIn_ItemClick ),
@@ -277,6 +277,7 @@ namespace Galmevo.SHOTPlusUG
 			// Tool buttons, the layer combo and the drop-down panels
 			repositoryItemComboLayers = new RepositoryItemComboBox();
 			barLayerCombo = new BarEditItem( m, "" ) { Edit = repositoryItemComboLayers, Width = 160 };
+			barLayerCombo.EditValueChanged += BarLayerCombo_EditValueChanged;
 			barButtonNotification = B( BarButtonNotification_ItemClick );
 			barButtonNotification.Enabled = false;
 			barButtonTargetRadius = B( barButtonTargetRadius_ItemClick );

@@ -103,15 +103,33 @@ namespace Galmevo.SHOTPlusUG
 			repositoryItemComboLayers.Items.Clear();
 			if ( _Project == null )
 				return;
-			// Issue B (B9): needs the layer list of the project's layer manager.
-			throw new NotImplementedException();
+			// The visible layers; the current one is selected.
+			foreach ( ILayer layer in _Project.LayerManager.Layers )
+				if ( layer.Visible )
+					repositoryItemComboLayers.Items.Add( new ListItemHelperBase< string, ILayer >( layer.Name, layer ) );
+			barLayerCombo.EditValue = ListItemHelperBase< string, ILayer >.FindHelperInList( repositoryItemComboLayers.Items, _Project.LayerManager.CurrentLayer );
 		}
 
-		// Legends are drawn over the 3D view (issues C/F); with no project there is nothing to draw.
-		private void AfterRender( object sender, EventArgs e ) { if ( _Project != null ) throw new NotImplementedException(); }
-		private void AfterRender_HoleLegend( object sender, EventArgs e ) { if ( _Project != null ) throw new NotImplementedException(); }
-		private void AfterRender_HoleColorLegend( object sender, EventArgs e ) { if ( _Project != null ) throw new NotImplementedException(); }
-		private void AfterRender_ExplColorLegend( object sender, EventArgs e ) { if ( _Project != null ) throw new NotImplementedException(); }
+		private void BarLayerCombo_EditValueChanged( object sender, EventArgs e )
+		{
+			if ( _Project != null && barLayerCombo.EditValue is ListItemHelperBase< string, ILayer > item )
+				_Project.LayerManager.CurrentLayer = item.Value;
+		}
+
+		private void MnuViewHoleIdsAtCollar_ItemClick( object sender, ItemClickEventArgs e )
+		{
+			if ( _Project != null )
+			{
+				_Project.Change( "Hole IDs at collar", () => _Project.UserSettings.HoleIdsAtCollar = mnuViewHoleIdsAtCollar.Down );
+				_Project.RefreshViews();
+			}
+		}
+
+		// Legends are drawn over the 3D view's objects (issues C/F); with nothing drawn there is no legend.
+		private void AfterRender( object sender, EventArgs e ) { if ( glControl1.ViewObjects.Count > 0 ) throw new NotImplementedException(); }
+		private void AfterRender_HoleLegend( object sender, EventArgs e ) { if ( glControl1.ViewObjects.Count > 0 ) throw new NotImplementedException(); }
+		private void AfterRender_HoleColorLegend( object sender, EventArgs e ) { if ( glControl1.ViewObjects.Count > 0 ) throw new NotImplementedException(); }
+		private void AfterRender_ExplColorLegend( object sender, EventArgs e ) { if ( glControl1.ViewObjects.Count > 0 ) throw new NotImplementedException(); }
 		// Issue G (printing).
 		private void AfterPrintRender( object sender, EventArgs e ) { throw new NotImplementedException(); }
 		// Issue C (view image).

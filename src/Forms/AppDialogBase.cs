@@ -29,5 +29,35 @@ namespace Galmevo.SHOTPlusUG.Forms
 			_Buttons.Controls.Add(button);
 			return button;
 		}
+	
+		// Asks for one line of text; null when cancelled.
+		public static string Prompt(IWin32Window owner, string caption, string value)
+		{
+			using (var dlg = new AppDialogBase(caption, 300, 70))
+			{
+				var text = new TextBox { Name = "txtValue", Text = value, Dock = DockStyle.Top };
+				dlg.Controls.Add(text);
+				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
+				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				return dlg.ShowDialog(owner) == DialogResult.OK ? text.Text : null;
+			}
+		}
+	}
+
+	// A property dialog: a PropertyGrid over the real objects (shown greyed when read-only).
+	public class frmPropertyGrid : AppDialogBase
+	{
+		private frmPropertyGrid(string caption) : base(caption, 380, 420) { FormBorderStyle = FormBorderStyle.Sizable; }
+
+		public static bool Execute(IWin32Window owner, string caption, object[] objects, bool readOnly)
+		{
+			using (var dlg = new frmPropertyGrid(caption))
+			{
+				dlg.Controls.Add(new PropertyGrid { Name = "grid", Dock = DockStyle.Fill, SelectedObjects = objects, Enabled = !readOnly, ToolbarVisible = false });
+				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
+				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				return dlg.ShowDialog(owner) == DialogResult.OK;
+			}
+		}
 	}
 }

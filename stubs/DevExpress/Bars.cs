@@ -400,13 +400,14 @@ namespace DevExpress.XtraBars
 
 		public BarEditItem(BarManager manager, string caption) : base(manager, caption) { }
 		public int Width { get; set; } = 120;
-		public object EditValue { get => _Value; set { _Value = value; Update(); } }
+		public event EventHandler EditValueChanged;
+		public object EditValue { get => _Value; set { _Value = value; Update(); EditValueChanged?.Invoke(this, EventArgs.Empty); } }
 		public RepositoryItem Edit { get => _Edit; set { _Edit = value; if (value is RepositoryItemComboBox c) c.Items.Changed += Update; Update(); } }
 
 		protected override ToolStripItem Make(bool inMenu)
 		{
 			ToolStripComboBox c = new ToolStripComboBox { DropDownStyle = ComboBoxStyle.DropDownList, AutoSize = false, Width = Width };
-			c.SelectedIndexChanged += (s, e) => { if (!_Sync) _Value = c.SelectedItem; };
+			c.SelectedIndexChanged += (s, e) => { if (!_Sync) EditValue = c.SelectedItem; };
 			return c;
 		}
 

@@ -16,9 +16,15 @@ namespace Galmevo.EVLibrary
 	public enum EVGridMode { WOrigin, WRingView }
 	public enum ZoomMode { None, AllDirections }
 
-	public interface IDataViewer { }
+	// A view of a project: AttachView hands it the project (null when released), RefreshViews and Invalidate reach it.
+	public interface IDataViewer
+	{
+		SPUGBlast DataOwner { set; }
+		void RefreshView();
+		void Update(SPInvalidationSet flags);
+	}
 	public interface ITextureProvider { }
-	public interface ILayer { bool Visible { set; } }
+	public interface ILayer { int ID { get; } string Name { get; } bool Visible { get; set; } }
 	public interface IEditView { void ZoomAll(); void ZoomIn(); void ZoomOut(); void UndoZoom(); }
 
 	public class EVGrid
@@ -88,6 +94,7 @@ namespace Galmevo.EVLibrary
 		private ITextureProvider _TextureProvider;
 		private string _UniqueID;
 		private ToolManager _ToolManager;
+		private SPUGBlast _Owner;
 
 		public EVOpenGLControl()
 		{
@@ -115,6 +122,7 @@ namespace Galmevo.EVLibrary
 		public ITextureProvider TextureProvider { set { _TextureProvider = value; } }
 		public string UniqueID { set { _UniqueID = value; } }
 		public ToolManager ToolManager { set { _ToolManager = value; } }
+		public SPUGBlast DataOwner { set { _Owner = value; Invalidate(); } }
 
 		private Color BackgroundColour { get { return _BlackBackground ? Color.Black : Color.White; } }
 
@@ -297,7 +305,23 @@ namespace Galmevo.EVLibrary
 		public void DecreaseFontSize() { _FontSize = Math.Max(_FontSize - 1, 4); Invalidate(); }
 		public void IncreaseFontSize() { _FontSize++; Invalidate(); }
 		public void SetViewPlanSkew() { throw new NotImplementedException(); }
-		public Image GetThumbnail() { throw new NotImplementedException(); }
+		// The view as last drawn, 128 pixels wide.
+		public Image GetThumbnail()
+		{
+			var image = new Bitmap(Math.Max(Width, 1), Math.Max(Height, 1));
+			if (_Context == null)
+				using (Graphics g = Graphics.FromImage(image)) g.Clear(BackgroundColour);
+			else
+			{
+				_Context.MakeCurrent(_WindowInfo);
+				var data = image.LockBits(new Rectangle(Point.Empty, image.Size), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+				GL.ReadPixels(0, 0, image.Width, image.Height, OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte, data.Scan0);
+				image.UnlockBits(data);
+				image.RotateFlip(RotateFlipType.RotateNoneFlipY);
+			}
+			using (image)
+				return new Bitmap(image, 128, Math.Max(1, 128 * image.Height / image.Width));
+		}
 		public void CopyToClipboard() { throw new NotImplementedException(); }
 
 		public string Describe()

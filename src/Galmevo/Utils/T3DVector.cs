@@ -1,10 +1,13 @@
 using System;
+using System.ComponentModel;
 using OpenTK;
 
 namespace Galmevo.Utils
 {
+	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public class T3DVector
 	{
+		public T3DVector() { }
 		public T3DVector(double x, double y, double z) { X = x; Y = y; Z = z; }
 
 		public double X { get; set; }
@@ -13,6 +16,8 @@ namespace Galmevo.Utils
 
 		public static T3DVector FromVector3(Vector3 v) { return new T3DVector(v.X, v.Y, v.Z); }
 		public Vector3 ToVector3() { return new Vector3((float)X, (float)Y, (float)Z); }
+
+		public override string ToString() { return X + "; " + Y + "; " + Z; }
 
 		public double MagnOfDifference(T3DVector other)
 		{

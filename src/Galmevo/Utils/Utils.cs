@@ -59,9 +59,22 @@ namespace Galmevo.Utils
 		public string ApplicationVersion { get; set; } = typeof(FileHeader).Assembly.GetName().Version.ToString();
 	}
 
-	// Recovery copies of unsaved projects live in the Recovery folder of the program's data; the project's own file handling is issue B.
+	// The project's file: its name, read-only state and thumbnail, and the recovery copy kept while it has unsaved changes
+	// (in the Recovery folder of the program's data, written at most every Recovery/Interval minutes while Recovery/AutoRecovery is on).
 	public class DataFileMgr
 	{
+		private readonly Action<string> _Write;
+		private readonly string _RecoveryID = Guid.NewGuid().ToString("N");
+		private string _RecoveryFile;
+		private bool _AutoRecovery;
+		private double _Interval;
+
+		public DataFileMgr(Action<string> write)
+		{
+			_Write = write;
+			ReadPreferences();
+		}
+
 		public static List<string> CheckForRecovery()
 		{
 			return new DirectoryInfo(AppUtils.GetAppDataSubfolder("Recovery")).GetFiles().OrderByDescending(f => f.LastWriteTimeUtc).Select(f => f.FullName).ToList();
@@ -73,11 +86,31 @@ namespace Galmevo.Utils
 			catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { AppUtils.LogError("Cannot remove recovery file " + path + ": " + ex.Message); }
 		}
 
-		public string Filename { set { throw new NotImplementedException(); } }
-		public bool ReadOnly { get { throw new NotImplementedException(); } }
-		public Image Thumbnail { set { throw new NotImplementedException(); } }
-		public void ReadPreferences() { throw new NotImplementedException(); }
-		public void CloseFile() { throw new NotImplementedException(); }
-		public void ClearRecoveryFile() { throw new NotImplementedException(); }
+		public string Filename { get; set; } = "";
+		public bool ReadOnly { get; internal set; }
+		public Image Thumbnail { get; set; }
+
+		public void ReadPreferences()
+		{
+			_AutoRecovery = AppUtils.UserData.asBool("Recovery/AutoRecovery", true);
+			_Interval = AppUtils.UserData.asInteger("Recovery/Interval", 5);
+		}
+
+		public void WriteRecoveryFile()
+		{
+			if (!_AutoRecovery || _RecoveryFile != null && File.Exists(_RecoveryFile) && File.GetLastWriteTimeUtc(_RecoveryFile) > DateTime.UtcNow.AddMinutes(-_Interval)) return;
+			ClearRecoveryFile();
+			string name = string.IsNullOrEmpty(Filename) ? "Untitled" : Path.GetFileNameWithoutExtension(Filename);
+			_RecoveryFile = Path.Combine(AppUtils.GetAppDataSubfolder("Recovery"), name + "~" + _RecoveryID + ".suz");
+			_Write(_RecoveryFile);
+		}
+
+		public void CloseFile() { ClearRecoveryFile(); }
+
+		public void ClearRecoveryFile()
+		{
+			if (_RecoveryFile != null) RemoveRecoveryFile(_RecoveryFile);
+			_RecoveryFile = null;
+		}
 	}
 }

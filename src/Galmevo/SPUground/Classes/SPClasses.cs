@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Serialization;
+using Calnoza.WinForms;
 using Galmevo.EVLibrary;
 using Galmevo.SPUground.Entities;
 
@@ -16,7 +20,7 @@ namespace Galmevo.SPUground.Classes
 
 	public enum ItemSelection { All, Selected }
 
-	public enum SPHoleVisibilityType { COLLARS, Grid }
+	public enum SPHoleVisibilityType { COLLARS, Grid, TRACES, TOES, IDS, CHARGES, TIES }
 
 	public interface IRingViewable
 	{
@@ -35,9 +39,11 @@ namespace Galmevo.SPUground.Classes
 		public static bool ProjectCosts { get; }
 	}
 
+	// Templates are projects saved in the Templates folder of the program's data.
 	public static class SPTemplateMgr
 	{
 		public const string FILE_EXT = ".spt";
+		public static string[] Templates(string extension) { return Directory.GetFiles(AppUtils.GetAppDataSubfolder("Templates"), "*" + extension); }
 	}
 
 	public class SPUserSettings
@@ -49,7 +55,7 @@ namespace Galmevo.SPUground.Classes
 		public const string PREF_ExceptionRechargeMin = "RechargeMin";
 		public const string PREF_ExceptionPowderFactorMax = "PowderFactorMax";
 		public const string PREF_ExceptionPowderFactorMin = "PowderFactorMin";
-		public bool HoleIdsAtCollar { get { throw new NotImplementedException(); } }
+		public bool HoleIdsAtCollar { get; set; }
 	}
 
 	public class SPBlastHeader
@@ -58,7 +64,7 @@ namespace Galmevo.SPUground.Classes
 		public string Mine { get; set; } = "";
 		public string Location { get; set; } = "";
 		public string Comment { get; set; } = "";
-		public Guid Guid { get; } = Guid.NewGuid();
+		public Guid Guid { get; set; } = Guid.NewGuid();
 	}
 
 	public class SPUIDefaults
@@ -72,45 +78,114 @@ namespace Galmevo.SPUground.Classes
 
 	public class SPResources { }
 
-	// The managers below work on an open project: issues B (undo, layers, visibility), C (rings) and E (EBS).
+	// Before each edit the project's XML is kept with the edit's description; Undo puts it back and keeps the current state for Redo.
 	public class SPUndoManager
 	{
-		public bool CanUndo() { throw new NotImplementedException(); }
-		public bool CanRedo() { throw new NotImplementedException(); }
-		public string NextUndoDescription() { throw new NotImplementedException(); }
-		public string NextRedoDescription() { throw new NotImplementedException(); }
-		public void Undo() { throw new NotImplementedException(); }
-		public void Redo() { throw new NotImplementedException(); }
-		public IEnumerable<string> AllUndoDescriptions() { throw new NotImplementedException(); }
+		private readonly SPUGBlast _Project;
+		private readonly List<KeyValuePair<string, string>> _Undo = new List<KeyValuePair<string, string>>(), _Redo = new List<KeyValuePair<string, string>>();
+
+		public SPUndoManager(SPUGBlast project) { _Project = project; }
+
+		public bool CanUndo() { return _Undo.Count > 0; }
+		public bool CanRedo() { return _Redo.Count > 0; }
+		public string NextUndoDescription() { return CanUndo() ? _Undo[0].Key : ""; }
+		public string NextRedoDescription() { return CanRedo() ? _Redo[0].Key : ""; }
+		public IEnumerable<string> AllUndoDescriptions() { return _Undo.Select(u => u.Key); }
+		public void Undo() { Step(_Undo, _Redo); }
+		public void Redo() { Step(_Redo, _Undo); }
+
+		internal void Keep(string description, string xml)
+		{
+			_Undo.Insert(0, new KeyValuePair<string, string>(description, xml));
+			_Redo.Clear();
+		}
+
+		private void Step(List<KeyValuePair<string, string>> from, List<KeyValuePair<string, string>> to)
+		{
+			if (from.Count == 0) return;
+			to.Insert(0, new KeyValuePair<string, string>(from[0].Key, _Project.ToXml()));
+			_Project.Restore(from[0].Value);
+			from.RemoveAt(0);
+			NotificationMgr.PostNotification(new NotifyLayersUpdated());
+		}
 	}
 
+	// What the views must rebuild (e.g. material bounds, EBS timing objects) after a change.
 	public class SPDataState
 	{
-		public void Clear(SPInvalidationSet flags) { throw new NotImplementedException(); }
+		public SPInvalidationSet Invalid { get; private set; }
+		public void Set(SPInvalidationSet flags) { Invalid |= flags; }
+		public void Clear(SPInvalidationSet flags) { Invalid &= ~flags; }
+	}
+
+	public class SPLayer : ILayer
+	{
+		public int ID { get; set; }
+		public string Name { get; set; }
+		public bool Visible { get; set; } = true;
+		public override string ToString() { return Name; }
 	}
 
 	public class SPLayerManager
 	{
-		public SPDataState DataState { get { throw new NotImplementedException(); } }
-		public ILayer LayerByID(int id) { throw new NotImplementedException(); }
-		public void Invalidate(SPInvalidationSet flags) { throw new NotImplementedException(); }
-		public void Update() { throw new NotImplementedException(); }
-		public void ShowAll() { throw new NotImplementedException(); }
+		public List<SPLayer> Layers { get; set; } = new List<SPLayer>();
+		public int CurrentLayerID { get; set; }
+		[XmlIgnore]
+		public SPDataState DataState { get; } = new SPDataState();
+		[XmlIgnore]
+		public ILayer CurrentLayer { get { return LayerByID(CurrentLayerID); } set { CurrentLayerID = value.ID; } }
+		public ILayer LayerByID(int id) { return Layers.Find(l => l.ID == id); }
+		public void Invalidate(SPInvalidationSet flags) { DataState.Set(flags); }
+		public void ShowAll() { Layers.ForEach(l => l.Visible = true); }
+
+		// Brings the layer combo and the views in step with the layers.
+		public void Update()
+		{
+			NotificationMgr.PostNotification(new NotifyLayersUpdated());
+			NotificationMgr.PostNotification(new NotifyProjectRefreshViews());
+		}
 	}
 
+	// The rings, plans and sections. A ring is made for each ring name the holes carry and dropped when it has no hole left.
 	public class SPRingManager
 	{
+		public List<SPUGBasePlane> Rings { get; set; } = new List<SPUGBasePlane>();
+		public List<SPUGPlanClass> Plans { get; set; } = new List<SPUGPlanClass>();
+		public List<SectionClass> Sections { get; set; } = new List<SectionClass>();
+
+		internal void Link(IEnumerable<SPUGHole> holes)
+		{
+			Rings.ForEach(r => r.Holes.Clear());
+			foreach (SPUGHole h in holes.Where(h => !string.IsNullOrEmpty(h.Ring)))
+			{
+				SPUGBasePlane ring = Rings.Find(r => r.Name == h.Ring);
+				if (ring == null) Rings.Add(ring = new SPUGBasePlane { Name = h.Ring });
+				ring.Holes.Add(h);
+			}
+			Rings.RemoveAll(r => r.Holes.Count == 0);
+		}
+
 		public SPUGBasePlane NextRing(SPUGBasePlane current) { throw new NotImplementedException(); }
 		public SPUGBasePlane PrevRing(SPUGBasePlane current) { throw new NotImplementedException(); }
 	}
 
+	// Which hole data the views show (all but those listed in Hidden); the text offsets come with issue C.
 	public class SPHoleVisibilityMgr
 	{
-		public void AssignData(SPHoleVisibilityMgr source) { throw new NotImplementedException(); }
-		public void SetVisible(SPHoleVisibilityType type, bool visible) { throw new NotImplementedException(); }
-		public void DetachProject() { throw new NotImplementedException(); }
-		public void ShowAllHoles() { throw new NotImplementedException(); }
-		public void ClearAllHoleData() { throw new NotImplementedException(); }
+		public List<SPHoleVisibilityType> Hidden { get; set; } = new List<SPHoleVisibilityType>();
+		public bool IsVisible(SPHoleVisibilityType type) { return !Hidden.Contains(type); }
+		public void AssignData(SPHoleVisibilityMgr source) { Hidden = new List<SPHoleVisibilityType>(source.Hidden); }
+
+		public void SetVisible(SPHoleVisibilityType type, bool visible)
+		{
+			Hidden.Remove(type);
+			if (!visible) Hidden.Add(type);
+		}
+
+		// Holds nothing of the project.
+		public void DetachProject() { }
+		public void ShowAllHoles() { Hidden.RemoveAll(t => t != SPHoleVisibilityType.Grid); }
+		public void ClearAllHoleData() { ShowAllHoles(); Hidden.AddRange(Enum.GetValues(typeof(SPHoleVisibilityType)).Cast<SPHoleVisibilityType>().Where(t => t != SPHoleVisibilityType.Grid)); }
 		public void IncXoffset() { throw new NotImplementedException(); }
 		public void DecXoffset() { throw new NotImplementedException(); }
 		public void IncYoffset() { throw new NotImplementedException(); }

@@ -1,67 +1,254 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
 using Calnoza.WinForms;
 using Galmevo.CommonDesign;
 using Galmevo.EVLibrary;
 using Galmevo.RMLibrary;
 using Galmevo.SPUground.Entities;
 using Galmevo.Utils;
+using Galmevo.SHOTPlusUG.Forms;
 
 namespace Galmevo.SPUground.Classes
 {
+	// What a project file, a template, a recovery copy, an undo step and the clipboard hold: one XML of these plain classes.
+	public class SPBlastData
+	{
+		public FileHeader FileHeader { get; set; } = new FileHeader();
+		public SPBlastHeader BlastHeader { get; set; } = new SPBlastHeader();
+		public SPUserSettings UserSettings { get; set; } = new SPUserSettings();
+		public SPUIDefaults UIDefaults { get; set; } = new SPUIDefaults();
+		public SPDefaultValues DefaultValues { get; set; } = new SPDefaultValues();
+		public double HoleTargetRadius { get; set; }
+		public PickLists PickLists { get; set; } = new PickLists();
+		public SPLayerManager LayerManager { get; set; } = new SPLayerManager();
+		public SPRingManager RingManager { get; set; } = new SPRingManager();
+		public List<SPEntity> Entities { get; set; } = new List<SPEntity>();
+		public string Thumbnail { get; set; }
+	}
+
 	// The project (document). Its work comes with issues B (files, undo, selection, layers), C (rings), D (export) and E (holes, EBS, rules).
 	public class SPUGBlast : INotifyObserver, IBlastContext
 	{
-		public SPUGBlast() { throw new NotImplementedException(); }
-		public void Notification(NotificationMessage anObject) { throw new NotImplementedException(); }
-		public SPDefaultValues SPDefaultValues { get { throw new NotImplementedException(); } }
-		public double HoleTargetRadius { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public DataFileMgr DataFileMgr { get { throw new NotImplementedException(); } }
-		public bool IsDirty { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public bool Readonly { get { throw new NotImplementedException(); } }
-		public FileHeader FileHeader { get { throw new NotImplementedException(); } }
-		public SPBlastHeader BlastHeader { get { throw new NotImplementedException(); } }
-		public SPUserSettings UserSettings { get { throw new NotImplementedException(); } }
-		public SPUIDefaults UIDefaults { get { throw new NotImplementedException(); } }
-		public SPUndoManager UndoManager { get { throw new NotImplementedException(); } }
-		public SPLayerManager LayerManager { get { throw new NotImplementedException(); } }
-		public SPRingManager RingManager { get { throw new NotImplementedException(); } }
-		public SPHoleVisibilityMgr HoleVisibilityMgr { get { throw new NotImplementedException(); } }
-		public SPResources Resources { get { throw new NotImplementedException(); } }
-		public PickLists PickLists { get { throw new NotImplementedException(); } }
+		private static readonly XmlSerializer _Serializer = new XmlSerializer(typeof(SPBlastData)), _ItemSerializer = new XmlSerializer(typeof(List<SPEntity>));
+		// The XML of the items last cut or copied, for Paste in any project of this run.
+		private static string _Clipboard;
+		private SPBlastData _Data = new SPBlastData();
+		private readonly List<IDataViewer> _Views = new List<IDataViewer>();
+		private bool _IsDirty;
+
+		public SPUGBlast()
+		{
+			UndoManager = new SPUndoManager(this);
+			DataFileMgr = new DataFileMgr(path => File.WriteAllText(path, ToXml()));
+			// Text, drawing and measurements are the layers the tools switch to; holes have their own.
+			foreach (var layer in new[] { new SPLayer { ID = 1, Name = "Holes" }, new SPLayer { ID = 7, Name = "Text" }, new SPLayer { ID = 33, Name = "Drawing" }, new SPLayer { ID = 34, Name = "Measurements" } })
+				LayerManager.Layers.Add(layer);
+			LayerManager.CurrentLayerID = 33;
+		}
+
+		// No notification changes the project yet.
+		public void Notification(NotificationMessage anObject) { }
+		public SPDefaultValues SPDefaultValues { get { return _Data.DefaultValues; } }
+		public double HoleTargetRadius { get { return _Data.HoleTargetRadius; } set { _Data.HoleTargetRadius = value; } }
+		public DataFileMgr DataFileMgr { get; }
+		public bool Readonly { get { return DataFileMgr.ReadOnly; } }
+		public FileHeader FileHeader { get { return _Data.FileHeader; } }
+		public SPBlastHeader BlastHeader { get { return _Data.BlastHeader; } }
+		public SPUserSettings UserSettings { get { return _Data.UserSettings; } }
+		public SPUIDefaults UIDefaults { get { return _Data.UIDefaults; } }
+		public SPUndoManager UndoManager { get; private set; }
+		public SPLayerManager LayerManager { get { return _Data.LayerManager; } }
+		public SPRingManager RingManager { get { return _Data.RingManager; } }
+		public SPHoleVisibilityMgr HoleVisibilityMgr { get; } = new SPHoleVisibilityMgr();
+		public SPResources Resources { get; } = new SPResources();
+		public PickLists PickLists { get { return _Data.PickLists; } }
 		public SPEBSUtils EBSUtils { get { throw new NotImplementedException(); } }
-		public int SelectionCount { get { throw new NotImplementedException(); } }
-		public bool ShowCurrentRingOnly { set { throw new NotImplementedException(); } }
-		public SPUGBasePlane FocussedRing { set { throw new NotImplementedException(); } }
-		public SPUGPlanClass FocussedPlan { set { throw new NotImplementedException(); } }
+		public int SelectionCount { get { return Selected().Count(); } }
+		// The ring view state the drawing of issue C reads.
+		public bool ShowCurrentRingOnly { get; set; }
+		public SPUGBasePlane FocussedRing { get; set; }
+		public SPUGPlanClass FocussedPlan { get; set; }
 		public string MainWindowBitmapFilename { set { throw new NotImplementedException(); } }
-		public void ReadFile(bool flag) { throw new NotImplementedException(); }
-		public void SaveFile() { throw new NotImplementedException(); }
-		public void ReadTemplate(string path) { throw new NotImplementedException(); }
-		public void SaveTemplate(string path) { throw new NotImplementedException(); }
-		public void SetModified() { throw new NotImplementedException(); }
-		public void AttachView(IDataViewer view) { throw new NotImplementedException(); }
-		public void RefreshViews() { throw new NotImplementedException(); }
-		public void Invalidate(SPInvalidationSet flags) { throw new NotImplementedException(); }
-		public void ReleaseAll() { throw new NotImplementedException(); }
-		public void ForceDispose() { throw new NotImplementedException(); }
+
+		// A dirty project keeps a recovery copy; a clean one has none.
+		public bool IsDirty
+		{
+			get { return _IsDirty; }
+			set
+			{
+				_IsDirty = value;
+				if (value) DataFileMgr.WriteRecoveryFile();
+				else DataFileMgr.ClearRecoveryFile();
+			}
+		}
+
+		internal string ToXml() { return Write(_Serializer, _Data); }
+
+		internal void Restore(string xml)
+		{
+			Load(new StringReader(xml));
+			SetModified();
+		}
+
+		private void Load(TextReader reader)
+		{
+			using (reader)
+				_Data = (SPBlastData)_Serializer.Deserialize(reader);
+			RingManager.Link(Holes());
+		}
+
+		private static string Write(XmlSerializer serializer, object o)
+		{
+			var w = new StringWriter();
+			serializer.Serialize(w, o);
+			return w.ToString();
+		}
+
+		public void ReadFile(bool checkReadOnly)
+		{
+			Load(File.OpenText(DataFileMgr.Filename));
+			if (checkReadOnly) DataFileMgr.ReadOnly = new FileInfo(DataFileMgr.Filename).IsReadOnly;
+		}
+
+		public void SaveFile()
+		{
+			using (var png = new MemoryStream())
+			{
+				DataFileMgr.Thumbnail?.Save(png, ImageFormat.Png);
+				_Data.Thumbnail = DataFileMgr.Thumbnail == null ? null : Convert.ToBase64String(png.ToArray());
+			}
+			File.WriteAllText(DataFileMgr.Filename, ToXml());
+		}
+
+		// A project made from a template is a new project: it gets its own Guid.
+		public void ReadTemplate(string path)
+		{
+			Load(File.OpenText(path));
+			BlastHeader.Guid = Guid.NewGuid();
+		}
+
+		public void SaveTemplate(string path) { File.WriteAllText(path, ToXml()); }
+
+		public void SetModified()
+		{
+			IsDirty = true;
+			NotificationMgr.PostNotification(new NotificationUndoStateChanged());
+		}
+
+		// Every edit goes through here: the state before it becomes an undo step.
+		public void Change(string description, Action edit)
+		{
+			UndoManager.Keep(description, ToXml());
+			edit();
+			SetModified();
+		}
+
+		public void AttachView(IDataViewer view)
+		{
+			if (!_Views.Contains(view)) _Views.Add(view);
+			view.DataOwner = this;
+		}
+
+		public void RefreshViews()
+		{
+			RingManager.Link(Holes());
+			_Views.ForEach(v => v.RefreshView());
+			NotificationMgr.PostNotification(new NotifyOwnerRefreshed());
+		}
+
+		public void Invalidate(SPInvalidationSet flags)
+		{
+			LayerManager.Invalidate(flags);
+			_Views.ForEach(v => v.Update(flags));
+		}
+
+		public void ReleaseAll()
+		{
+			_Views.ForEach(v => v.DataOwner = null);
+			_Views.Clear();
+		}
+
+		public void ForceDispose()
+		{
+			UndoManager = null;
+			_Data = null;
+		}
+
 		public int GetCount() { throw new NotImplementedException(); }
-		public bool PasteAvailable() { throw new NotImplementedException(); }
-		public void Cut() { throw new NotImplementedException(); }
-		public void Copy() { throw new NotImplementedException(); }
-		public void Paste() { throw new NotImplementedException(); }
-		public void Delete() { throw new NotImplementedException(); }
-		public void Edit(ToolManager toolManager) { throw new NotImplementedException(); }
-		public void SelectAll() { throw new NotImplementedException(); }
-		public void SelectNone() { throw new NotImplementedException(); }
-		public void SelectLike() { throw new NotImplementedException(); }
-		public void SelectExact() { throw new NotImplementedException(); }
-		public void SelectInvert() { throw new NotImplementedException(); }
-		public void SelectRange(IEnumerable<SPUGHole> holes, bool select) { throw new NotImplementedException(); }
-		public IEnumerable<object> Selected() { throw new NotImplementedException(); }
-		public IEnumerable<SPUGHole> Holes() { throw new NotImplementedException(); }
+		public bool PasteAvailable() { return _Clipboard != null; }
+		public void Copy() { _Clipboard = Write(_ItemSerializer, Selected().ToList()); }
+
+		public void Cut()
+		{
+			Copy();
+			Delete("Cut");
+		}
+
+		public void Paste()
+		{
+			var items = (List<SPEntity>)_ItemSerializer.Deserialize(new StringReader(_Clipboard));
+			SelectNone();
+			items.ForEach(e => e.Selected = true);
+			Change("Paste", () => _Data.Entities.AddRange(items));
+		}
+
+		public void Delete() { Delete("Delete"); }
+		private void Delete(string description) { Change(description, () => _Data.Entities.RemoveAll(e => e.Selected)); }
+
+		// The selection's copies in a PropertyGrid: OK puts them in place of the items as one undo step, Cancel drops them.
+		public void Edit(ToolManager toolManager)
+		{
+			if (!toolManager.FinishAllEdits()) return;
+			List<SPEntity> items = Selected().Cast<SPEntity>().ToList(), copies = Clone(items);
+			if (frmPropertyGrid.Execute(null, "Edit selected", copies.ToArray<object>(), Readonly))
+				Change("Edit", () =>
+				{
+					for (int i = 0; i < items.Count; i++)
+						_Data.Entities[_Data.Entities.IndexOf(items[i])] = copies[i];
+					copies.ForEach(e => e.Selected = true);
+				});
+		}
+
+		private static List<SPEntity> Clone(List<SPEntity> items) { return (List<SPEntity>)_ItemSerializer.Deserialize(new StringReader(Write(_ItemSerializer, items))); }
+
+		private IEnumerable<SPEntity> Shown() { return _Data.Entities.Where(e => LayerManager.LayerByID(e.Layer)?.Visible != false); }
+		public void SelectAll() { foreach (SPEntity e in Shown()) e.Selected = true; }
+		public void SelectNone() { _Data.Entities.ForEach(e => e.Selected = false); }
+		public void SelectInvert() { foreach (SPEntity e in Shown()) e.Selected = !e.Selected; }
+		public void SelectLike() { SelectMatching(e => e.GetType().Name + "/" + e.Layer); }
+		public void SelectExact() { SelectMatching(e => e.GetType().Name + "/" + e.Layer + "/" + ExactKey(e)); }
+
+		// Selects every shown item whose key is the key of a selected item.
+		private void SelectMatching(Func<SPEntity, string> key)
+		{
+			var keys = new HashSet<string>(Selected().Cast<SPEntity>().Select(key));
+			foreach (SPEntity e in Shown()) e.Selected |= keys.Contains(key(e));
+		}
+
+		// The item's XML without its identity and position (its "Position" properties).
+		private static string ExactKey(SPEntity e)
+		{
+			List<SPEntity> copy = Clone(new List<SPEntity> { e });
+			foreach (PropertyDescriptor p in TypeDescriptor.GetProperties(copy[0]))
+				if (p.Category == "Position") p.SetValue(copy[0], null);
+			return Write(_ItemSerializer, copy);
+		}
+
+		public void SelectRange(IEnumerable<SPUGHole> holes, bool select) { foreach (SPUGHole h in holes) h.Selected = select; }
+		public IEnumerable<object> Selected() { return _Data.Entities.Where(e => e.Selected); }
+		public IEnumerable<SPUGHole> Holes() { return _Data.Entities.OfType<SPUGHole>(); }
+
+		public IRingViewable RingByGuid(Guid id)
+		{
+			return RingManager.Rings.Find(r => r.GlobalId == id) ?? (IRingViewable)RingManager.Plans.Find(p => p.GlobalId == id) ?? RingManager.Sections.Find(s => s.GlobalId == id);
+		}
+
 		public IEnumerable<SPEntity> EntitiesOfType(ItemSelection selection) { throw new NotImplementedException(); }
-		public IRingViewable RingByGuid(Guid id) { throw new NotImplementedException(); }
 		public void ReverseRingViews(IRingViewable current) { throw new NotImplementedException(); }
 		public void EditRules() { throw new NotImplementedException(); }
 		public void ApplyRules() { throw new NotImplementedException(); }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Galmevo.EVLibrary;
 using Galmevo.RMLibrary;
@@ -13,6 +14,7 @@ namespace Galmevo.SPUground.Controls
 	public class SPPanel : UserControl, IDataViewer
 	{
 		protected readonly Control _Content;
+		protected SPUGBlast _Project;
 
 		public SPPanel() : this(new ListView { View = View.Details, FullRowSelect = true }) { }
 
@@ -23,21 +25,46 @@ namespace Galmevo.SPUground.Controls
 			Controls.Add(content);
 		}
 
-		// With no project the panel is emptied; listing a project's contents comes with issue F (panels) or C (rings).
-		protected void Attach(SPUGBlast project)
+		public SPUGBlast DataOwner { set { Attach(value); } }
+		public void Update(SPInvalidationSet flags) { RefreshView(); }
+
+		// Listing a project's contents comes with issue F (panels) and C (ring manager's ring view).
+		public virtual void RefreshView()
 		{
-			if (project != null) throw new NotImplementedException();
 			(_Content as ListView)?.Items.Clear();
 			(_Content as TreeView)?.Nodes.Clear();
 		}
+
+		protected void Attach(SPUGBlast project)
+		{
+			_Project = project;
+			RefreshView();
+		}
 	}
 
+	// The rings and their holes; its state is the names of the expanded rings.
 	public class ucRingManager : SPPanel
 	{
+		private TreeView Tree { get { return (TreeView)_Content; } }
 		public ucRingManager() : base(new TreeView { HideSelection = false }) { }
 		public SPUGBlast Project { set { Attach(value); } }
 		public IRingViewable SelectedRing { set { throw new NotImplementedException(); } }
-		public string TreeListViewState { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
+
+		public string TreeListViewState
+		{
+			get { return string.Join("\n", Tree.Nodes.Cast<TreeNode>().Where(n => n.IsExpanded).Select(n => n.Text)); }
+			set { foreach (TreeNode n in Tree.Nodes) if (value.Split('\n').Contains(n.Text)) n.Expand(); }
+		}
+
+		public override void RefreshView()
+		{
+			string state = TreeListViewState;
+			base.RefreshView();
+			if (_Project == null) return;
+			foreach (SPUGBasePlane ring in _Project.RingManager.Rings)
+				Tree.Nodes.Add(new TreeNode(ring.Name, ring.Holes.Select(h => new TreeNode(h.ID) { Tag = h }).ToArray()) { Tag = ring });
+			TreeListViewState = state;
+		}
 	}
 
 	public class ucTimingDependency : SPPanel
@@ -61,9 +88,31 @@ namespace Galmevo.SPUground.Controls
 		public void Initialise(SPUGBlast project, ToolManager toolManager) { Attach(project); }
 	}
 
+	// The layers with a check box each: checking shows the layer, as one undo step.
 	public class frmLayerManager : SPPanel
 	{
-		public frmLayerManager() : base(new ListView { View = View.List, CheckBoxes = true }) { }
+		private bool _Filling;
+
+		public frmLayerManager() : base(new ListView { View = View.List, CheckBoxes = true })
+		{
+			((ListView)_Content).ItemChecked += (s, e) =>
+			{
+				var layer = (ILayer)e.Item.Tag;
+				if (_Filling || layer.Visible == e.Item.Checked) return;
+				_Project.Change("Layer visibility", () => layer.Visible = e.Item.Checked);
+				_Project.LayerManager.Update();
+			};
+		}
+
+		public override void RefreshView()
+		{
+			_Filling = true;
+			base.RefreshView();
+			if (_Project != null)
+				foreach (SPLayer layer in _Project.LayerManager.Layers)
+					((ListView)_Content).Items.Add(new ListViewItem(layer.Name) { Checked = layer.Visible, Tag = layer });
+			_Filling = false;
+		}
 	}
 
 	public class ucEBSTool : UserControl
@@ -94,9 +143,9 @@ namespace Galmevo.SPUground.Controls
 		public int NecessaryWidth() { return ButtonWidth + 2 + 6; }
 		public int NecessaryHeight() { return Math.Max(1, _Buttons.Controls.Count) * (ButtonHeight + 2) + 3; }
 
+		// The buttons of the project's delays and products come with issue E.
 		public void Initialize(SPResources resources, PickLists pickLists)
 		{
-			if (resources != null || pickLists != null) throw new NotImplementedException();
 			_Buttons.Controls.Clear();
 			ucISPaletteSizeChanged?.Invoke();
 		}
@@ -109,6 +158,7 @@ namespace Galmevo.SPUground.Controls
 	{
 		private EVOpenGLControl _GlControl;
 		private ToolManager _ToolManager;
+		private SPUGBlast _Project;
 
 		public ucRingViewControls()
 		{
@@ -119,7 +169,7 @@ namespace Galmevo.SPUground.Controls
 		public EVOpenGLControl GlControl { set { _GlControl = value; } }
 		public ToolManager ToolManager { set { _ToolManager = value; } }
 		public bool ShowCurrentOnly { get; set; }
-		public SPUGBlast Project { set { if (value != null) throw new NotImplementedException(); } }
+		public SPUGBlast Project { set { _Project = value; } }
 		public IRingViewable SelectedRing { set { throw new NotImplementedException(); } }
 		public void ResetTrackbarLimits(double min, double max) { throw new NotImplementedException(); }
 		public void ResetTrackbarLimits() { throw new NotImplementedException(); }

@@ -1,5 +1,9 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using Calnoza.WinForms;
+using Galmevo.SHOTPlusUG.Forms;
 using Galmevo.EVLibrary;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Controls;
@@ -39,9 +43,45 @@ namespace Galmevo.SPUground.Forms
 		public static void Execute(IWin32Window owner, BlastPrintManager printManager, bool b) { throw new NotImplementedException(); }
 	}
 
-	public class frmTemplateList : Form
+	// The templates in the Templates folder: delete or rename them.
+	public class frmTemplateList : AppDialogBase
 	{
-		public static void Execute(IWin32Window owner, string extension) { throw new NotImplementedException(); }
+		private readonly ListBox _List = new ListBox { Name = "lstTemplates", Dock = DockStyle.Fill, IntegralHeight = false };
+		private readonly string _Extension;
+
+		private frmTemplateList(string extension) : base("Templates", 360, 260)
+		{
+			_Extension = extension;
+			Controls.Add(_List);
+			CancelButton = AddButton("btnClose", "Close", DialogResult.Cancel);
+			AddButton("btnDelete", "Delete", DialogResult.None).Click += (s, e) => Act(path => { if (MessageBoxEnh.Show("Delete " + _List.SelectedItem + "?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) File.Delete(path); });
+			AddButton("btnRename", "Rename", DialogResult.None).Click += (s, e) => Act(path =>
+			{
+				string name = Prompt(this, "Rename", _List.SelectedItem.ToString());
+				if (!string.IsNullOrEmpty(name)) File.Move(path, Path.Combine(Path.GetDirectoryName(path), name + _Extension));
+			});
+			Fill();
+		}
+
+		private void Fill()
+		{
+			_List.Items.Clear();
+			_List.Items.AddRange(SPTemplateMgr.Templates(_Extension).Select(Path.GetFileNameWithoutExtension).ToArray<object>());
+		}
+
+		private void Act(Action<string> action)
+		{
+			if (_List.SelectedItem == null) return;
+			try { action(Path.Combine(AppUtils.GetAppDataSubfolder("Templates"), _List.SelectedItem + _Extension)); }
+			catch (IOException ex) { MessageBoxEnh.Show(ex.Message); }
+			Fill();
+		}
+
+		public static void Execute(IWin32Window owner, string extension)
+		{
+			using (var dlg = new frmTemplateList(extension))
+				dlg.ShowDialog(owner);
+		}
 	}
 
 	public class frmFindHoleByIDDlg : Form
@@ -54,8 +94,12 @@ namespace Galmevo.SPUground.Forms
 		public void Show(IWin32Window owner, SPUGBlast blast, FindHoleMode mode, FindHoleCallback callback, Tuple<string, bool> defaultFindArgs) { throw new NotImplementedException(); }
 	}
 
+	// The floating views come with issue F.
 	public class frmHoleTableView : Form, IDataViewer
 	{
+		public SPUGBlast DataOwner { set { throw new NotImplementedException(); } }
+		public void RefreshView() { throw new NotImplementedException(); }
+		public void Update(SPInvalidationSet flags) { throw new NotImplementedException(); }
 	}
 
 	public class frmLayoutViewWindow : Form, IDataViewer
@@ -63,6 +107,9 @@ namespace Galmevo.SPUground.Forms
 		public EVOpenGLControl _ParentWindow { set { throw new NotImplementedException(); } }
 		public SPUGBlast Blast { set { throw new NotImplementedException(); } }
 		public ucISPalette Palette { set { throw new NotImplementedException(); } }
+		public SPUGBlast DataOwner { set { throw new NotImplementedException(); } }
+		public void RefreshView() { throw new NotImplementedException(); }
+		public void Update(SPInvalidationSet flags) { throw new NotImplementedException(); }
 	}
 
 	public class frmSingleHoleView : Form
