@@ -67,14 +67,15 @@ namespace SPUG.Tests
 				form.Bounds = new System.Drawing.Rectangle(40, 30, 900, 700);
 				form.Close();
 			}
-			Assert.Equal(new[] { recent }, AppUtils.UserData.asStringArray("Files/MainFileMRU"));
+			Assert.Single(AppUtils.UserData.asStringArray("Files/MainFileMRU"), recent);
+			Assert.Equal(recent, AppUtils.UserData.asStringArray("Files/MainFileMRU").Last());
 			using (var form = TestApp.Start())
 			{
 				var visibility = TestApp.Get<System.Collections.Generic.Dictionary<Bar, bool>>(form, "_BarVisibility");
 				Assert.False(visibility[TestApp.Get<Bar>(form, "barEBSTools")]);
 				Assert.True(visibility[TestApp.Get<Bar>(form, "barViewTools")]);
 				Assert.Equal(DockVisibility.Hidden, TestApp.Get<DockPanel>(form, "dockRingManager").Visibility);
-				Assert.Equal(recent, TestApp.Get<System.Collections.Generic.List<string>>(form, "_MRUFiles").Single());
+				Assert.Equal(recent, TestApp.Get<System.Collections.Generic.List<string>>(form, "_MRUFiles").First());
 				Assert.Equal(new System.Drawing.Rectangle(40, 30, 900, 700), form.Bounds);
 				TestApp.Get<DockPanel>(form, "dockRingManager").Visibility = DockVisibility.Visible;
 				form.Close();

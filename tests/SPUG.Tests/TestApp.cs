@@ -46,30 +46,47 @@ namespace SPUG.Tests
 			return (T)(f != null ? f.GetValue(o) : o.GetType().GetProperty(name, Any).GetValue(o));
 		}
 
+		public static void Set(object o, string name, object value) { o.GetType().GetField(name, Any).SetValue(o, value); }
+
 		public static object Call(object o, string name, params object[] args)
 		{
 			return o.GetType().GetMethods(Any).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
 		}
 
 		// Clicks the button with the given text on the next modal dialog that shows one; returns its text.
-		public static Func<string> Answer(string buttonText)
+		public static Func<string> Answer(string buttonText, Action<Form> fill = null) { return Script((buttonText, fill)); }
+
+		// Answers the modal dialogs in turn: each step waits for a dialog with its button, fills it, then clicks.
+		public static Func<string> Script(params (string Button, Action<Form> Fill)[] steps)
 		{
 			string seen = null;
+			int step = 0;
 			var timer = new Timer { Interval = 100 };
 			timer.Tick += (s, e) =>
 			{
-				foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
+				foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).Reverse().ToList())
 				{
-					Control button = All(f).FirstOrDefault(c => c is Button && c.Text.Replace("&", "") == buttonText);
+					Control button = All(f).FirstOrDefault(c => c is Button && c.Text.Replace("&", "") == steps[step].Button);
 					if (button == null) continue;
+					steps[step].Fill?.Invoke(f);
 					seen = string.Join(" ", All(f).Where(c => c is Label || c is TextBoxBase).Select(c => c.Text));
-					timer.Stop();
-					((Button)button).PerformClick();
+					if (++step == steps.Length) timer.Stop();
+					f.BeginInvoke(new Action(((Button)button).PerformClick));
 					return;
 				}
 			};
 			timer.Start();
 			return () => seen;
+		}
+
+		public static T Find<T>(Form form, string name) where T : Control { return (T)form.Controls.Find(name, true)[0]; }
+
+		// A copy of a file of tests/data in the temporary folder.
+		public static string Data(string name, string copyName = null)
+		{
+			string path = Path.Combine(Directory.CreateDirectory(DataFolder).FullName, copyName ?? name);
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name), path, true);
+			return path;
 		}
 
 		private static System.Collections.Generic.IEnumerable<Control> All(Control c)

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Serialization;
 using Calnoza.WinForms;
 using Galmevo.CommonDesign;
@@ -105,7 +106,7 @@ namespace Galmevo.SPUground.Classes
 		private static string Write(XmlSerializer serializer, object o)
 		{
 			var w = new StringWriter();
-			serializer.Serialize(w, o);
+			serializer.Serialize(XmlWriter.Create(w, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }), o);
 			return w.ToString();
 		}
 
@@ -181,7 +182,7 @@ namespace Galmevo.SPUground.Classes
 
 		public int GetCount() { throw new NotImplementedException(); }
 		public bool PasteAvailable() { return _Clipboard != null; }
-		public void Copy() { _Clipboard = Write(_ItemSerializer, Selected().ToList()); }
+		public void Copy() { _Clipboard = Write(_ItemSerializer, Selected().Cast<SPEntity>().ToList()); }
 
 		public void Cut()
 		{

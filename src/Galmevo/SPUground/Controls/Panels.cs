@@ -143,14 +143,14 @@ namespace Galmevo.SPUground.Controls
 		public int NecessaryWidth() { return ButtonWidth + 2 + 6; }
 		public int NecessaryHeight() { return Math.Max(1, _Buttons.Controls.Count) * (ButtonHeight + 2) + 3; }
 
-		// The buttons of the project's delays and products come with issue E.
+		// The buttons of the project's delays and products, and so their sync, come with issue E.
 		public void Initialize(SPResources resources, PickLists pickLists)
 		{
 			_Buttons.Controls.Clear();
 			ucISPaletteSizeChanged?.Invoke();
 		}
 
-		public void Sync(SPResources resources) { throw new NotImplementedException(); }
+		public void Sync(SPResources resources) { }
 	}
 
 	// Ring view controls (depth trackbar, current ring only); ring view comes with issue C.

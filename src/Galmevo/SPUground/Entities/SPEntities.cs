@@ -79,6 +79,7 @@ namespace Galmevo.SPUground.Entities
 	{
 		[Category("Position")]
 		public string ID { get; set; } = "";
+		[Category("Position")]
 		public string Ring { get; set; } = "";
 		[Category("Position")]
 		public T3DVector Coords { get; set; } = new T3DVector();
