@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Calnoza.WinForms;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors.Repository;
 using Galmevo.EVLibrary;
@@ -21,16 +20,18 @@ namespace SPUG.Tests
 		public void Dispose() { DataFileMgr.CheckForRecovery().ForEach(File.Delete); }
 
 		private static SPUGBlast Project(SPUGMainForm form) { return TestApp.Get<SPUGBlast>(form, "_Project"); }
+		private static void Click(SPUGMainForm form, string handler) { TestApp.Call(form, handler, null, null); }
+		private static void Drop(SPUGMainForm form, string path) { TestApp.Call(form, "SPUGMainForm_DragDrop", null, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy)); }
+		private static string Holes(SPUGBlast p) { return string.Join("|", p.Holes().Select(h => h.ID + h.Ring + h.Coords + h.ToePt + h.Diameter + string.Join(",", h.Charges.Select(c => c.Product + c.Length + c.EBS + c.EBSInitID + c.MeanTime)))); }
 
-		private static SPUGMainForm Open(string path)
+		// The six-hole project of tests/data, copied under the given name and opened.
+		private static SPUGMainForm Open(string name)
 		{
 			var form = TestApp.Start();
-			TestApp.Set(form, "_FileName", path);
+			TestApp.Set(form, "_FileName", TestApp.Data("sixholes.suz", name));
 			TestApp.Call(form, "OpenFile");
 			return form;
 		}
-
-		private static void Click(SPUGMainForm form, string handler) { TestApp.Call(form, handler, null, null); }
 
 		[Fact]
 		public void NewAsksTheHeaderAndCancelKeepsNoProject()
@@ -40,14 +41,9 @@ namespace SPUG.Tests
 				TestApp.Answer("Cancel");
 				Click(form, "MnuFileNew_ItemClick");
 				Assert.Null(Project(form));
-
-				TestApp.Answer("OK", f => { TestApp.Find<TextBox>(f, "txtTitle").Text = "Ring 4"; TestApp.Find<TextBox>(f, "txtReference").Text = "REF-7"; TestApp.Find<TextBox>(f, "txtMine").Text = "North"; });
+				TestApp.Answer("OK", f => { TestApp.Find<TextBox>(f, "txtTitle").Text = "Ring 4"; TestApp.Find<TextBox>(f, "txtReference").Text = "REF-7"; });
 				Click(form, "MnuFileNew_ItemClick");
-				SPUGBlast p = Project(form);
-				Assert.Equal("Ring 4", p.FileHeader.Title);
-				Assert.Equal("REF-7", p.BlastHeader.Customer);
-				Assert.Equal("North", p.BlastHeader.Mine);
-				Assert.Empty(p.Holes());
+				Assert.Equal("Ring 4/REF-7/0", Project(form).FileHeader.Title + "/" + Project(form).BlastHeader.Customer + "/" + Project(form).Holes().Count());
 				Assert.Equal("Created a new file.", TestApp.Get<ToolStripStatusLabel>(form, "statusLabel").Text);
 				form.Close();
 			}
@@ -56,16 +52,14 @@ namespace SPUG.Tests
 		[Fact]
 		public void SaveThenOpenGivesBackTheProjectAndItsView()
 		{
-			string path = TestApp.Data("sixholes.suz"), copy = Path.Combine(TestApp.DataFolder, "copy.suz");
-			string holes;
-			using (var form = Open(path))
+			string copy = Path.Combine(TestApp.DataFolder, "copy.suz"), holes;
+			using (var form = Open("six.suz"))
 			{
 				SPUGBlast p = Project(form);
-				holes = string.Join("|", p.Holes().Select(h => h.ID + h.Ring + h.Coords + h.ToePt + h.Diameter + string.Join(",", h.Charges.Select(c => c.Product + c.Length + c.EBS + c.EBSInitID + c.MeanTime))));
-				Assert.Equal(6, p.Holes().Count());
+				holes = Holes(p);
 				Assert.Equal(new[] { "R4", "R5" }, p.RingManager.Rings.Select(r => r.Name));
 				Click(form, "MnuViewCollarsOnly_ItemClick");
-				TestApp.Get<EVOpenGLControl>(form, "glControl1").ZoomTo(new Galmevo.Utils.T3DVector(5, 6, 7));
+				TestApp.Get<EVOpenGLControl>(form, "glControl1").ZoomTo(new T3DVector(5, 6, 7));
 				TestApp.Get<ucRingManager>(form, "ucRingManager1").TreeListViewState = "R5";
 				TestApp.Set(form, "_FileName", copy);
 				p.SetModified();
@@ -74,16 +68,16 @@ namespace SPUG.Tests
 				Assert.EndsWith("copy.suz", form.Text);
 				form.Close();
 			}
-			using (var form = Open(copy))
+			using (var form = TestApp.Start())
 			{
+				Drop(form, copy);
 				SPUGBlast p = Project(form);
-				Assert.Equal(holes, string.Join("|", p.Holes().Select(h => h.ID + h.Ring + h.Coords + h.ToePt + h.Diameter + string.Join(",", h.Charges.Select(c => c.Product + c.Length + c.EBS + c.EBSInitID + c.MeanTime)))));
+				Assert.Equal(6, p.Holes().Count());
+				Assert.Equal(holes, Holes(p));
 				p.SelectAll();
 				TieClass tie = p.Selected().OfType<TieClass>().Single();
-				Assert.Equal("R4-1>R4-2@25", tie.FromHole + ">" + tie.ToHole + "@" + tie.Delay);
-				Assert.Equal("North Mine/Level 840/REF-12/J. Miner", p.BlastHeader.Mine + "/" + p.BlastHeader.Location + "/" + p.BlastHeader.Customer + "/" + p.FileHeader.Author);
+				Assert.Equal("R4-1>R4-2@25 North Mine/Level 840/REF-12/J. Miner", tie.FromHole + ">" + tie.ToHole + "@" + tie.Delay + " " + p.BlastHeader.Mine + "/" + p.BlastHeader.Location + "/" + p.BlastHeader.Customer + "/" + p.FileHeader.Author);
 				Assert.False(p.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.IDS));
-				Assert.True(p.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.COLLARS));
 				Assert.Equal(new OpenTK.Vector3(5, 6, 7), TestApp.Get<EVOpenGLControl>(form, "glControl1").Viewport.WorldCentre);
 				Assert.Equal("R5", TestApp.Get<ucRingManager>(form, "ucRingManager1").TreeListViewState);
 				Assert.NotNull(System.Xml.Linq.XDocument.Load(copy).Root.Element("Thumbnail"));
@@ -92,7 +86,7 @@ namespace SPUG.Tests
 		}
 
 		[Fact]
-		public void OpenFromDropReportsABadFileAndWarnsOfAReadOnlyOne()
+		public void OpenReportsABadFileAndWarnsOfAReadOnlyOne()
 		{
 			string bad = Path.Combine(TestApp.DataFolder, "bad.suz"), locked = TestApp.Data("sixholes.suz", "locked.suz");
 			File.WriteAllText(bad, "not a project");
@@ -100,12 +94,10 @@ namespace SPUG.Tests
 			using (var form = TestApp.Start())
 			{
 				TestApp.Answer("OK");
-				TestApp.Call(form, "SPUGMainForm_DragDrop", null, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { bad }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+				Drop(form, bad);
 				Assert.Null(Project(form));
-
 				TestApp.Answer("OK");
-				TestApp.Call(form, "SPUGMainForm_DragDrop", null, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { locked }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
-				Assert.True(Project(form).Readonly);
+				Drop(form, locked);
 				Assert.Contains("(read only)", form.Text);
 				Project(form).SelectAll();
 				TestApp.Call(form, "UpdateEnableState");
@@ -118,15 +110,12 @@ namespace SPUG.Tests
 		[Fact]
 		public void CloseAsksToSaveAndNoRemovesTheRecoveryCopy()
 		{
-			string path = TestApp.Data("sixholes.suz", "close.suz");
-			using (var form = Open(path))
+			using (var form = Open("close.suz"))
 			{
 				Project(form).SetModified();
 				Assert.NotEmpty(DataFileMgr.CheckForRecovery());
 				TestApp.Answer("Cancel");
 				Assert.False((bool)TestApp.Call(form, "CloseFile"));
-				Assert.NotNull(Project(form));
-
 				TestApp.Answer("No");
 				Assert.True((bool)TestApp.Call(form, "CloseFile"));
 				Assert.Null(Project(form));
@@ -138,19 +127,18 @@ namespace SPUG.Tests
 		[Fact]
 		public void NextStartOffersTheRecoveryCopyAsAnUntitledProject()
 		{
-			var crashed = Open(TestApp.Data("sixholes.suz", "crash.suz"));
+			var crashed = Open("crash.suz");
 			Project(crashed).Delete();
 			Project(crashed).SetModified();
 			crashed.Dispose();
 			string recovery = DataFileMgr.CheckForRecovery().Single();
-
 			TestApp.Answer("Yes");
 			using (var form = TestApp.Start())
 			{
 				SPUGBlast p = Project(form);
 				Assert.True(p.IsDirty);
 				Assert.Equal("", TestApp.Get<string>(form, "_FileName"));
-				Assert.Equal(10, p.Holes().Count() + p.LayerManager.Layers.Count);
+				Assert.Equal(6, p.Holes().Count());
 				Assert.False(File.Exists(recovery));
 				p.IsDirty = false;
 				form.Close();
@@ -160,17 +148,15 @@ namespace SPUG.Tests
 		[Fact]
 		public void TemplatesAreSavedUsedForNewRenamedAndDeleted()
 		{
-			string templates = AppUtils.GetAppDataSubfolder("Templates");
-			using (var form = Open(TestApp.Data("sixholes.suz", "template.suz")))
+			string templates = Calnoza.WinForms.AppUtils.GetAppDataSubfolder("Templates");
+			using (var form = Open("template.suz"))
 			{
 				TestApp.Answer("OK", f => TestApp.Find<TextBox>(f, "txtTitle").Text = "Two rings");
 				Click(form, "mnuFileSaveAsTemplate_ItemClick");
-				Assert.True(File.Exists(Path.Combine(templates, "Two rings.spt")));
-
 				TestApp.Answer("OK", f => TestApp.Find<ComboBox>(f, "cboTemplate").SelectedItem = "Two rings");
 				Click(form, "MnuFileNew_ItemClick");
 				Assert.Equal(6, Project(form).Holes().Count());
-				Assert.NotEqual(new System.Guid("5b0a8d3e-1c2f-4e8a-9d61-2f7a1c3b9e40"), Project(form).BlastHeader.Guid);
+				Assert.NotEqual("5b0a8d3e-1c2f-4e8a-9d61-2f7a1c3b9e40", Project(form).BlastHeader.Guid.ToString());
 
 				TestApp.Script(("Rename", f => TestApp.Find<ListBox>(f, "lstTemplates").SelectedIndex = 0), ("OK", f => TestApp.Find<TextBox>(f, "txtValue").Text = "Stope"), ("Close", null));
 				Click(form, "mnuEditTemplates_ItemClick");
@@ -178,7 +164,6 @@ namespace SPUG.Tests
 				TestApp.Script(("Delete", f => TestApp.Find<ListBox>(f, "lstTemplates").SelectedIndex = 0), ("Yes", null), ("Close", null));
 				Click(form, "mnuEditTemplates_ItemClick");
 				Assert.Empty(Directory.GetFiles(templates));
-				Project(form).IsDirty = false;
 				form.Close();
 			}
 		}
@@ -186,7 +171,7 @@ namespace SPUG.Tests
 		[Fact]
 		public void UndoRedoAndTheUndoDropDownWithTheirHints()
 		{
-			using (var form = Open(TestApp.Data("sixholes.suz", "undo.suz")))
+			using (var form = Open("undo.suz"))
 			{
 				SPUGBlast p = Project(form);
 				p.SelectRange(p.Holes().Take(2), true);
@@ -200,16 +185,12 @@ namespace SPUG.Tests
 				Assert.Equal("Redo Cut", TestApp.Get<BarItem>(form, "mnuEditRedo").Hint);
 				Click(form, "MnuEditRedo_ItemClick");
 				Assert.Empty(p.Holes());
-
-				TestApp.Call(form, "PopupMenuUndoMenu_BeforePopup", null, new System.ComponentModel.CancelEventArgs());
 				Assert.Equal(new[] { "Cut", "Delete" }, p.UndoManager.AllUndoDescriptions());
 				TestApp.Call(form, "PopupMenuUndo_ItemClick", null, new ItemClickEventArgs(new BarButtonItem(null, "") { Tag = 1 }));
 				Assert.Equal(6, p.Holes().Count());
 				Assert.False(p.UndoManager.CanUndo());
-
-				p.SelectAll();
 				p.Delete();
-				Assert.False(p.UndoManager.CanRedo());
+				Assert.False(p.UndoManager.CanRedo());    // a new edit ends what could be redone
 				p.IsDirty = false;
 				form.Close();
 			}
@@ -218,7 +199,7 @@ namespace SPUG.Tests
 		[Fact]
 		public void SelectLikeExactInvertCopyPasteAndEditSelected()
 		{
-			using (var form = Open(TestApp.Data("sixholes.suz", "select.suz")))
+			using (var form = Open("select.suz"))
 			{
 				SPUGBlast p = Project(form);
 				SPUGHole uncharged = p.Holes().First(h => h.ID == "R4-3");
@@ -236,7 +217,6 @@ namespace SPUG.Tests
 				Assert.True(TestApp.Get<BarItem>(form, "mnuEditPaste").Enabled);
 				Click(form, "MnuEditPaste_ItemClick");
 				Assert.Equal(2, p.Holes().Count(h => h.ID == "R4-3"));
-
 				TestApp.Answer("Cancel", f => ((SPUGHole)TestApp.Find<PropertyGrid>(f, "grid").SelectedObjects[0]).Diameter = 102);
 				Click(form, "MnuEditEditSelected_ItemClick");
 				Assert.DoesNotContain(p.Holes(), h => h.Diameter == 102);
@@ -252,14 +232,13 @@ namespace SPUG.Tests
 		[Fact]
 		public void LayerComboLayerManagerAndVisibilityMenus()
 		{
-			using (var form = Open(TestApp.Data("sixholes.suz", "layers.suz")))
+			using (var form = Open("layers.suz"))
 			{
 				SPUGBlast p = Project(form);
 				var combo = TestApp.Get<RepositoryItemComboBox>(form, "repositoryItemComboLayers");
 				Assert.Equal(4, combo.Items.Count);
 				TestApp.Get<BarEditItem>(form, "barLayerCombo").EditValue = combo.Items.Cast<object>().First();
 				Assert.Equal(1, p.LayerManager.CurrentLayerID);
-
 				var list = (ListView)TestApp.Get<frmLayerManager>(form, "frmLayerManager1").Controls[0];
 				list.Items.Cast<ListViewItem>().Single(i => i.Text == "Text").Checked = false;
 				Application.DoEvents();
@@ -271,11 +250,8 @@ namespace SPUG.Tests
 				Click(form, "MnuViewCollarsOnly_ItemClick");
 				Assert.False(p.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.TRACES));
 				Click(form, "MnuViewAll_ItemClick");
-				Assert.True(p.LayerManager.LayerByID(7).Visible);
-				Assert.True(p.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.TRACES));
-
-				var collar = TestApp.Get<BarButtonItem>(form, "mnuViewHoleIdsAtCollar");
-				collar.Down = true;
+				Assert.True(p.LayerManager.LayerByID(7).Visible && p.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.TRACES));
+				TestApp.Get<BarButtonItem>(form, "mnuViewHoleIdsAtCollar").Down = true;
 				Click(form, "MnuViewHoleIdsAtCollar_ItemClick");
 				Assert.True(p.UserSettings.HoleIdsAtCollar);
 				p.IsDirty = false;

@@ -123,7 +123,6 @@ namespace Galmevo.SPUground.Classes
 		public int ID { get; set; }
 		public string Name { get; set; }
 		public bool Visible { get; set; } = true;
-		public override string ToString() { return Name; }
 	}
 
 	public class SPLayerManager

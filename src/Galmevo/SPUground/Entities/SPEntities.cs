@@ -90,7 +90,6 @@ namespace Galmevo.SPUground.Entities
 		public string WirelessDrxID { get; set; } = "";
 		public string WirelessBoosterID { get; set; } = "";
 		public bool Misfired { get; set; }
-		public override string ToString() { return ID; }
 	}
 
 	// A deck of the hole's loading, listed from the toe up; an EBS deck has its detonator's id and firing time (ms).
