@@ -24,7 +24,6 @@ namespace Galmevo.SPUground.Classes
 		public SPUserSettings UserSettings { get; set; } = new SPUserSettings();
 		public SPUIDefaults UIDefaults { get; set; } = new SPUIDefaults();
 		public SPDefaultValues DefaultValues { get; set; } = new SPDefaultValues();
-		public double HoleTargetRadius { get; set; }
 		public PickLists PickLists { get; set; } = new PickLists();
 		public SPLayerManager LayerManager { get; set; } = new SPLayerManager();
 		public SPRingManager RingManager { get; set; } = new SPRingManager();
@@ -55,7 +54,8 @@ namespace Galmevo.SPUground.Classes
 		// No notification changes the project yet.
 		public void Notification(NotificationMessage anObject) { }
 		public SPDefaultValues SPDefaultValues { get { return _Data.DefaultValues; } }
-		public double HoleTargetRadius { get { return _Data.HoleTargetRadius; } set { _Data.HoleTargetRadius = value; } }
+		// The radius circle shown for a moment after the target radius is set (0 hides it).
+		public double HoleTargetRadius { get; set; }
 		public DataFileMgr DataFileMgr { get; }
 		public bool Readonly { get { return DataFileMgr.ReadOnly; } }
 		public FileHeader FileHeader { get { return _Data.FileHeader; } }
