@@ -164,8 +164,9 @@ namespace Galmevo.SPUground.Classes
 			Rings.RemoveAll(r => r.Holes.Count == 0);
 		}
 
-		public SPUGBasePlane NextRing(SPUGBasePlane current) { throw new NotImplementedException(); }
-		public SPUGBasePlane PrevRing(SPUGBasePlane current) { throw new NotImplementedException(); }
+		// The ring after (before) the given one; null past the last (first).
+		public SPUGBasePlane NextRing(SPUGBasePlane current) { return Rings.ElementAtOrDefault(Rings.IndexOf(current) + 1); }
+		public SPUGBasePlane PrevRing(SPUGBasePlane current) { return Rings.ElementAtOrDefault(Rings.IndexOf(current) - 1); }
 	}
 
 	// Which hole data the views show (all but those listed in Hidden); the text offsets come with issue C.

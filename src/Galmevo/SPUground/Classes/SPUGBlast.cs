@@ -250,7 +250,12 @@ namespace Galmevo.SPUground.Classes
 		}
 
 		public IEnumerable<SPEntity> EntitiesOfType(ItemSelection selection) { throw new NotImplementedException(); }
-		public void ReverseRingViews(IRingViewable current) { throw new NotImplementedException(); }
+		// Every other ring's views turn to look from the other side (the caller turns the current one).
+		public void ReverseRingViews(IRingViewable current)
+		{
+			foreach (SPUGBasePlane ring in RingManager.Rings.Where(r => r != current))
+				ring.ToggleViewDirection(new EVOpenGLControlState());
+		}
 		public void EditRules() { throw new NotImplementedException(); }
 		public void ApplyRules() { throw new NotImplementedException(); }
 		public void ClearRules() { throw new NotImplementedException(); }

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using Calnoza.WinForms;
 using System.Windows.Forms;
 using Galmevo.EVLibrary;
 using Galmevo.RMLibrary;
@@ -42,13 +43,22 @@ namespace Galmevo.SPUground.Controls
 		}
 	}
 
-	// The rings and their holes; its state is the names of the expanded rings.
+	// The rings and their holes; its state is the names of the expanded rings. A double-click on a ring shows it in ring view.
 	public class ucRingManager : SPPanel
 	{
 		private TreeView Tree { get { return (TreeView)_Content; } }
-		public ucRingManager() : base(new TreeView { HideSelection = false }) { }
+
+		public ucRingManager() : base(new TreeView { HideSelection = false })
+		{
+			Tree.NodeMouseDoubleClick += (s, e) =>
+			{
+				if (e.Node.Tag is SPUGBasePlane ring)
+					NotificationMgr.PostNotification(new NotificationEnterMode { _Mode = "RingView", _Target = ring });
+			};
+		}
+
 		public SPUGBlast Project { set { Attach(value); } }
-		public IRingViewable SelectedRing { set { throw new NotImplementedException(); } }
+		public IRingViewable SelectedRing { set { Tree.SelectedNode = Tree.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Tag == value); } }
 
 		public string TreeListViewState
 		{
@@ -153,26 +163,54 @@ namespace Galmevo.SPUground.Controls
 		public void Sync(SPResources resources) { }
 	}
 
-	// Ring view controls (depth trackbar, current ring only); ring view comes with issue C.
+	// Ring view controls: the depth trackbar (the front clip plane), the view direction, current ring only, next and previous
+	// ring, reversing this or every ring's view, saving and restoring the view slots 1 to 3 (restore 0 is the ring's own view).
 	public class ucRingViewControls : UserControl
 	{
 		private EVOpenGLControl _GlControl;
 		private ToolManager _ToolManager;
 		private SPUGBlast _Project;
+		private string _Ring;
+		private readonly TrackBar _Depth = new TrackBar { AutoSize = false, Size = new Size(120, 22), TickStyle = TickStyle.None };
+		private readonly Label _Direction = new Label { Width = 110, TextAlign = ContentAlignment.MiddleLeft };
+		private readonly CheckBox _CurrentOnly = new CheckBox { Text = "Current only", AutoSize = true };
+		private readonly NumericUpDown _Slot = new NumericUpDown { Minimum = 0, Maximum = 3, Width = 40 };
 
 		public ucRingViewControls()
 		{
 			MaximumSize = Size = new Size(525, 48);
-			Controls.Add(new TrackBar { Dock = DockStyle.Fill, Enabled = false, TickStyle = TickStyle.None });
+			var row = new FlowLayoutPanel { Dock = DockStyle.Fill };
+			Func<string, Func<NotificationMessage>, Button> button = (text, message) =>
+			{
+				var b = new Button { Text = text, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Margin = new Padding(1) };
+				b.Click += (s, e) => NotificationMgr.PostNotification(message());
+				return b;
+			};
+			row.Controls.AddRange(new Control[] { _Depth, _Direction, button("<", () => new NotificationRingViewDecrement()), button(">", () => new NotificationRingViewIncrement()),
+				button("Reverse", () => new NotificationReverseView()), button("Reverse all", () => new NotificationReverseView { _ReverseAll = true }), _CurrentOnly, _Slot,
+				button("Save", () => new NotificationSaveView { _ViewId = _Slot.Value.ToString() }), button("Restore", () => new NotificationRestoreView { _ViewId = _Slot.Value.ToString() }),
+				button("Exit", () => new NotificationExitMode { _Mode = "RingView" }) });
+			Controls.Add(row);
+			_CurrentOnly.CheckedChanged += (s, e) => NotificationMgr.PostNotification(new NotificationRingViewOnlyCurrent());
+			_Depth.ValueChanged += (s, e) => { _GlControl.Viewport.ClipFront = _Depth.Value / 10f; _GlControl.Invalidate(); };
 		}
 
 		public EVOpenGLControl GlControl { set { _GlControl = value; } }
 		public ToolManager ToolManager { set { _ToolManager = value; } }
-		public bool ShowCurrentOnly { get; set; }
+		public bool ShowCurrentOnly { get { return _CurrentOnly.Checked; } set { _CurrentOnly.Checked = value; } }
 		public SPUGBlast Project { set { _Project = value; } }
-		public IRingViewable SelectedRing { set { throw new NotImplementedException(); } }
-		public void ResetTrackbarLimits(double min, double max) { throw new NotImplementedException(); }
+		public IRingViewable SelectedRing { set { _Ring = (value as SPUGBasePlane)?.Name; } }
+
+		// Depths along the eye line from the view centre, in 0.1 steps; the trackbar starts where nothing is clipped.
+		public void ResetTrackbarLimits(double min, double max)
+		{
+			_Depth.SetRange((int)Math.Floor(min * 10), (int)Math.Ceiling(max * 10));
+			_Depth.Value = _Depth.Minimum;
+		}
+
 		public void ResetTrackbarLimits() { throw new NotImplementedException(); }
-		public void SetRingViewDirection(T3DVector direction) { throw new NotImplementedException(); }
+
+		// The ring and the compass bearing the view looks along.
+		public void SetRingViewDirection(T3DVector direction) { _Direction.Text = string.Format("{0} looking {1:F0}°", _Ring, (Math.Atan2(direction.X, direction.Y) * 180 / Math.PI + 360) % 360); }
 	}
 }

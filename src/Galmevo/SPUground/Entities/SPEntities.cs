@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Xml.Serialization;
 using Galmevo.EVLibrary;
 using Galmevo.SPUground.Classes;
 using Galmevo.Utils;
+using OpenTK;
 
 namespace Galmevo.SPUground.Entities
 {
@@ -44,19 +46,48 @@ namespace Galmevo.SPUground.Entities
 		public double Delay { get; set; }
 	}
 
-	// A ring: the holes whose Ring names it (SPRingManager.Link fills Holes).
+	// A ring: the holes whose Ring names it (SPRingManager.Link fills Holes). Its ring view looks square onto the plane of its
+	// holes (slot 0 unless the user saved another view there); slots 1 to 3 keep the views the user saves.
 	public class SPUGBasePlane : IRingViewable
 	{
 		public string Name { get; set; }
 		public Guid GlobalId { get; set; } = Guid.NewGuid();
+		public bool Visible { get; set; } = true;
+		public bool Reversed { get; set; }
+		public EVOpenGLControlState[] Views { get; set; } = new EVOpenGLControlState[4];
 		[XmlIgnore]
 		public List<SPUGHole> Holes { get; } = new List<SPUGHole>();
-		// Ring views come with issue C.
-		public bool Visible { set { throw new NotImplementedException(); } }
-		public void SaveRingView(EVOpenGLControlState view, int slot) { throw new NotImplementedException(); }
-		public void ResetRingView() { throw new NotImplementedException(); }
-		public EVOpenGLControlState GetRingView(int slot) { throw new NotImplementedException(); }
-		public void ToggleViewDirection(EVOpenGLControlState viewport) { throw new NotImplementedException(); }
+
+		public void SaveRingView(EVOpenGLControlState view, int slot) { Views[slot] = view.Clone(); }
+		public void ResetRingView() { Views[0] = null; }
+
+		public EVOpenGLControlState GetRingView(int slot)
+		{
+			if (slot > 0 || Views[0] != null) return Views[slot]?.Clone();
+			List<Vector3> points = Holes.SelectMany(h => new[] { h.Coords.ToVector3(), h.ToePt.ToVector3() }).ToList();
+			if (points.Count == 0) return new EVOpenGLControlState();
+			Vector3 centre = points.Aggregate(Vector3.Zero, (a, b) => a + b) / points.Count, normal = Vector3.Zero;
+			// The plane's normal is the largest cross product of two directions from the centre to the ring's points.
+			foreach (Vector3 a in points)
+				foreach (Vector3 b in points)
+				{
+					Vector3 n = Vector3.Cross(a - centre, b - centre);
+					if (n.Length > normal.Length) normal = Vector3.Dot(n, Vector3.UnitY + Vector3.UnitX * 1e-3f) < 0 ? -n : n;
+				}
+			if (normal.Length < 1e-6f) normal = Vector3.UnitY;
+			normal.Normalize();
+			Vector3 up = Math.Abs(normal.Z) > 0.99f ? Vector3.UnitY : Vector3.UnitZ;
+			float size = points.Max(p => (p - centre).Length) * 2.4f;
+			return new EVOpenGLControlState { WorldCentre = centre, EyeLine = Reversed ? -normal : normal, Up = up, ViewSize = Math.Max(size, 10) };
+		}
+
+		// Turns this ring's views (and the given view, the one on screen) to look from the other side.
+		public void ToggleViewDirection(EVOpenGLControlState viewport)
+		{
+			Reversed = !Reversed;
+			foreach (EVOpenGLControlState v in Views.Where(v => v != null).Concat(new[] { viewport }))
+				v.EyeLine = -v.EyeLine;
+		}
 	}
 
 	public class SPUGPlanClass : IRingViewable
