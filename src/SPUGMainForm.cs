@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
+using System.Linq;
+using System.Drawing;
 using System.ComponentModel;
 using SHOTPlus.Services;
 using DevExpress.XtraBars;
@@ -125,15 +127,39 @@ namespace Galmevo.SHOTPlusUG
 			}
 		}
 
-		// Legends are drawn over the 3D view's objects (issues C/F); with nothing drawn there is no legend.
-		private void AfterRender( object sender, EventArgs e ) { if ( glControl1.ViewObjects.Count > 0 ) throw new NotImplementedException(); }
-		private void AfterRender_HoleLegend( object sender, EventArgs e ) { if ( glControl1.ViewObjects.Count > 0 ) throw new NotImplementedException(); }
-		private void AfterRender_HoleColorLegend( object sender, EventArgs e ) { if ( glControl1.ViewObjects.Count > 0 ) throw new NotImplementedException(); }
-		private void AfterRender_ExplColorLegend( object sender, EventArgs e ) { if ( glControl1.ViewObjects.Count > 0 ) throw new NotImplementedException(); }
+		// Over the 3D view: the target radius while it is shown, then the legends of the hole data shown, the hole colours
+		// and the products' colours.
+		private void AfterRender( object sender, EventArgs e )
+		{
+			if ( Galmevo.CommonDesign.BlastContext.Context?.HoleTargetRadius > 0 )
+				glControl1.DrawTargetRadius( Galmevo.CommonDesign.BlastContext.Context.HoleTargetRadius );
+		}
+
+		private void AfterRender_HoleLegend( object sender, EventArgs e )
+		{
+			if ( _Project != null && _Project.Holes().Any() )
+				glControl1.DrawLegend( "Shown", Enum.GetValues( typeof( SPHoleVisibilityType ) ).Cast< SPHoleVisibilityType >().Where( t => t != SPHoleVisibilityType.Grid && _Project.HoleVisibilityMgr.IsVisible( t ) ).Select( t => new KeyValuePair< string, Color >( t.ToString().ToLower(), Color.DimGray ) ) );
+		}
+
+		private void AfterRender_HoleColorLegend( object sender, EventArgs e )
+		{
+			if ( _Project != null && _Project.Holes().Any() )
+				glControl1.DrawLegend( "Holes", SPUGHole.HoleColours );
+		}
+
+		private void AfterRender_ExplColorLegend( object sender, EventArgs e )
+		{
+			if ( _Project != null && _Project.ProductColours().Count > 0 )
+				glControl1.DrawLegend( "Products", _Project.ProductColours() );
+		}
+
 		// Issue G (printing).
 		private void AfterPrintRender( object sender, EventArgs e ) { throw new NotImplementedException(); }
-		// Issue C (view image).
-		private void SaveScreenBitmapToFile( string fileName ) { throw new NotImplementedException(); }
+		private void SaveScreenBitmapToFile( string fileName )
+		{
+			using ( Bitmap image = glControl1.Capture() )
+				image.Save( fileName, System.Drawing.Imaging.ImageFormat.Jpeg );
+		}
 
 		private static void SafeDelete( string fileName )
 		{

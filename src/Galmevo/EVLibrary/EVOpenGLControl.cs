@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Calnoza.WinForms;
 using Galmevo.SPUground.Classes;
+using Galmevo.SPUground.Entities;
 using Galmevo.Utils;
 using OpenTK;
 using OpenTK.Graphics;
@@ -95,6 +97,9 @@ namespace Galmevo.EVLibrary
 		private string _UniqueID;
 		private ToolManager _ToolManager;
 		private SPUGBlast _Owner;
+		private readonly List<Tuple<string, Vector3, Color>> _Labels = new List<Tuple<string, Vector3, Color>>();
+		private readonly Dictionary<string, Tuple<int, Size>> _Textures = new Dictionary<string, Tuple<int, Size>>();
+		private int _LegendTop;
 
 		public EVOpenGLControl()
 		{
@@ -122,7 +127,7 @@ namespace Galmevo.EVLibrary
 		public ITextureProvider TextureProvider { set { _TextureProvider = value; } }
 		public string UniqueID { set { _UniqueID = value; } }
 		public ToolManager ToolManager { set { _ToolManager = value; } }
-		public SPUGBlast DataOwner { set { _Owner = value; Invalidate(); } }
+		public SPUGBlast DataOwner { set { _Owner = value; RefreshView(); } }
 
 		private Color BackgroundColour { get { return _BlackBackground ? Color.Black : Color.White; } }
 
@@ -201,6 +206,19 @@ namespace Galmevo.EVLibrary
 			if (_ShowAxes)
 				DrawAxes();
 			GL.End();
+			foreach (SPEntity o in ReverseDrawOrder ? _ViewObjects.Cast<SPEntity>().Reverse() : _ViewObjects.Cast<SPEntity>())
+				o.Draw(this, _Owner);
+			// Then in pixels: the labels, and what the AfterRender handlers draw over the view (legends).
+			List<Vector3> at = _Labels.Select(l => WorldToScreen(l.Item2)).ToList();
+			GL.MatrixMode(MatrixMode.Projection);
+			GL.LoadIdentity();
+			GL.Ortho(0, Width, Height, 0, -1, 1);
+			GL.MatrixMode(MatrixMode.Modelview);
+			GL.LoadIdentity();
+			for (int i = 0; i < _Labels.Count; i++)
+				DrawText(_Labels[i].Item1, at[i].X + 4, at[i].Y - _FontSize, _Labels[i].Item3);
+			_Labels.Clear();
+			_LegendTop = 6;
 			AfterRender?.Invoke(this, EventArgs.Empty);
 			_Context.SwapBuffers();
 		}
@@ -258,9 +276,104 @@ namespace Galmevo.EVLibrary
 			SetupViewport();
 		}
 
+		// Drawing primitives for the view objects (in world coordinates) and the AfterRender handlers (in pixels).
+		public void Line(Color colour, float width, params Vector3[] points)
+		{
+			GL.LineWidth(width);
+			GL.Color3(colour);
+			GL.Begin(PrimitiveType.LineStrip);
+			foreach (Vector3 p in points) GL.Vertex3(p);
+			GL.End();
+		}
+
+		public void Dot(Vector3 p, Color colour, float size)
+		{
+			GL.PointSize(size);
+			GL.Color3(colour);
+			GL.Begin(PrimitiveType.Points);
+			GL.Vertex3(p);
+			GL.End();
+		}
+
+		public void Label(string text, Vector3 at, Color colour) { _Labels.Add(Tuple.Create(text, at, colour)); }
+
+		public Vector3 WorldToScreen(Vector3 p)
+		{
+			Vector4 v = Vector4.Transform(new Vector4(p, 1), _State.ViewMatrix * _State.ProjectionMatrix(Width / (float)Math.Max(Height, 1)));
+			return new Vector3((v.X / v.W + 1) * Width / 2, (1 - v.Y / v.W) * Height / 2, v.Z / v.W);
+		}
+
+		// Text as a textured quad, its top left at (x, y) pixels; the textures are kept per text, colour and size.
+		public void DrawText(string text, float x, float y, Color colour)
+		{
+			string key = text + "\n" + colour.ToArgb() + "\n" + _FontSize;
+			if (!_Textures.TryGetValue(key, out Tuple<int, Size> t))
+				using (var font = new Font(FontFamily.GenericSansSerif, _FontSize, GraphicsUnit.Pixel))
+				using (var bitmap = new Bitmap(TextRenderer.MeasureText(text, font).Width + 2, font.Height + 2))
+				{
+					using (Graphics g = Graphics.FromImage(bitmap))
+					using (var brush = new SolidBrush(colour))
+						g.DrawString(text, font, brush, 0, 0);
+					var data = bitmap.LockBits(new Rectangle(Point.Empty, bitmap.Size), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+					_Textures[key] = t = Tuple.Create(GL.GenTexture(), bitmap.Size);
+					GL.BindTexture(TextureTarget.Texture2D, t.Item1);
+					GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)TextureMinFilter.Nearest);
+					GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)TextureMagFilter.Nearest);
+					GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba, bitmap.Width, bitmap.Height, 0, OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte, data.Scan0);
+					bitmap.UnlockBits(data);
+				}
+			GL.Enable(EnableCap.Texture2D);
+			GL.Enable(EnableCap.Blend);
+			GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
+			GL.BindTexture(TextureTarget.Texture2D, t.Item1);
+			GL.Color3(Color.White);
+			GL.Begin(PrimitiveType.Quads);
+			GL.TexCoord2(0, 0); GL.Vertex2(x, y);
+			GL.TexCoord2(1, 0); GL.Vertex2(x + t.Item2.Width, y);
+			GL.TexCoord2(1, 1); GL.Vertex2(x + t.Item2.Width, y + t.Item2.Height);
+			GL.TexCoord2(0, 1); GL.Vertex2(x, y + t.Item2.Height);
+			GL.End();
+			GL.Disable(EnableCap.Texture2D);
+		}
+
+		// A legend in the top left corner, below the legends drawn before it in this paint: a title and a swatch per entry.
+		public void DrawLegend(string title, IEnumerable<KeyValuePair<string, Color>> entries)
+		{
+			int line = (int)_FontSize + 6;
+			DrawText(title, 6, _LegendTop, Color.Gray);
+			foreach (var entry in entries)
+			{
+				_LegendTop += line;
+				GL.Color3(entry.Value);
+				GL.Rect(8, _LegendTop + 3, 8 + _FontSize, _LegendTop + 3 + _FontSize);
+				DrawText(entry.Key, 12 + _FontSize, _LegendTop, Color.Gray);
+			}
+			_LegendTop += line * 3 / 2;
+		}
+
+		// The target radius as a circle around the mouse's reference point.
+		public void DrawTargetRadius(double radius)
+		{
+			Vector3 c = WorldToScreen(_MouseRef);
+			float r = (float)(radius * Height / _State.ViewSize);
+			GL.Color3(Color.Orange);
+			GL.Begin(PrimitiveType.LineLoop);
+			for (int i = 0; i < 48; i++)
+				GL.Vertex2(c.X + r * Math.Cos(i * Math.PI / 24), c.Y + r * Math.Sin(i * Math.PI / 24));
+			GL.End();
+		}
+
 		public void ProjectionChanged() { Invalidate(); }
-		public void Update(SPInvalidationSet flags) { Invalidate(); }
-		public void RefreshView() { Invalidate(); }
+		public void Update(SPInvalidationSet flags) { RefreshView(); }
+
+		// The view objects are the project's items on visible layers; with the current ring only, no hole of another ring.
+		public void RefreshView()
+		{
+			_ViewObjects.Clear();
+			if (_Owner != null)
+				_ViewObjects.AddRange(_Owner.Shown().Where(e => !(e is SPUGHole h) || _Owner.RingManager.Rings.Find(r => r.Name == h.Ring)?.Visible != false && (!_Owner.ShowCurrentRingOnly || _Owner.FocussedRing == null || _Owner.FocussedRing.Holes.Contains(h))));
+			Invalidate();
+		}
 		public void InvalidateView() { Invalidate(); }
 		public void RefreshViewImmediate() { Refresh(); }
 
@@ -288,13 +401,14 @@ namespace Galmevo.EVLibrary
 		public void InitialiseMouseReference() { _MouseRef = _State.WorldCentre; }
 		public void SetMouseRefPoint(Vector3 point, bool redraw) { _MouseRef = point; if (redraw) Invalidate(); }
 
+		// Fits the view objects (or the origin, with none) in the view, keeping the direction.
 		public void ZoomAll()
 		{
-			if (_ViewObjects.Count > 0)
-				throw new NotImplementedException();
+			List<Vector3> points = _ViewObjects.Cast<SPEntity>().SelectMany(o => o.Points()).Select(p => p.ToVector3()).DefaultIfEmpty().ToList();
+			Vector3 centre = (points.Aggregate(Vector3.ComponentMin) + points.Aggregate(Vector3.ComponentMax)) / 2;
 			PushView();
-			_State.WorldCentre = Vector3.Zero;
-			_State.ViewSize = 100f;
+			_State.WorldCentre = centre;
+			_State.ViewSize = _ViewObjects.Count == 0 ? 100f : Math.Max(points.Max(p => (p - centre).Length) * 2.2f, Math.Max(_MinimumZoomSize, 1));
 			Invalidate();
 		}
 
@@ -304,9 +418,29 @@ namespace Galmevo.EVLibrary
 		public void ZoomTo(T3DVector point) { PushView(); _State.WorldCentre = point.ToVector3(); Invalidate(); }
 		public void DecreaseFontSize() { _FontSize = Math.Max(_FontSize - 1, 4); Invalidate(); }
 		public void IncreaseFontSize() { _FontSize++; Invalidate(); }
-		public void SetViewPlanSkew() { throw new NotImplementedException(); }
+		// Plan view: looking straight down, north up.
+		public void SetViewPlanSkew()
+		{
+			PushView();
+			_State.EyeLine = -Vector3.UnitZ;
+			_State.Up = Vector3.UnitY;
+			Invalidate();
+		}
 		// The view as last drawn, 128 pixels wide.
 		public Image GetThumbnail()
+		{
+			using (Bitmap image = Capture())
+				return new Bitmap(image, 128, Math.Max(1, 128 * image.Height / image.Width));
+		}
+
+		public void CopyToClipboard()
+		{
+			using (Bitmap image = Capture())
+				Clipboard.SetImage(image);
+		}
+
+		// The view as last drawn.
+		public Bitmap Capture()
 		{
 			var image = new Bitmap(Math.Max(Width, 1), Math.Max(Height, 1));
 			if (_Context == null)
@@ -319,10 +453,8 @@ namespace Galmevo.EVLibrary
 				image.UnlockBits(data);
 				image.RotateFlip(RotateFlipType.RotateNoneFlipY);
 			}
-			using (image)
-				return new Bitmap(image, 128, Math.Max(1, 128 * image.Height / image.Width));
+			return image;
 		}
-		public void CopyToClipboard() { throw new NotImplementedException(); }
 
 		public string Describe()
 		{

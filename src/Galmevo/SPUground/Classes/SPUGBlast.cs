@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
@@ -217,7 +218,7 @@ namespace Galmevo.SPUground.Classes
 
 		private static List<SPEntity> Clone(List<SPEntity> items) { return (List<SPEntity>)_ItemSerializer.Deserialize(new StringReader(Write(_ItemSerializer, items))); }
 
-		private IEnumerable<SPEntity> Shown() { return _Data.Entities.Where(e => LayerManager.LayerByID(e.Layer)?.Visible != false); }
+		internal IEnumerable<SPEntity> Shown() { return _Data.Entities.Where(e => LayerManager.LayerByID(e.Layer)?.Visible != false); }
 		public void SelectAll() { foreach (SPEntity e in Shown()) e.Selected = true; }
 		public void SelectNone() { _Data.Entities.ForEach(e => e.Selected = false); }
 		public void SelectInvert() { foreach (SPEntity e in Shown()) e.Selected = !e.Selected; }
@@ -243,6 +244,13 @@ namespace Galmevo.SPUground.Classes
 		public void SelectRange(IEnumerable<SPUGHole> holes, bool select) { foreach (SPUGHole h in holes) h.Selected = select; }
 		public IEnumerable<object> Selected() { return _Data.Entities.Where(e => e.Selected); }
 		public IEnumerable<SPUGHole> Holes() { return _Data.Entities.OfType<SPUGHole>(); }
+
+		// Each product charged gets a colour of its own, in the order the holes first use them.
+		public Dictionary<string, Color> ProductColours()
+		{
+			Color[] palette = { Color.Orange, Color.DeepSkyBlue, Color.Magenta, Color.Gold, Color.SpringGreen, Color.Tomato, Color.Violet, Color.Turquoise };
+			return Holes().SelectMany(h => h.Charges).Select(c => c.Product).Distinct().Select((p, i) => new { p, c = palette[i % palette.Length] }).ToDictionary(x => x.p, x => x.c);
+		}
 
 		public IRingViewable RingByGuid(Guid id)
 		{

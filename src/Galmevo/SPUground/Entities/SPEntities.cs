@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
 using System.Linq;
 using System.Xml.Serialization;
 using Galmevo.EVLibrary;
@@ -19,13 +20,19 @@ namespace Galmevo.SPUground.Entities
 		public int Layer { get; set; }
 		[XmlIgnore, Browsable(false)]
 		public bool Selected { get; set; }
+		protected Color Colour(Color normal) { return Selected ? Color.Yellow : normal; }
+		// What the 3D view draws and fits with Zoom all.
+		internal virtual void Draw(EVOpenGLControl view, SPUGBlast project) { }
+		internal virtual IEnumerable<T3DVector> Points() { return new T3DVector[0]; }
 	}
 
 	public class PolylineClass : SPEntity
 	{
 		public PolylineClassType Type { get; set; }
-		[Category("Position")]
-		public List<T3DVector> Points { get; set; } = new List<T3DVector>();
+		[Category("Position"), XmlArray("Points")]
+		public List<T3DVector> Vertices { get; set; } = new List<T3DVector>();
+		internal override IEnumerable<T3DVector> Points() { return Vertices; }
+		internal override void Draw(EVOpenGLControl view, SPUGBlast project) { view.Line(Colour(Color.LightGray), 1, Vertices.Concat(Vertices.Take(Type == PolylineClassType.Polygon ? 1 : 0)).Select(p => p.ToVector3()).ToArray()); }
 	}
 
 	public class TextClass : SPEntity
@@ -34,9 +41,11 @@ namespace Galmevo.SPUground.Entities
 		public double Height { get; set; } = 1;
 		[Category("Position")]
 		public T3DVector Position { get; set; } = new T3DVector();
+		internal override IEnumerable<T3DVector> Points() { yield return Position; }
+		internal override void Draw(EVOpenGLControl view, SPUGBlast project) { view.Label(Text, Position.ToVector3(), Colour(Color.LightGray)); }
 	}
 
-	// A tie from one hole to the next in the firing sequence, with its delay in ms.
+	// A tie from one hole to the next in the firing sequence, with its delay in ms: a line between their collars.
 	public class TieClass : SPEntity
 	{
 		[Category("Position")]
@@ -44,6 +53,14 @@ namespace Galmevo.SPUground.Entities
 		[Category("Position")]
 		public string ToHole { get; set; }
 		public double Delay { get; set; }
+
+		internal override void Draw(EVOpenGLControl view, SPUGBlast project)
+		{
+			SPUGHole from = project.Holes().FirstOrDefault(h => h.ID == FromHole), to = project.Holes().FirstOrDefault(h => h.ID == ToHole);
+			if (from == null || to == null || !project.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.TIES)) return;
+			view.Line(Colour(Color.Cyan), 1, from.Coords.ToVector3(), to.Coords.ToVector3());
+			view.Label(Delay + " ms", (from.Coords.ToVector3() + to.Coords.ToVector3()) / 2, Colour(Color.Cyan));
+		}
 	}
 
 	// A ring: the holes whose Ring names it (SPRingManager.Link fills Holes). Its ring view looks square onto the plane of its
@@ -121,6 +138,30 @@ namespace Galmevo.SPUground.Entities
 		public string WirelessDrxID { get; set; } = "";
 		public string WirelessBoosterID { get; set; } = "";
 		public bool Misfired { get; set; }
+
+		// The colours of HoleColours: misfired, charged, empty.
+		internal Color State { get { return Misfired ? HoleColours[0].Value : Charges.Count > 0 ? HoleColours[1].Value : HoleColours[2].Value; } }
+		public static readonly KeyValuePair<string, Color>[] HoleColours = { new KeyValuePair<string, Color>("Misfired", Color.Red), new KeyValuePair<string, Color>("Charged", Color.Lime), new KeyValuePair<string, Color>("Empty", Color.White), new KeyValuePair<string, Color>("Selected", Color.Yellow) };
+		internal override IEnumerable<T3DVector> Points() { return new[] { Coords, ToePt }; }
+
+		// The trace from collar to toe, the charges along it from the toe up in their products' colours, the collar and toe, the ID.
+		internal override void Draw(EVOpenGLControl view, SPUGBlast project)
+		{
+			SPHoleVisibilityMgr shown = project.HoleVisibilityMgr;
+			Color colour = Colour(State);
+			Vector3 collar = Coords.ToVector3(), toe = ToePt.ToVector3(), along = collar - toe;
+			float length = along.Length, from = 0;
+			if (shown.IsVisible(SPHoleVisibilityType.TRACES)) view.Line(colour, 1, collar, toe);
+			if (shown.IsVisible(SPHoleVisibilityType.CHARGES) && length > 0)
+			{
+				Dictionary<string, Color> colours = project.ProductColours();
+				foreach (SPUGCharge c in Charges)
+					view.Line(colours[c.Product], 4, toe + along * from / length, toe + along * (from += (float)c.Length) / length);
+			}
+			if (shown.IsVisible(SPHoleVisibilityType.COLLARS)) view.Dot(collar, colour, 6);
+			if (shown.IsVisible(SPHoleVisibilityType.TOES)) view.Dot(toe, colour, 3);
+			if (shown.IsVisible(SPHoleVisibilityType.IDS)) view.Label(ID, project.UserSettings.HoleIdsAtCollar ? collar : toe, colour);
+		}
 	}
 
 	// A deck of the hole's loading, listed from the toe up; an EBS deck has its detonator's id and firing time (ms).

@@ -11,12 +11,44 @@ using Xunit;
 
 namespace SPUG.Tests
 {
-	// Job C6: ring view from the ring manager and the ring view controls.
-	public class RingViewTests : System.IDisposable
+	// Jobs C1 and C6: the 3D view of the project, and ring view from the ring manager and the ring view controls.
+	public class ViewTests : System.IDisposable
 	{
 		public void Dispose() { Galmevo.Utils.DataFileMgr.CheckForRecovery().ForEach(File.Delete); }
 
 		private static void Press(SPUGMainForm form, string text) { TestApp.Get<ucRingViewControls>(form, "ucRingViewControls1").Controls[0].Controls.OfType<Button>().Single(b => b.Text == text).PerformClick(); }
+
+		[Fact]
+		public void ViewDrawsTheShownItemsAndZoomsAllToThem()
+		{
+			using (var form = TestApp.Start())
+			{
+				TestApp.Set(form, "_FileName", TestApp.Data("sixholes.suz", "view.suz"));
+				TestApp.Call(form, "OpenFile");
+				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
+				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
+				Assert.Equal(new Vector3(0, 1, 7.5f), view.Viewport.WorldCentre);    // the middle of the holes, polygon and text
+				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
+				Assert.Equal(-Vector3.UnitZ, view.Viewport.EyeLine);
+				string image = Path.Combine(TestApp.DataFolder, "view.jpg");
+				TestApp.Call(form, "SaveScreenBitmapToFile", image);
+				using (var drawn = new System.Drawing.Bitmap(image))
+					Assert.Equal(view.Size, drawn.Size);
+				using (System.Drawing.Bitmap drawn = view.Capture())
+				{
+					var pixels = new int[drawn.Width * drawn.Height];
+					var data = drawn.LockBits(new System.Drawing.Rectangle(0, 0, drawn.Width, drawn.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+					System.Runtime.InteropServices.Marshal.Copy(data.Scan0, pixels, 0, pixels.Length);
+					drawn.UnlockBits(data);
+					Assert.Contains(System.Drawing.Color.Orange.ToArgb(), pixels);    // the ANFO decks
+				}
+				var project = TestApp.Get<SPUGBlast>(form, "_Project");
+				project.LayerManager.LayerByID(1).Visible = false;
+				project.RefreshViews();
+				Assert.Equal(2, view.ViewObjects.Count);    // the holes and the tie are on the hidden layer
+				form.Close();
+			}
+		}
 
 		[Fact]
 		public void RingManagerEntersRingViewAndTheControlsStepReverseAndKeepViews()
