@@ -441,6 +441,7 @@ namespace DevExpress.XtraBars
 
 		public event CancelEventHandler BeforePopup;
 		protected override void Dispose(bool disposing) { if (disposing) _Strip.Dispose(); base.Dispose(disposing); }
+		public void ShowPopup(Point screenPoint) => _Strip.Show(screenPoint);
 
 		public BarItemLink AddItem(BarItem item)
 		{

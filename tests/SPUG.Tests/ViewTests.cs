@@ -6,6 +6,7 @@ using Galmevo.SHOTPlusUG;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Controls;
 using Galmevo.SPUground.Entities;
+using Galmevo.SPUground.Tools;
 using OpenTK;
 using Xunit;
 
@@ -46,6 +47,65 @@ namespace SPUG.Tests
 				project.LayerManager.LayerByID(1).Visible = false;
 				project.RefreshViews();
 				Assert.Equal(2, view.ViewObjects.Count);    // the holes and the tie are on the hidden layer
+				form.Close();
+			}
+		}
+
+		private static void Tool(SPUGMainForm form, string button) { TestApp.Call(TestApp.Get<ToolManager>(form, "_ToolManager"), "Button_ItemClick", null, new DevExpress.XtraBars.ItemClickEventArgs(TestApp.Get<DevExpress.XtraBars.BarItem>(form, button))); }
+		private static void ClickAt(EVOpenGLControl view, Vector3 at, params string[] events)
+		{
+			Vector3 p = view.WorldToScreen(at);
+			foreach (string e in events.DefaultIfEmpty("OnMouseDown").Concat(events.Length == 0 ? new[] { "OnMouseUp" } : new string[0]))
+				TestApp.Call(view, e, new MouseEventArgs(MouseButtons.Left, 1, (int)p.X, (int)p.Y, 0));
+		}
+
+		[Fact]
+		public void ToolsMoveTheViewSelectMeasureAndDrawOnTheirLayers()
+		{
+			using (var form = TestApp.Start())
+			{
+				TestApp.Set(form, "_FileName", TestApp.Data("sixholes.suz", "tools.suz"));
+				TestApp.Call(form, "OpenFile");
+				var project = TestApp.Get<SPUGBlast>(form, "_Project");
+				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
+				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
+				float size = view.Viewport.ViewSize;
+				Tool(form, "mnuZoomInTool");
+				Assert.Equal(size / 2, view.Viewport.ViewSize);
+				Tool(form, "mnuPanTool");
+				Vector3 centre = view.Viewport.WorldCentre;
+				TestApp.Call(view, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
+				TestApp.Call(view, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, 150, 100, 0));
+				Assert.Equal(centre.X - 50 * view.Viewport.ViewSize / view.Height, view.Viewport.WorldCentre.X, 3);
+				Tool(form, "mnuPanTool");    // put down again
+				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
+
+				Tool(form, "mnuEVSelectTool");
+				ClickAt(view, new Vector3(-1, 0, 7.5f));    // the collar of R4-1, seen from above
+				Assert.Equal("R4-1", ((SPUGHole)project.Selected().Single()).ID);
+
+				Tool(form, "mnuMeasureTool");
+				Assert.Equal(34, project.LayerManager.CurrentLayerID);
+				ClickAt(view, new Vector3(0, 0, 7.5f));
+				ClickAt(view, new Vector3(3, 4, 7.5f));
+				Assert.StartsWith("Distance: 5.0", TestApp.Get<ToolStripStatusLabel>(form, "statusLabel").Text);
+
+				Tool(form, "mnuPolylineTool");
+				foreach (var p in new[] { new Vector3(0, 6, 7.5f), new Vector3(4, 6, 7.5f), new Vector3(4, 9, 7.5f) })
+					ClickAt(view, p);
+				ClickAt(view, new Vector3(4, 9, 7.5f), "OnMouseDoubleClick");
+				project.SelectAll();
+				PolylineClass line = project.Selected().OfType<PolylineClass>().Single(l => l.Type == PolylineClassType.Polyline);
+				Assert.Equal(3, line.Vertices.Count);
+				Assert.Equal(33, line.Layer);
+				Assert.Equal("Polyline", project.UndoManager.NextUndoDescription());
+
+				Tool(form, "mnuTextTool");
+				TestApp.Answer("OK", f => TestApp.Find<TextBox>(f, "txtValue").Text = "Stope");
+				ClickAt(view, new Vector3(2, 2, 7.5f));
+				project.SelectAll();
+				Assert.Equal(7, project.Selected().OfType<TextClass>().Single(t => t.Text == "Stope").Layer);
+				project.IsDirty = false;
 				form.Close();
 			}
 		}

@@ -162,15 +162,52 @@ namespace Galmevo.EVLibrary
 			base.OnHandleDestroyed(e);
 		}
 
-		// The point under the mouse on the plane through the view centre that faces the viewer goes to the status bar.
+		private Vector3 Right { get { return Vector3.Cross(_State.EyeLine, _State.Up).Normalized(); } }
+		private Vector3 ScreenUp { get { return Vector3.Cross(Right, _State.EyeLine).Normalized(); } }
+
+		// The point under a pixel on the plane through the view centre that faces the viewer.
+		public Vector3 ScreenToWorld(Point p) { return _State.WorldCentre + (Right * (p.X - Width / 2f) - ScreenUp * (p.Y - Height / 2f)) * (_State.ViewSize / Math.Max(Height, 1)); }
+
+		// The point under the mouse goes to the status bar; the mouse and keys go to the current tool.
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			base.OnMouseMove(e);
-			Vector3 right = Vector3.Cross(_State.EyeLine, _State.Up).Normalized(), up = Vector3.Cross(right, _State.EyeLine).Normalized();
-			float scale = _State.ViewSize / Math.Max(Height, 1);
-			Vector3 p = _State.WorldCentre + right * ((e.X - Width / 2f) * scale) - up * ((e.Y - Height / 2f) * scale);
+			Vector3 p = ScreenToWorld(e.Location);
 			NotificationMgr.PostNotification(new NotifyMouseRealCoords { X = p.X, Y = p.Y, Z = p.Z });
+			_ToolManager?.Mouse(this, e, t => t.MouseMove);
 		}
+
+		protected override void OnMouseDown(MouseEventArgs e) { base.OnMouseDown(e); Focus(); _ToolManager?.Mouse(this, e, t => t.MouseDown); }
+		protected override void OnMouseUp(MouseEventArgs e)
+		{
+			base.OnMouseUp(e);
+			if (e.Button == MouseButtons.Right) _ToolManager?.ShowContextMenu(this, e.Location);
+			else _ToolManager?.Mouse(this, e, t => t.MouseUp);
+		}
+		protected override void OnMouseDoubleClick(MouseEventArgs e) { base.OnMouseDoubleClick(e); _ToolManager?.Mouse(this, e, t => t.DoubleClick); }
+		protected override void OnKeyDown(KeyEventArgs e) { base.OnKeyDown(e); _ToolManager?.KeyDown(this, e); }
+
+		// Moving the view: by pixels, turning it about its centre (about the vertical only, or freely), zooming to a rectangle of pixels, rolling it.
+		public void Pan(Point from, Point to) { _State.WorldCentre += ScreenToWorld(from) - ScreenToWorld(to); Invalidate(); }
+
+		public void Orbit(float dx, float dy, bool verticalAxisOnly)
+		{
+			Matrix4 turn = Matrix4.CreateRotationZ(-dx / 100f);
+			if (!verticalAxisOnly) turn = Matrix4.CreateFromAxisAngle(Right, -dy / 100f) * turn;
+			_State.EyeLine = Vector3.TransformNormal(_State.EyeLine, turn);
+			_State.Up = Vector3.TransformNormal(_State.Up, turn);
+			Invalidate();
+		}
+
+		public void ZoomWindow(Rectangle r)
+		{
+			PushView();
+			_State.WorldCentre = ScreenToWorld(new Point(r.X + r.Width / 2, r.Y + r.Height / 2));
+			_State.ViewSize = Math.Max(_State.ViewSize * Math.Max(r.Height / (float)Height, r.Width / (float)Math.Max(Width, 1)), _MinimumZoomSize);
+			Invalidate();
+		}
+
+		public void RollView() { PushView(); _State.Up = Right; Invalidate(); }
 
 		// The Paint event (the form's handler calls DoPaint) is raised first; if nobody painted, paint here.
 		protected override void OnPaint(PaintEventArgs e)
@@ -208,6 +245,7 @@ namespace Galmevo.EVLibrary
 			GL.End();
 			foreach (SPEntity o in ReverseDrawOrder ? _ViewObjects.Cast<SPEntity>().Reverse() : _ViewObjects.Cast<SPEntity>())
 				o.Draw(this, _Owner);
+			_ToolManager?.Draw(this);
 			// Then in pixels: the labels, and what the AfterRender handlers draw over the view (legends).
 			List<Vector3> at = _Labels.Select(l => WorldToScreen(l.Item2)).ToList();
 			GL.MatrixMode(MatrixMode.Projection);

@@ -181,6 +181,13 @@ namespace Galmevo.SPUground.Classes
 			_Data = null;
 		}
 
+		// A new item on the current layer, as one undo step.
+		public void Add(string description, SPEntity item)
+		{
+			item.Layer = LayerManager.CurrentLayerID;
+			Change(description, () => _Data.Entities.Add(item));
+		}
+
 		public int GetCount() { throw new NotImplementedException(); }
 		public bool PasteAvailable() { return _Clipboard != null; }
 		public void Copy() { _Clipboard = Write(_ItemSerializer, Selected().Cast<SPEntity>().ToList()); }

@@ -14,7 +14,7 @@ namespace Galmevo.SPUground.Entities
 	public enum PolylineClassType { Polyline, Polygon }
 
 	// An item of the project on a layer. Properties in the "Position" category are what Select exact leaves out.
-	[XmlInclude(typeof(SPUGHole)), XmlInclude(typeof(PolylineClass)), XmlInclude(typeof(TextClass)), XmlInclude(typeof(TieClass))]
+	[XmlInclude(typeof(SPUGHole)), XmlInclude(typeof(PolylineClass)), XmlInclude(typeof(TextClass)), XmlInclude(typeof(TieClass)), XmlInclude(typeof(PointClass)), XmlInclude(typeof(CircleClass)), XmlInclude(typeof(ArrowClass)), XmlInclude(typeof(DimensionClass))]
 	public class SPEntity
 	{
 		public int Layer { get; set; }
@@ -43,6 +43,56 @@ namespace Galmevo.SPUground.Entities
 		public T3DVector Position { get; set; } = new T3DVector();
 		internal override IEnumerable<T3DVector> Points() { yield return Position; }
 		internal override void Draw(EVOpenGLControl view, SPUGBlast project) { view.Label(Text, Position.ToVector3(), Colour(Color.LightGray)); }
+	}
+
+	public class PointClass : SPEntity
+	{
+		[Category("Position")]
+		public T3DVector Position { get; set; } = new T3DVector();
+		internal override IEnumerable<T3DVector> Points() { yield return Position; }
+		internal override void Draw(EVOpenGLControl view, SPUGBlast project) { view.Dot(Position.ToVector3(), Colour(Color.LightGray), 5); }
+	}
+
+	// A circle about its centre, level.
+	public class CircleClass : SPEntity
+	{
+		[Category("Position")]
+		public T3DVector Centre { get; set; } = new T3DVector();
+		public double Radius { get; set; }
+		internal override IEnumerable<T3DVector> Points() { yield return Centre; }
+		internal override void Draw(EVOpenGLControl view, SPUGBlast project) { view.Line(Colour(Color.LightGray), 1, Enumerable.Range(0, 49).Select(i => Centre.ToVector3() + new Vector3((float)Math.Cos(i * Math.PI / 24), (float)Math.Sin(i * Math.PI / 24), 0) * (float)Radius).ToArray()); }
+	}
+
+	// A line between two points: an arrow (the drill direction arrow in its own colour) or a dimension with its length.
+	public class ArrowClass : SPEntity
+	{
+		[Category("Position")]
+		public T3DVector From { get; set; } = new T3DVector();
+		[Category("Position")]
+		public T3DVector To { get; set; } = new T3DVector();
+		public bool DrillDirection { get; set; }
+		internal override IEnumerable<T3DVector> Points() { return new[] { From, To }; }
+
+		internal override void Draw(EVOpenGLControl view, SPUGBlast project)
+		{
+			Vector3 a = From.ToVector3(), b = To.ToVector3(), back = (a - b) / 5, side = Vector3.Cross(back, Math.Abs(back.Z) < back.Length * 0.99f ? Vector3.UnitZ : Vector3.UnitX) / 2;
+			view.Line(Colour(DrillDirection ? Color.Orange : Color.LightGray), 1, a, b, b + back + side, b, b + back - side);
+		}
+	}
+
+	public class DimensionClass : SPEntity
+	{
+		[Category("Position")]
+		public T3DVector From { get; set; } = new T3DVector();
+		[Category("Position")]
+		public T3DVector To { get; set; } = new T3DVector();
+		internal override IEnumerable<T3DVector> Points() { return new[] { From, To }; }
+
+		internal override void Draw(EVOpenGLControl view, SPUGBlast project)
+		{
+			view.Line(Colour(Color.Khaki), 1, From.ToVector3(), To.ToVector3());
+			view.Label(UnitsMgr.Convert(From.MagnOfDifference(To), UnitType.Distance).ToString("F2"), (From.ToVector3() + To.ToVector3()) / 2, Colour(Color.Khaki));
+		}
 	}
 
 	// A tie from one hole to the next in the firing sequence, with its delay in ms: a line between their collars.

@@ -1,60 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Calnoza.WinForms;
 using DevExpress.XtraBars;
 using Galmevo.EVLibrary;
+using Galmevo.SHOTPlusUG.Forms;
 using Galmevo.SPUground.Controls;
 using Galmevo.SPUground.Entities;
+using Galmevo.Utils;
+using OpenTK;
 
 namespace Galmevo.SPUground.Tools
 {
-	public class SPUGSelectTool : BaseTool { public SPUGSelectTool(BarItem b) : base(b) { } }
-	public class PointTool : BaseTool { public PointTool(BarItem b) : base(b) { } }
-	public class SimpleTextTool : BaseTool { public SimpleTextTool(BarItem b) : base(b) { } }
-	public class TextTool : SimpleTextTool { public TextTool(BarItem b) : base(b) { } }
-	public class SimpleLineTool : BaseTool { public SimpleLineTool(BarItem b) : base(b) { } }
-	public class ArrowTool : SimpleLineTool { public ArrowTool(BarItem b) : base(b) { } }
-	public class DrillDirectionArrowTool : SimpleLineTool { public DrillDirectionArrowTool(BarItem b) : base(b) { } }
-	public class SPClipPolylineToPolygonTool : BaseTool { public SPClipPolylineToPolygonTool(BarItem b) : base(b) { } }
-	public class SPDummyHoleTool : BaseTool { public SPDummyHoleTool(BarItem b) : base(b) { } }
-	public class SPHoleLabellingTool : BaseTool { public SPHoleLabellingTool(BarItem b) : base(b) { } }
-	public class SPUGPlanTool : BaseTool { public SPUGPlanTool(BarItem b) : base(b) { } }
-	public class SPUGSectionTool : BaseTool { public SPUGSectionTool(BarItem b) : base(b) { } }
-	public class SPUGLoadingTool : BaseTool { public SPUGLoadingTool(BarItem b) : base(b) { } }
-	public class SPUGEbsLeadinTool : BaseTool { public SPUGEbsLeadinTool(BarItem b) : base(b) { } }
-	public class SPEbsDeckAddSubTool : BaseTool { public SPEbsDeckAddSubTool(BarItem b) : base(b) { } }
+	// Takes the points clicked (on the plane through the view centre that faces the viewer) until it has Count of them; a
+	// double-click or Enter ends a run of any length, Escape drops it. Each item made is one undo step on the current layer.
+	public abstract class PointsTool : BaseTool
+	{
+		protected readonly List<Vector3> _Points = new List<Vector3>();
+		private Vector3 _Mouse;
 
-	public class PolylineTool : BaseTool
+		protected PointsTool(BarItem b) : base(b) { }
+		protected virtual int Count { get { return 1; } }
+		protected abstract void Finish(EVOpenGLControl view, List<T3DVector> points);
+		public override bool FinishEdit() { _Points.Clear(); return true; }
+		public override void DoubleClick(EVOpenGLControl view, MouseEventArgs e) { End(view); }
+		public override void Draw(EVOpenGLControl view) { if (_Points.Count > 0) view.Line(Color.White, 1, _Points.Concat(new[] { _Mouse }).ToArray()); }
+
+		public override void MouseUp(EVOpenGLControl view, MouseEventArgs e)
+		{
+			if (e.Button != MouseButtons.Left) return;
+			Vector3 p = view.ScreenToWorld(e.Location);
+			if (_Points.Count == 0 || _Points.Last() != p) _Points.Add(p);
+			if (_Points.Count == Count) End(view);
+		}
+
+		public override void MouseMove(EVOpenGLControl view, MouseEventArgs e)
+		{
+			_Mouse = view.ScreenToWorld(e.Location);
+			if (_Points.Count > 0) view.Invalidate();
+		}
+
+		public override void KeyDown(EVOpenGLControl view, KeyEventArgs e)
+		{
+			if (e.KeyCode == Keys.Enter) End(view);
+			if (e.KeyCode == Keys.Escape) FinishEdit();
+			view.Invalidate();
+		}
+
+		private void End(EVOpenGLControl view)
+		{
+			List<T3DVector> points = _Points.Select(T3DVector.FromVector3).ToList();
+			_Points.Clear();
+			if (points.Count > 0) Finish(view, points);
+			Owner.RefreshViews();
+		}
+
+		protected static SPUGHole PickHole(EVOpenGLControl view, Vector3 at) { return SPUGSelectTool.Pick(view, view.WorldToScreen(at).Xy, view.ViewObjects.OfType<SPUGHole>()) as SPUGHole; }
+	}
+
+	// A click selects the item under the mouse (Shift adds it), a dragged box the items wholly inside it.
+	public class SPUGSelectTool : BaseTool
+	{
+		private Point _Start;
+
+		public SPUGSelectTool(BarItem b) : base(b) { }
+		public override void MouseDown(EVOpenGLControl view, MouseEventArgs e) { _Start = e.Location; }
+
+		public override void MouseUp(EVOpenGLControl view, MouseEventArgs e)
+		{
+			if (e.Button != MouseButtons.Left) return;
+			var box = RectangleF.FromLTRB(Math.Min(_Start.X, e.X), Math.Min(_Start.Y, e.Y), Math.Max(_Start.X, e.X), Math.Max(_Start.Y, e.Y));
+			IEnumerable<SPEntity> items = view.ViewObjects.Cast<SPEntity>();
+			items = box.Width < 4 && box.Height < 4 ? new[] { Pick(view, new Vector2(e.X, e.Y), items) } : items.Where(o => o.Points().Any() && o.Points().All(p => box.Contains(view.WorldToScreen(p.ToVector3()).X, view.WorldToScreen(p.ToVector3()).Y)));
+			if ((Control.ModifierKeys & Keys.Shift) == 0) Owner.SelectNone();
+			foreach (SPEntity o in items.Where(o => o != null)) o.Selected = true;
+			Owner.RefreshViews();
+		}
+
+		// The item with a point nearest the pixel, within 8 pixels.
+		internal static SPEntity Pick(EVOpenGLControl view, Vector2 at, IEnumerable<SPEntity> items)
+		{
+			return items.Select(o => new { o, d = o.Points().Select(p => (view.WorldToScreen(p.ToVector3()).Xy - at).Length).DefaultIfEmpty(99).Min() }).Where(x => x.d < 8).OrderBy(x => x.d).FirstOrDefault()?.o;
+		}
+	}
+
+	public class PointTool : PointsTool
+	{
+		public PointTool(BarItem b) : base(b) { }
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points) { Owner.Add("Point", new PointClass { Position = points[0] }); }
+	}
+
+	public class SimpleTextTool : PointsTool
+	{
+		public SimpleTextTool(BarItem b) : base(b) { }
+
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points)
+		{
+			string text = AppDialogBase.Prompt(view.FindForm(), "Text", "");
+			if (!string.IsNullOrEmpty(text)) Owner.Add("Text", new TextClass { Text = text, Position = points[0] });
+		}
+	}
+
+	public class TextTool : SimpleTextTool { public TextTool(BarItem b) : base(b) { } }
+
+	// Two points make a line item.
+	public abstract class SimpleLineTool : PointsTool
+	{
+		protected SimpleLineTool(BarItem b) : base(b) { }
+		protected override int Count { get { return 2; } }
+	}
+
+	public class ArrowTool : SimpleLineTool
+	{
+		public ArrowTool(BarItem b) : base(b) { }
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points) { if (points.Count == 2) Owner.Add("Arrow", new ArrowClass { From = points[0], To = points[1], DrillDirection = this is DrillDirectionArrowTool }); }
+	}
+
+	public class DrillDirectionArrowTool : ArrowTool { public DrillDirectionArrowTool(BarItem b) : base(b) { } }
+
+	public class PolylineTool : PointsTool
 	{
 		private readonly PolylineClassType _Type;
 		public PolylineTool(BarItem b, PolylineClassType type) : base(b) { _Type = type; }
+		protected override int Count { get { return int.MaxValue; } }
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points) { if (points.Count > 1) Owner.Add(_Type.ToString(), new PolylineClass { Type = _Type, Vertices = points }); }
 	}
 
-	public class CircleTool : BaseTool
+	// The centre, then a point on the circle.
+	public class CircleTool : PointsTool
 	{
 		private readonly bool _Flag;
 		public CircleTool(BarItem b, bool flag) : base(b) { _Flag = flag; }
+		protected override int Count { get { return 2; } }
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points) { if (points.Count == 2) Owner.Add("Circle", new CircleClass { Centre = points[0], Radius = points[0].MagnOfDifference(points[1]) }); }
 	}
 
-	// Measures a distance, or (dimension) leaves a dimension line; both on layer 34.
-	public class MeasurementTool : BaseTool
+	// Measures a distance (to the status bar, in display units), or (dimension) leaves a dimension line; both on layer 34.
+	public class MeasurementTool : PointsTool
 	{
 		private readonly bool _Dimension;
 		public MeasurementTool(BarItem b, bool dimension) : base(b) { _Dimension = dimension; }
+		protected override int Count { get { return 2; } }
+
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points)
+		{
+			if (points.Count < 2) return;
+			if (_Dimension) Owner.Add("Dimension", new DimensionClass { From = points[0], To = points[1] });
+			else NotificationMgr.PostNotification(new NotificationStatusProgress { _Status = string.Format("Distance: {0:F2} {1}", UnitsMgr.Convert(points[0].MagnOfDifference(points[1]), UnitType.Distance), UnitsMgr.IsMetric ? "m" : "ft"), _Progess = -1 });
+		}
 	}
+
+	// A collar, then a toe: a hole without charges on the ring in ring view.
+	public class SPDummyHoleTool : PointsTool
+	{
+		public SPDummyHoleTool(BarItem b) : base(b) { }
+		protected override int Count { get { return 2; } }
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points) { if (points.Count == 2) Owner.Add("Dummy hole", new SPUGHole { ID = "D" + (Owner.Holes().Count() + 1), Ring = Owner.FocussedRing?.Name ?? "", Coords = points[0], ToePt = points[1] }); }
+	}
+
+	// A click on a hole asks for its new ID.
+	public class SPHoleLabellingTool : PointsTool
+	{
+		public SPHoleLabellingTool(BarItem b) : base(b) { }
+
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points)
+		{
+			SPUGHole hole = PickHole(view, points[0].ToVector3());
+			string id = hole == null ? null : AppDialogBase.Prompt(view.FindForm(), "Hole ID", hole.ID);
+			if (!string.IsNullOrEmpty(id)) Owner.Change("Hole ID", () => hole.ID = id);
+		}
+	}
+
+	// The tools below come with issues C (plans, sections, clipping) and E (palette, loading and EBS data).
+	public class SPClipPolylineToPolygonTool : BaseTool { public SPClipPolylineToPolygonTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
+	public class SPUGPlanTool : BaseTool { public SPUGPlanTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
+	public class SPUGSectionTool : BaseTool { public SPUGSectionTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
+	public class SPUGLoadingTool : BaseTool { public SPUGLoadingTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
+	public class SPUGEbsLeadinTool : BaseTool { public SPUGEbsLeadinTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
+	public class SPEbsDeckAddSubTool : BaseTool { public SPEbsDeckAddSubTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
 
 	public class SPTieTool : BaseTool
 	{
 		private readonly ucISPalette _Palette;
 		public SPTieTool(BarItem b, ucISPalette palette) : base(b) { _Palette = palette; }
+		public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); }
 	}
 
 	public class SPEBSSetTool : BaseTool
 	{
 		private readonly ucEBSTool _EbsTool;
 		public SPEBSSetTool(BarItem b, ucEBSTool ebsTool) : base(b) { _EbsTool = ebsTool; }
+		public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); }
 	}
 
 	public class SPEbsDeckSetTool : BaseTool
 	{
 		private readonly ucEBSTool _EbsTool;
 		public SPEbsDeckSetTool(BarItem b, ucEBSTool ebsTool) : base(b) { _EbsTool = ebsTool; }
+		public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); }
 	}
 }
