@@ -44,6 +44,11 @@ namespace SPUG.Tests
 					Assert.Contains(System.Drawing.Color.Orange.ToArgb(), pixels);    // the ANFO decks
 				}
 				var project = TestApp.Get<SPUGBlast>(form, "_Project");
+				TestApp.Call(form, "btnTextLeft_Click", null, null);
+				TestApp.Call(form, "btnTextCWise_Click", null, null);
+				Assert.Equal(new Vector2(2, 15), new Vector2(project.HoleVisibilityMgr.Xoffset, project.HoleVisibilityMgr.Angle));
+				TestApp.Call(form, "btnTextReset_Click", null, null);
+				Assert.Equal(0, project.HoleVisibilityMgr.Xoffset + project.HoleVisibilityMgr.Angle);
 				project.LayerManager.LayerByID(1).Visible = false;
 				project.RefreshViews();
 				Assert.Equal(2, view.ViewObjects.Count);    // the holes and the tie are on the hidden layer

@@ -97,7 +97,7 @@ namespace Galmevo.EVLibrary
 		private string _UniqueID;
 		private ToolManager _ToolManager;
 		private SPUGBlast _Owner;
-		private readonly List<Tuple<string, Vector3, Color>> _Labels = new List<Tuple<string, Vector3, Color>>();
+		private readonly List<Tuple<string, Vector3, Color, Vector3>> _Labels = new List<Tuple<string, Vector3, Color, Vector3>>();
 		private readonly Dictionary<string, Tuple<int, Size>> _Textures = new Dictionary<string, Tuple<int, Size>>();
 		private int _LegendTop;
 
@@ -254,7 +254,13 @@ namespace Galmevo.EVLibrary
 			GL.MatrixMode(MatrixMode.Modelview);
 			GL.LoadIdentity();
 			for (int i = 0; i < _Labels.Count; i++)
-				DrawText(_Labels[i].Item1, at[i].X + 4, at[i].Y - _FontSize, _Labels[i].Item3);
+			{
+				GL.PushMatrix();
+				GL.Translate(at[i].X + 4 + _Labels[i].Item4.X, at[i].Y - _FontSize + _Labels[i].Item4.Y, 0);
+				GL.Rotate(_Labels[i].Item4.Z, Vector3.UnitZ);
+				DrawText(_Labels[i].Item1, 0, 0, _Labels[i].Item3);
+				GL.PopMatrix();
+			}
 			_Labels.Clear();
 			_LegendTop = 6;
 			AfterRender?.Invoke(this, EventArgs.Empty);
@@ -333,7 +339,8 @@ namespace Galmevo.EVLibrary
 			GL.End();
 		}
 
-		public void Label(string text, Vector3 at, Color colour) { _Labels.Add(Tuple.Create(text, at, colour)); }
+		// A label at a point, shifted by pixels and turned by degrees (shift.Z).
+		public void Label(string text, Vector3 at, Color colour, Vector3 shift = default(Vector3)) { _Labels.Add(Tuple.Create(text, at, colour, shift)); }
 
 		public Vector3 WorldToScreen(Vector3 p)
 		{

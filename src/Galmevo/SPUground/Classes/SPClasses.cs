@@ -169,12 +169,22 @@ namespace Galmevo.SPUground.Classes
 		public SPUGBasePlane PrevRing(SPUGBasePlane current) { return Rings.ElementAtOrDefault(Rings.IndexOf(current) - 1); }
 	}
 
-	// Which hole data the views show (all but those listed in Hidden); the text offsets come with issue C.
+	// Which hole data the views show (all but those listed in Hidden), and how hole texts are shifted (pixels; X to the left,
+	// Y down) and turned (degrees clockwise).
 	public class SPHoleVisibilityMgr
 	{
 		public List<SPHoleVisibilityType> Hidden { get; set; } = new List<SPHoleVisibilityType>();
+		public float Xoffset { get; set; }
+		public float Yoffset { get; set; }
+		public float Angle { get; set; }
 		public bool IsVisible(SPHoleVisibilityType type) { return !Hidden.Contains(type); }
-		public void AssignData(SPHoleVisibilityMgr source) { Hidden = new List<SPHoleVisibilityType>(source.Hidden); }
+		public void AssignData(SPHoleVisibilityMgr source)
+		{
+			Hidden = new List<SPHoleVisibilityType>(source.Hidden);
+			Xoffset = source.Xoffset;
+			Yoffset = source.Yoffset;
+			Angle = source.Angle;
+		}
 
 		public void SetVisible(SPHoleVisibilityType type, bool visible)
 		{
@@ -186,13 +196,13 @@ namespace Galmevo.SPUground.Classes
 		public void DetachProject() { }
 		public void ShowAllHoles() { Hidden.RemoveAll(t => t != SPHoleVisibilityType.Grid); }
 		public void ClearAllHoleData() { ShowAllHoles(); Hidden.AddRange(Enum.GetValues(typeof(SPHoleVisibilityType)).Cast<SPHoleVisibilityType>().Where(t => t != SPHoleVisibilityType.Grid)); }
-		public void IncXoffset() { throw new NotImplementedException(); }
-		public void DecXoffset() { throw new NotImplementedException(); }
-		public void IncYoffset() { throw new NotImplementedException(); }
-		public void DecYoffset() { throw new NotImplementedException(); }
-		public void IncAngle() { throw new NotImplementedException(); }
-		public void DecAngle() { throw new NotImplementedException(); }
-		public void ResetText() { throw new NotImplementedException(); }
+		public void IncXoffset() { Xoffset += 2; }
+		public void DecXoffset() { Xoffset -= 2; }
+		public void IncYoffset() { Yoffset += 2; }
+		public void DecYoffset() { Yoffset -= 2; }
+		public void IncAngle() { Angle += 15; }
+		public void DecAngle() { Angle -= 15; }
+		public void ResetText() { Xoffset = Yoffset = Angle = 0; }
 	}
 
 	public class SPEBSUtils

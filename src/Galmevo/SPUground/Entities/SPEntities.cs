@@ -210,7 +210,7 @@ namespace Galmevo.SPUground.Entities
 			}
 			if (shown.IsVisible(SPHoleVisibilityType.COLLARS)) view.Dot(collar, colour, 6);
 			if (shown.IsVisible(SPHoleVisibilityType.TOES)) view.Dot(toe, colour, 3);
-			if (shown.IsVisible(SPHoleVisibilityType.IDS)) view.Label(ID, project.UserSettings.HoleIdsAtCollar ? collar : toe, colour);
+			if (shown.IsVisible(SPHoleVisibilityType.IDS)) view.Label(ID, project.UserSettings.HoleIdsAtCollar ? collar : toe, colour, new Vector3(-shown.Xoffset, shown.Yoffset, shown.Angle));
 		}
 	}
 
