@@ -93,7 +93,7 @@ namespace SPUG.Tests
 				Assert.Equal(34, project.LayerManager.CurrentLayerID);
 				ClickAt(view, new Vector3(0, 0, 7.5f));
 				ClickAt(view, new Vector3(3, 4, 7.5f));
-				Assert.StartsWith("Distance: 5.0", TestApp.Get<ToolStripStatusLabel>(form, "statusLabel").Text);
+				Assert.Equal(5, double.Parse(TestApp.Get<ToolStripStatusLabel>(form, "statusLabel").Text.Split(' ')[1]), 0);    // to the pixel
 
 				Tool(form, "mnuPolylineTool");
 				foreach (var p in new[] { new Vector3(0, 6, 7.5f), new Vector3(4, 6, 7.5f), new Vector3(4, 9, 7.5f) })
