@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -7,6 +8,7 @@ using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Controls;
 using Galmevo.SPUground.Entities;
 using Galmevo.SPUground.Tools;
+using Galmevo.Utils;
 using OpenTK;
 using Xunit;
 
@@ -15,7 +17,7 @@ namespace SPUG.Tests
 	// Jobs C1 and C6: the 3D view of the project, and ring view from the ring manager and the ring view controls.
 	public class ViewTests : System.IDisposable
 	{
-		public void Dispose() { Galmevo.Utils.DataFileMgr.CheckForRecovery().ForEach(File.Delete); }
+		public void Dispose() { DataFileMgr.CheckForRecovery().ForEach(File.Delete); }
 
 		private static void Press(SPUGMainForm form, string text) { TestApp.Get<ucRingViewControls>(form, "ucRingViewControls1").Controls[0].Controls.OfType<Button>().Single(b => b.Text == text).PerformClick(); }
 
@@ -110,6 +112,38 @@ namespace SPUG.Tests
 				ClickAt(view, new Vector3(2, 2, 7.5f));
 				project.SelectAll();
 				Assert.Equal(7, project.Selected().OfType<TextClass>().Single(t => t.Text == "Stope").Layer);
+				project.IsDirty = false;
+				form.Close();
+			}
+		}
+
+		[Fact]
+		public void PlanAndSectionToolsShowTheirPlanesAndClipKeepsThePiecesInside()
+		{
+			using (var form = TestApp.Start())
+			{
+				TestApp.Set(form, "_FileName", TestApp.Data("sixholes.suz", "planes.suz"));
+				TestApp.Call(form, "OpenFile");
+				var project = TestApp.Get<SPUGBlast>(form, "_Project");
+				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
+				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
+				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
+				project.Add("Line", new PolylineClass { Vertices = { new T3DVector(-10, 0, 0), new T3DVector(10, 0, 0) } });
+				project.RefreshViews();
+				Tool(form, "mnuToolsGeneralClipPolylines");
+				ClickAt(view, new Vector3(-8, -1, 0));    // a corner of the polygon
+				project.SelectAll();
+				Assert.Equal("-8 8", string.Join(" ", project.Selected().OfType<PolylineClass>().Single(l => l.Type == PolylineClassType.Polyline).Vertices.Select(v => Math.Round(v.X))));
+
+				Tool(form, "mnuToolsPlanTool");
+				ClickAt(view, new Vector3(0, 0, 7.5f));
+				Assert.Same(project.RingManager.Plans.Single(), TestApp.Get<IRingViewable>(form, "_RingViewItem"));
+				Assert.True(TestApp.Get<DevExpress.XtraBars.BarItem>(form, "mnuToolsSectionTool").Enabled);
+				Tool(form, "mnuToolsSectionTool");
+				ClickAt(view, new Vector3(0, -5, 7.5f));
+				ClickAt(view, new Vector3(0, 5, 7.5f));
+				Assert.Same(project.RingManager.Sections.Single(), TestApp.Get<IRingViewable>(form, "_RingViewItem"));
+				Assert.Equal(0, view.Viewport.EyeLine.Z, 3);
 				project.IsDirty = false;
 				form.Close();
 			}

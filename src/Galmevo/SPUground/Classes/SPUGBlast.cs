@@ -188,6 +188,14 @@ namespace Galmevo.SPUground.Classes
 			Change(description, () => _Data.Entities.Add(item));
 		}
 
+		// Within an edit: puts the new items in the old one's place.
+		public void Replace(SPEntity item, IEnumerable<SPEntity> items)
+		{
+			int at = _Data.Entities.IndexOf(item);
+			_Data.Entities.RemoveAt(at);
+			_Data.Entities.InsertRange(at, items);
+		}
+
 		public int GetCount() { throw new NotImplementedException(); }
 		public bool PasteAvailable() { return _Clipboard != null; }
 		public void Copy() { _Clipboard = Write(_ItemSerializer, Selected().Cast<SPEntity>().ToList()); }

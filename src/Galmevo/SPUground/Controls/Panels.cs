@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Calnoza.WinForms;
@@ -208,7 +209,12 @@ namespace Galmevo.SPUground.Controls
 			_Depth.Value = _Depth.Minimum;
 		}
 
-		public void ResetTrackbarLimits() { throw new NotImplementedException(); }
+		// For a plan or section: the depths of everything in the view.
+		public void ResetTrackbarLimits()
+		{
+			List<double> depths = _GlControl.ViewObjects.Cast<SPEntity>().SelectMany(o => o.Points()).Select(_GlControl.WorldToClipZ).DefaultIfEmpty().ToList();
+			ResetTrackbarLimits(depths.Min() - .5, depths.Max() + .5);
+		}
 
 		// The ring and the compass bearing the view looks along.
 		public void SetRingViewDirection(T3DVector direction) { _Direction.Text = string.Format("{0} looking {1:F0}°", _Ring, (Math.Atan2(direction.X, direction.Y) * 180 / Math.PI + 360) % 360); }

@@ -157,20 +157,40 @@ namespace Galmevo.SPUground.Entities
 		}
 	}
 
-	public class SPUGPlanClass : IRingViewable
+	// A plan or section plane, seen square on in ring view (from the other side when reversed).
+	public abstract class SPViewPlane : IRingViewable
 	{
 		public string Name { get; set; }
 		public Guid GlobalId { get; set; } = Guid.NewGuid();
-		public EVOpenGLControlState GetRingView(int slot) { throw new NotImplementedException(); }
-		public void ToggleViewDirection(EVOpenGLControlState viewport) { throw new NotImplementedException(); }
+		public bool Reversed { get; set; }
+		public abstract EVOpenGLControlState GetRingView(int slot);
+
+		public void ToggleViewDirection(EVOpenGLControlState viewport)
+		{
+			Reversed = !Reversed;
+			viewport.EyeLine = -viewport.EyeLine;
+		}
 	}
 
-	public class SectionClass : IRingViewable
+	// A level plane through a point, seen from above.
+	public class SPUGPlanClass : SPViewPlane
 	{
-		public string Name { get; set; }
-		public Guid GlobalId { get; set; } = Guid.NewGuid();
-		public EVOpenGLControlState GetRingView(int slot) { throw new NotImplementedException(); }
-		public void ToggleViewDirection(EVOpenGLControlState viewport) { throw new NotImplementedException(); }
+		public T3DVector Centre { get; set; } = new T3DVector();
+		public double Size { get; set; } = 100;
+		public override EVOpenGLControlState GetRingView(int slot) { return new EVOpenGLControlState { WorldCentre = Centre.ToVector3(), EyeLine = Reversed ? Vector3.UnitZ : -Vector3.UnitZ, ViewSize = (float)Size }; }
+	}
+
+	// An upright plane through two points, seen from the right of the line between them.
+	public class SectionClass : SPViewPlane
+	{
+		public T3DVector From { get; set; } = new T3DVector();
+		public T3DVector To { get; set; } = new T3DVector();
+
+		public override EVOpenGLControlState GetRingView(int slot)
+		{
+			Vector3 along = To.ToVector3() - From.ToVector3(), normal = Vector3.Cross(new Vector3(along.X, along.Y, 0), Vector3.UnitZ).Normalized();
+			return new EVOpenGLControlState { WorldCentre = (From.ToVector3() + To.ToVector3()) / 2, EyeLine = Reversed ? normal : -normal, Up = Vector3.UnitZ, ViewSize = Math.Max(along.Length * 1.2f, 10) };
+		}
 	}
 
 	public class SPUGHole : SPEntity

@@ -7,6 +7,7 @@ using Calnoza.WinForms;
 using DevExpress.XtraBars;
 using Galmevo.EVLibrary;
 using Galmevo.SHOTPlusUG.Forms;
+using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Controls;
 using Galmevo.SPUground.Entities;
 using Galmevo.Utils;
@@ -173,10 +174,74 @@ namespace Galmevo.SPUground.Tools
 		}
 	}
 
-	// The tools below come with issues C (plans, sections, clipping) and E (palette, loading and EBS data).
-	public class SPClipPolylineToPolygonTool : BaseTool { public SPClipPolylineToPolygonTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
-	public class SPUGPlanTool : BaseTool { public SPUGPlanTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
-	public class SPUGSectionTool : BaseTool { public SPUGSectionTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
+	// A click makes a plan through the point (two clicks, in a plan's ring view, a section), shown at once in ring view.
+	public class SPUGPlanTool : PointsTool
+	{
+		public SPUGPlanTool(BarItem b) : base(b) { }
+
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points)
+		{
+			SPViewPlane plane = Make(view, points);
+			if (plane == null) return;
+			Owner.Change(plane.Name, () => { if (plane is SectionClass s) Owner.RingManager.Sections.Add(s); else Owner.RingManager.Plans.Add((SPUGPlanClass)plane); });
+			NotificationMgr.PostNotification(new NotificationEnterMode { _Mode = "RingView", _Target = plane });
+		}
+
+		protected virtual SPViewPlane Make(EVOpenGLControl view, List<T3DVector> points) { return new SPUGPlanClass { Name = "Plan " + (Owner.RingManager.Plans.Count + 1), Centre = points[0], Size = view.Viewport.ViewSize }; }
+	}
+
+	public class SPUGSectionTool : SPUGPlanTool
+	{
+		public SPUGSectionTool(BarItem b) : base(b) { }
+		protected override int Count { get { return 2; } }
+		protected override SPViewPlane Make(EVOpenGLControl view, List<T3DVector> points) { return points.Count < 2 ? null : new SectionClass { Name = "Section " + (Owner.RingManager.Sections.Count + 1), From = points[0], To = points[1] }; }
+	}
+
+	// A click on a polygon keeps of every polyline only the pieces inside it (seen from above).
+	public class SPClipPolylineToPolygonTool : PointsTool
+	{
+		public SPClipPolylineToPolygonTool(BarItem b) : base(b) { }
+
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points)
+		{
+			var shape = SPUGSelectTool.Pick(view, view.WorldToScreen(points[0].ToVector3()).Xy, view.ViewObjects.OfType<PolylineClass>().Where(p => p.Type == PolylineClassType.Polygon)) as PolylineClass;
+			if (shape == null) return;
+			List<Vector2> edge = shape.Vertices.Select(v => v.ToVector3().Xy).ToList();
+			Func<Vector2, bool> inside = p => edge.Select((a, i) => new { a, b = edge[(i + 1) % edge.Count] }).Count(s => (s.a.Y > p.Y) != (s.b.Y > p.Y) && p.X < s.a.X + (p.Y - s.a.Y) * (s.b.X - s.a.X) / (s.b.Y - s.a.Y)) % 2 == 1;
+			Owner.Change("Clip", () =>
+			{
+				foreach (PolylineClass line in view.ViewObjects.OfType<PolylineClass>().Where(p => p.Type == PolylineClassType.Polyline).ToList())
+				{
+					// Each segment is cut where it crosses the polygon; the pieces with their middle inside stay, joined where they meet.
+					var pieces = new List<List<T3DVector>>();
+					for (int i = 1; i < line.Vertices.Count; i++)
+					{
+						Vector3 a = line.Vertices[i - 1].ToVector3(), b = line.Vertices[i].ToVector3();
+						var cuts = new List<float> { 0, 1 };
+						for (int j = 0; j < edge.Count; j++)
+						{
+							Vector2 c = edge[j], r = b.Xy - a.Xy, q = edge[(j + 1) % edge.Count] - c;
+							float d = Cross(r, q), t = Cross(c - a.Xy, q) / d, u = Cross(c - a.Xy, r) / d;
+							if (d != 0 && t > 0 && t < 1 && u >= 0 && u <= 1) cuts.Add(t);
+						}
+						cuts.Sort();
+						for (int k = 1; k < cuts.Count; k++)
+						{
+							if (!inside(Vector3.Lerp(a, b, (cuts[k - 1] + cuts[k]) / 2).Xy)) continue;
+							T3DVector from = T3DVector.FromVector3(Vector3.Lerp(a, b, cuts[k - 1])), to = T3DVector.FromVector3(Vector3.Lerp(a, b, cuts[k]));
+							if (pieces.Count == 0 || pieces.Last().Last().MagnOfDifference(from) > 1e-6) pieces.Add(new List<T3DVector> { from });
+							pieces.Last().Add(to);
+						}
+					}
+					Owner.Replace(line, pieces.Select(p => new PolylineClass { Layer = line.Layer, Vertices = p }));
+				}
+			});
+		}
+
+		private static float Cross(Vector2 a, Vector2 b) { return a.X * b.Y - a.Y * b.X; }
+	}
+
+	// The tools below come with issue E (the palette's delays and products, the EBS tool's times).
 	public class SPUGLoadingTool : BaseTool { public SPUGLoadingTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
 	public class SPUGEbsLeadinTool : BaseTool { public SPUGEbsLeadinTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
 	public class SPEbsDeckAddSubTool : BaseTool { public SPEbsDeckAddSubTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
