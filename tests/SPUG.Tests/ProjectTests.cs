@@ -24,15 +24,6 @@ namespace SPUG.Tests
 		private static void Drop(SPUGMainForm form, string path) { TestApp.Call(form, "SPUGMainForm_DragDrop", null, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy)); }
 		private static string Holes(SPUGBlast p) { return string.Join("|", p.Holes().Select(h => h.ID + h.Ring + h.Coords + h.ToePt + h.Diameter + string.Join(",", h.Charges.Select(c => c.Product + c.Length + c.EBS + c.EBSInitID + c.MeanTime)))); }
 
-		// The six-hole project of tests/data, copied under the given name and opened.
-		private static SPUGMainForm Open(string name)
-		{
-			var form = TestApp.Start();
-			TestApp.Set(form, "_FileName", TestApp.Data("sixholes.suz", name));
-			TestApp.Call(form, "OpenFile");
-			return form;
-		}
-
 		[Fact]
 		public void NewAsksTheHeaderAndCancelKeepsNoProject()
 		{
@@ -53,7 +44,7 @@ namespace SPUG.Tests
 		public void SaveThenOpenGivesBackTheProjectAndItsView()
 		{
 			string copy = Path.Combine(TestApp.DataFolder, "copy.suz"), holes;
-			using (var form = Open("six.suz"))
+			using (var form = TestApp.Open("six.suz"))
 			{
 				SPUGBlast p = Project(form);
 				holes = Holes(p);
@@ -110,7 +101,7 @@ namespace SPUG.Tests
 		[Fact]
 		public void CloseAsksToSaveAndNoRemovesTheRecoveryCopy()
 		{
-			using (var form = Open("close.suz"))
+			using (var form = TestApp.Open("close.suz"))
 			{
 				Project(form).SetModified();
 				Assert.NotEmpty(DataFileMgr.CheckForRecovery());
@@ -127,7 +118,7 @@ namespace SPUG.Tests
 		[Fact]
 		public void NextStartOffersTheRecoveryCopyAsAnUntitledProject()
 		{
-			var crashed = Open("crash.suz");
+			var crashed = TestApp.Open("crash.suz");
 			Project(crashed).Delete();
 			Project(crashed).SetModified();
 			crashed.Dispose();
@@ -149,7 +140,7 @@ namespace SPUG.Tests
 		public void TemplatesAreSavedUsedForNewRenamedAndDeleted()
 		{
 			string templates = Calnoza.WinForms.AppUtils.GetAppDataSubfolder("Templates");
-			using (var form = Open("template.suz"))
+			using (var form = TestApp.Open("template.suz"))
 			{
 				TestApp.Answer("OK", f => TestApp.Find<TextBox>(f, "txtTitle").Text = "Two rings");
 				Click(form, "mnuFileSaveAsTemplate_ItemClick");
@@ -171,7 +162,7 @@ namespace SPUG.Tests
 		[Fact]
 		public void UndoRedoAndTheUndoDropDownWithTheirHints()
 		{
-			using (var form = Open("undo.suz"))
+			using (var form = TestApp.Open("undo.suz"))
 			{
 				SPUGBlast p = Project(form);
 				p.SelectRange(p.Holes().Take(2), true);
@@ -199,7 +190,7 @@ namespace SPUG.Tests
 		[Fact]
 		public void SelectLikeExactInvertCopyPasteAndEditSelected()
 		{
-			using (var form = Open("select.suz"))
+			using (var form = TestApp.Open("select.suz"))
 			{
 				SPUGBlast p = Project(form);
 				SPUGHole uncharged = p.Holes().First(h => h.ID == "R4-3");
@@ -232,7 +223,7 @@ namespace SPUG.Tests
 		[Fact]
 		public void LayerComboLayerManagerAndVisibilityMenus()
 		{
-			using (var form = Open("layers.suz"))
+			using (var form = TestApp.Open("layers.suz"))
 			{
 				SPUGBlast p = Project(form);
 				var combo = TestApp.Get<RepositoryItemComboBox>(form, "repositoryItemComboLayers");

@@ -40,6 +40,15 @@ namespace SPUG.Tests
 			return form;
 		}
 
+		// The six-hole project of tests/data, copied under the given name and opened as from the File menu.
+		public static SPUGMainForm Open(string name)
+		{
+			var form = Start();
+			Set(form, "_FileName", Data("sixholes.suz", name));
+			Call(form, "OpenFile");
+			return form;
+		}
+
 		public static T Get<T>(object o, string name)
 		{
 			FieldInfo f = o.GetType().GetField(name, Any);

@@ -24,10 +24,8 @@ namespace SPUG.Tests
 		[Fact]
 		public void ViewDrawsTheShownItemsAndZoomsAllToThem()
 		{
-			using (var form = TestApp.Start())
+			using (var form = TestApp.Open("view.suz"))
 			{
-				TestApp.Set(form, "_FileName", TestApp.Data("sixholes.suz", "view.suz"));
-				TestApp.Call(form, "OpenFile");
 				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
 				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
 				Assert.Equal(new Vector3(0, 1, 7.5f), view.Viewport.WorldCentre);    // the middle of the holes, polygon and text
@@ -69,10 +67,8 @@ namespace SPUG.Tests
 		[Fact]
 		public void ToolsMoveTheViewSelectMeasureAndDrawOnTheirLayers()
 		{
-			using (var form = TestApp.Start())
+			using (var form = TestApp.Open("tools.suz"))
 			{
-				TestApp.Set(form, "_FileName", TestApp.Data("sixholes.suz", "tools.suz"));
-				TestApp.Call(form, "OpenFile");
 				var project = TestApp.Get<SPUGBlast>(form, "_Project");
 				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
 				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
@@ -120,10 +116,8 @@ namespace SPUG.Tests
 		[Fact]
 		public void PlanAndSectionToolsShowTheirPlanesAndClipKeepsThePiecesInside()
 		{
-			using (var form = TestApp.Start())
+			using (var form = TestApp.Open("planes.suz"))
 			{
-				TestApp.Set(form, "_FileName", TestApp.Data("sixholes.suz", "planes.suz"));
-				TestApp.Call(form, "OpenFile");
 				var project = TestApp.Get<SPUGBlast>(form, "_Project");
 				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
 				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
@@ -152,11 +146,8 @@ namespace SPUG.Tests
 		[Fact]
 		public void RingManagerEntersRingViewAndTheControlsStepReverseAndKeepViews()
 		{
-			string path = TestApp.Data("sixholes.suz", "rings.suz");
-			using (var form = TestApp.Start())
+			using (var form = TestApp.Open("rings.suz"))
 			{
-				TestApp.Set(form, "_FileName", path);
-				TestApp.Call(form, "OpenFile");
 				var project = TestApp.Get<SPUGBlast>(form, "_Project");
 				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
 				var tree = (TreeView)TestApp.Get<ucRingManager>(form, "ucRingManager1").Controls[0];
@@ -179,7 +170,6 @@ namespace SPUG.Tests
 				Press(form, "Restore");
 				Assert.Equal(r4.GetRingView(2).ViewSize, view.Viewport.ViewSize);
 
-				TestApp.Set(form, "_FileName", path);
 				TestApp.Call(form, "SaveFile");
 				Press(form, "Exit");
 				Assert.Null(TestApp.Get<IRingViewable>(form, "_RingViewItem"));
