@@ -200,7 +200,7 @@ namespace Galmevo.SPUground.Controls
 		public ToolManager ToolManager { set { _ToolManager = value; } }
 		public bool ShowCurrentOnly { get { return _CurrentOnly.Checked; } set { _CurrentOnly.Checked = value; } }
 		public SPUGBlast Project { set { _Project = value; } }
-		public IRingViewable SelectedRing { set { _Ring = (value as SPUGBasePlane)?.Name; } }
+		public IRingViewable SelectedRing { set { _Ring = (value as SPUGBasePlane)?.Name ?? (value as SPViewPlane)?.Name; } }
 
 		// Depths along the eye line from the view centre, in 0.1 steps; the trackbar starts where nothing is clipped.
 		public void ResetTrackbarLimits(double min, double max)
