@@ -114,6 +114,33 @@ namespace SPUG.Tests
 		}
 
 		[Fact]
+		public void TieAndLoadingToolsTakeThePalettesDelayAndProduct()
+		{
+			using (var form = TestApp.Open("tie.suz"))
+			{
+				var project = TestApp.Get<SPUGBlast>(form, "_Project");
+				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
+				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
+				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
+				var buttons = TestApp.Get<ucISPalette>(form, "ucISPalette1").Controls[0].Controls.OfType<CheckBox>().ToList();
+				Assert.Equal(11, buttons.Count);    // the library's six delays and five products
+				TestApp.Call(buttons.Single(b => b.Text == "42"), "OnClick", EventArgs.Empty);
+				TestApp.Call(buttons.Single(b => b.Text == "Emul"), "OnClick", EventArgs.Empty);
+				Tool(form, "mnuTieTool");
+				ClickAt(view, new Vector3(0, 0, 0));
+				ClickAt(view, new Vector3(1, 0, 0));
+				project.SelectAll();
+				Assert.Contains(project.Selected().OfType<TieClass>(), t => t.FromHole + t.ToHole + t.Delay == "R4-2R4-342");
+				Tool(form, "mnuLoadingTool");
+				ClickAt(view, new Vector3(1, 0, 0));
+				SPUGCharge deck = project.Holes().Single(h => h.ID == "R4-3").Charges.Single();
+				Assert.Equal("Emulsion " + Math.Sqrt(25 + 144), deck.Product + " " + deck.Length);
+				project.IsDirty = false;
+				form.Close();
+			}
+		}
+
+		[Fact]
 		public void PlanAndSectionToolsShowTheirPlanesAndClipKeepsThePiecesInside()
 		{
 			using (var form = TestApp.Open("planes.suz"))

@@ -42,6 +42,12 @@ namespace Galmevo.Utils
 			_Sounds[name] = p;
 			if (preload) try { p.Load(); } catch (Exception ex) when (ex is InvalidOperationException || ex is IOException || ex is TimeoutException) { _Sounds.Remove(name); }
 		}
+
+		public static void Play(string name)
+		{
+			SoundPlayer p;
+			if (_Sounds.TryGetValue(name, out p)) try { p.Play(); } catch (Exception ex) when (ex is InvalidOperationException || ex is IOException || ex is TimeoutException) { }
+		}
 	}
 
 	// Screen recording is not offered; Initialize records whether it is enabled.

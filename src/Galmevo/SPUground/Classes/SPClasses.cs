@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using Calnoza.WinForms;
 using Galmevo.EVLibrary;
+using Galmevo.RMLibrary;
 using Galmevo.SPUground.Entities;
 
 namespace Galmevo.SPUground.Classes
@@ -76,7 +77,13 @@ namespace Galmevo.SPUground.Classes
 		public Guid RingViewId { get; set; }
 	}
 
-	public class SPResources { }
+	// The project's resources as the palette shows them.
+	public class SPResources
+	{
+		private readonly SPUGBlast _Project;
+		public SPResources(SPUGBlast project) { _Project = project; }
+		public PickLists PickLists { get { return _Project.PickLists; } }
+	}
 
 	// Before each edit the project's XML is kept with the edit's description; Undo puts it back and keeps the current state for Redo.
 	public class SPUndoManager

@@ -45,11 +45,13 @@ namespace Galmevo.SPUground.Classes
 		public SPUGBlast()
 		{
 			UndoManager = new SPUndoManager(this);
+			Resources = new SPResources(this);
 			DataFileMgr = new DataFileMgr(path => File.WriteAllText(path, ToXml()));
 			// Text, drawing and measurements are the layers the tools switch to; holes have their own.
 			foreach (var layer in new[] { new SPLayer { ID = 1, Name = "Holes" }, new SPLayer { ID = 7, Name = "Text" }, new SPLayer { ID = 33, Name = "Drawing" }, new SPLayer { ID = 34, Name = "Measurements" } })
 				LayerManager.Layers.Add(layer);
 			LayerManager.CurrentLayerID = 33;
+			_Data.PickLists = PickLists.Library();
 		}
 
 		// No notification changes the project yet.
@@ -67,7 +69,7 @@ namespace Galmevo.SPUground.Classes
 		public SPLayerManager LayerManager { get { return _Data.LayerManager; } }
 		public SPRingManager RingManager { get { return _Data.RingManager; } }
 		public SPHoleVisibilityMgr HoleVisibilityMgr { get; } = new SPHoleVisibilityMgr();
-		public SPResources Resources { get; } = new SPResources();
+		public SPResources Resources { get; }
 		public PickLists PickLists { get { return _Data.PickLists; } }
 		public SPEBSUtils EBSUtils { get { throw new NotImplementedException(); } }
 		public int SelectionCount { get { return Selected().Count(); } }
@@ -101,6 +103,8 @@ namespace Galmevo.SPUground.Classes
 		{
 			using (reader)
 				_Data = (SPBlastData)_Serializer.Deserialize(reader);
+			// A file saved without pick lists takes the library's.
+			if (PickLists.Delays.Count + PickLists.Products.Count == 0) _Data.PickLists = PickLists.Library();
 			RingManager.Link(Holes());
 		}
 

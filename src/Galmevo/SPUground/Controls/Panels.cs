@@ -139,14 +139,17 @@ namespace Galmevo.SPUground.Controls
 		public SPUGHole Loading { set { if (value != null) throw new NotImplementedException(); _Hole = value; Invalidate(); } }
 	}
 
-	// Initiation system palette: one 32-pixel button per delay or product, in a column; its buttons come with issue E.
+	// Initiation system palette: one 32-pixel button per delay and per product of the project's pick lists, in a column; the
+	// delay and the product pressed are what the tie and loading tools use (the first of each at the start).
 	public class ucISPalette : UserControl
 	{
 		private readonly FlowLayoutPanel _Buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
+		private readonly ToolTip _Tips = new ToolTip();
 
 		public event Action ucISPaletteSizeChanged;
 		public int ButtonWidth { get { return 32; } }
 		public int ButtonHeight { get { return 32; } }
+		public double Delay { get { return Pressed<double>(); } }
 
 		public ucISPalette() { Controls.Add(_Buttons); }
 
@@ -154,14 +157,31 @@ namespace Galmevo.SPUground.Controls
 		public int NecessaryWidth() { return ButtonWidth + 2 + 6; }
 		public int NecessaryHeight() { return Math.Max(1, _Buttons.Controls.Count) * (ButtonHeight + 2) + 3; }
 
-		// The buttons of the project's delays and products, and so their sync, come with issue E.
+		private T Pressed<T>() { return _Buttons.Controls.OfType<CheckBox>().Where(b => b.Checked && b.Tag is T).Select(b => (T)b.Tag).FirstOrDefault(); }
+
 		public void Initialize(SPResources resources, PickLists pickLists)
 		{
 			_Buttons.Controls.Clear();
+			if (pickLists != null)
+				foreach (object item in pickLists.Delays.Cast<object>().Concat(pickLists.Products))
+				{
+					string text = (item as RMProduct)?.Name ?? item.ToString();
+					var button = new CheckBox { Appearance = Appearance.Button, Size = new Size(ButtonWidth, ButtonHeight), Margin = new Padding(1), Tag = item, Text = text.Length > 4 ? text.Substring(0, 4) : text, Font = new Font(Font.FontFamily, 7) };
+					_Tips.SetToolTip(button, text);
+					button.Click += (s, e) =>
+					{
+						foreach (CheckBox b in _Buttons.Controls) b.Checked = b == s || b.Checked && b.Tag.GetType() != item.GetType();
+						pickLists.Product = Pressed<RMProduct>()?.Name;
+					};
+					button.Checked = !_Buttons.Controls.OfType<CheckBox>().Any(b => b.Tag.GetType() == item.GetType());
+					_Buttons.Controls.Add(button);
+				}
+			if (pickLists != null) pickLists.Product = Pressed<RMProduct>()?.Name;
 			ucISPaletteSizeChanged?.Invoke();
 		}
 
-		public void Sync(SPResources resources) { }
+		// After an undo the buttons are made again from the project's pick lists.
+		public void Sync(SPResources resources) { Initialize(resources, resources.PickLists); }
 	}
 
 	// Ring view controls: the depth trackbar (the front clip plane), the view direction, current ring only, next and previous

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Calnoza.WinForms;
 using DevExpress.XtraBars;
 using Galmevo.EVLibrary;
+using Galmevo.RMLibrary;
 using Galmevo.SHOTPlusUG.Forms;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Controls;
@@ -58,7 +59,7 @@ namespace Galmevo.SPUground.Tools
 			Owner.RefreshViews();
 		}
 
-		protected static SPUGHole PickHole(EVOpenGLControl view, Vector3 at) { return SPUGSelectTool.Pick(view, view.WorldToScreen(at).Xy, view.ViewObjects.OfType<SPUGHole>()) as SPUGHole; }
+		protected internal static SPUGHole PickHole(EVOpenGLControl view, Vector3 at) { return SPUGSelectTool.Pick(view, view.WorldToScreen(at).Xy, view.ViewObjects.OfType<SPUGHole>()) as SPUGHole; }
 	}
 
 	// A click selects the item under the mouse (Shift adds it), a dragged box the items wholly inside it.
@@ -241,17 +242,52 @@ namespace Galmevo.SPUground.Tools
 		private static float Cross(Vector2 a, Vector2 b) { return a.X * b.Y - a.Y * b.X; }
 	}
 
-	// The tools below come with issue E (the palette's delays and products, the EBS tool's times).
-	public class SPUGLoadingTool : BaseTool { public SPUGLoadingTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
-	public class SPUGEbsLeadinTool : BaseTool { public SPUGEbsLeadinTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
-	public class SPEbsDeckAddSubTool : BaseTool { public SPEbsDeckAddSubTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
+	// A click on a hole fills what is left of it with the product pressed in the palette.
+	public class SPUGLoadingTool : PointsTool
+	{
+		public SPUGLoadingTool(BarItem b) : base(b) { }
 
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points)
+		{
+			SPUGHole hole = PickHole(view, points[0].ToVector3());
+			RMProduct product = Owner.PickLists.Products.Find(p => p.Name == Owner.PickLists.Product);
+			double left = hole == null ? 0 : hole.Coords.MagnOfDifference(hole.ToePt) - hole.Charges.Sum(c => c.Length);
+			if (left > 0 && product != null)
+				Owner.Change("Load", () => hole.Charges.Add(new SPUGCharge { Product = product.Name, Length = left, EBS = product.Kind == "EBS" }));
+		}
+	}
+
+	// Clicks on holes tie each to the one before with the palette's delay, until Escape or a double-click.
 	public class SPTieTool : BaseTool
 	{
 		private readonly ucISPalette _Palette;
+		private SPUGHole _From;
+		private bool _Chained;
+
 		public SPTieTool(BarItem b, ucISPalette palette) : base(b) { _Palette = palette; }
-		public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); }
+		public override bool FinishEdit() { _From = null; return true; }
+		public override void DoubleClick(EVOpenGLControl view, MouseEventArgs e) { FinishEdit(); }
+		public override void KeyDown(EVOpenGLControl view, KeyEventArgs e) { if (e.KeyCode == Keys.Escape) FinishEdit(); }
+
+		public override void MouseUp(EVOpenGLControl view, MouseEventArgs e)
+		{
+			SPUGHole hole = e.Button == MouseButtons.Left ? PointsTool.PickHole(view, view.ScreenToWorld(e.Location)) : null;
+			if (hole == null || hole == _From) return;
+			if (_From == null) SoundManager.Play("StartTie.WAV");
+			else
+			{
+				Owner.Add("Tie", new TieClass { FromHole = _From.ID, ToHole = hole.ID, Delay = _Palette.Delay });
+				SoundManager.Play(_Chained ? "MultiTie.WAV" : "EndTie.WAV");
+				Owner.RefreshViews();
+			}
+			_Chained = _From != null;
+			_From = hole;
+		}
 	}
+
+	// The tools below come with issue F (the EBS tool's times).
+	public class SPUGEbsLeadinTool : BaseTool { public SPUGEbsLeadinTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
+	public class SPEbsDeckAddSubTool : BaseTool { public SPEbsDeckAddSubTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
 
 	public class SPEBSSetTool : BaseTool
 	{
