@@ -32,7 +32,7 @@ namespace Galmevo.SPUground.Classes
 		public string Thumbnail { get; set; }
 	}
 
-	// The project (document). Its work comes with issues B (files, undo, selection, layers), C (rings), D (export) and E (holes, EBS, rules).
+	// The project (document): its file, undo, selection, layers and rings; what still throws comes with issues D (export) and E (finding holes, EBS, rules).
 	public class SPUGBlast : INotifyObserver, IBlastContext
 	{
 		private static readonly XmlSerializer _Serializer = new XmlSerializer(typeof(SPBlastData)), _ItemSerializer = new XmlSerializer(typeof(List<SPEntity>));
@@ -73,7 +73,7 @@ namespace Galmevo.SPUground.Classes
 		public PickLists PickLists { get { return _Data.PickLists; } }
 		public SPEBSUtils EBSUtils { get { throw new NotImplementedException(); } }
 		public int SelectionCount { get { return Selected().Count(); } }
-		// The ring view state the drawing of issue C reads.
+		// The ring view state the 3D view draws by.
 		public bool ShowCurrentRingOnly { get; set; }
 		public SPUGBasePlane FocussedRing { get; set; }
 		public SPUGPlanClass FocussedPlan { get; set; }

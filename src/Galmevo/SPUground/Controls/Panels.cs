@@ -30,7 +30,7 @@ namespace Galmevo.SPUground.Controls
 		public SPUGBlast DataOwner { set { Attach(value); } }
 		public void Update(SPInvalidationSet flags) { RefreshView(); }
 
-		// Listing a project's contents comes with issue F (panels) and C (ring manager's ring view).
+		// Listing a project's contents comes with issue F.
 		public virtual void RefreshView()
 		{
 			(_Content as ListView)?.Items.Clear();
