@@ -114,7 +114,7 @@ namespace SPUG.Tests
 		}
 
 		[Fact]
-		public void TieAndLoadingToolsTakeThePalettesDelayAndProduct()
+		public void HoleToolsTieLoadAndTimeFromThePaletteAndTheEbsTool()
 		{
 			using (var form = TestApp.Open("tie.suz"))
 			{
@@ -135,6 +135,16 @@ namespace SPUG.Tests
 				ClickAt(view, new Vector3(1, 0, 0));
 				SPUGCharge deck = project.Holes().Single(h => h.ID == "R4-3").Charges.Single();
 				Assert.Equal("Emulsion " + Math.Sqrt(25 + 144), deck.Product + " " + deck.Length);
+
+				Tool(form, "mnuEBSSetTool");
+				ClickAt(view, new Vector3(-1, 0, 0));
+				ClickAt(view, new Vector3(0, 0, 0));
+				Func<string, double> time = id => project.Holes().Single(h => h.ID == id).Charges.Single(c => c.EBS).MeanTime;
+				Assert.Equal(new[] { 0.0, 25 }, new[] { time("R4-1"), time("R4-2") });    // the EBS tool's next time, then a step on
+				Tool(form, "mnuEbsAdjustTimingTool");
+				TestApp.Answer("OK", f => TestApp.Find<TextBox>(f, "txtValue").Text = "-5");
+				ClickAt(view, new Vector3(0, 0, 0));
+				Assert.Equal(20, time("R4-2"));
 				project.IsDirty = false;
 				form.Close();
 			}

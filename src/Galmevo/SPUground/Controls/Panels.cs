@@ -126,9 +126,25 @@ namespace Galmevo.SPUground.Controls
 		}
 	}
 
+	// The EBS tool: the time (ms) the EBS set tools give next, and the step it goes up by after each.
 	public class ucEBSTool : UserControl
 	{
-		public ucEBSTool() { Height = 90; }
+		private readonly NumericUpDown _Time = new NumericUpDown { Maximum = 100000, DecimalPlaces = 1 }, _Step = new NumericUpDown { Maximum = 10000, DecimalPlaces = 1, Value = 25 };
+
+		public ucEBSTool()
+		{
+			Height = 90;
+			var row = new FlowLayoutPanel { Dock = DockStyle.Fill };
+			row.Controls.AddRange(new Control[] { new Label { Text = "Next time (ms)", AutoSize = true }, _Time, new Label { Text = "Step (ms)", AutoSize = true }, _Step });
+			Controls.Add(row);
+		}
+
+		public double NextTime()
+		{
+			decimal time = _Time.Value;
+			_Time.Value = Math.Min(_Time.Maximum, time + _Step.Value);
+			return (double)time;
+		}
 	}
 
 	// The EBS hole view chart; drawing a hole's loading comes with issue F.

@@ -285,21 +285,53 @@ namespace Galmevo.SPUground.Tools
 		}
 	}
 
-	// The tools below come with issue F (the EBS tool's times).
-	public class SPUGEbsLeadinTool : BaseTool { public SPUGEbsLeadinTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
-	public class SPEbsDeckAddSubTool : BaseTool { public SPEbsDeckAddSubTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
-
-	public class SPEBSSetTool : BaseTool
+	// Clicks on holes give their EBS decks the EBS tool's next time.
+	public class SPEBSSetTool : PointsTool
 	{
 		private readonly ucEBSTool _EbsTool;
 		public SPEBSSetTool(BarItem b, ucEBSTool ebsTool) : base(b) { _EbsTool = ebsTool; }
-		public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); }
+
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points)
+		{
+			List<SPUGCharge> decks = Decks(view, points[0].ToVector3());
+			if (decks.Count == 0) return;
+			double time = _EbsTool.NextTime();
+			Owner.Change("EBS time", () => decks.ForEach(d => d.MeanTime = time));
+		}
+
+		protected virtual List<SPUGCharge> Decks(EVOpenGLControl view, Vector3 at) { return PickHole(view, at)?.Charges.Where(c => c.EBS).ToList() ?? new List<SPUGCharge>(); }
+
+		// The EBS deck of the hole clicked whose middle is nearest the click (none, or one).
+		internal static List<SPUGCharge> NearestDeck(EVOpenGLControl view, Vector3 at)
+		{
+			SPUGHole hole = PickHole(view, at);
+			if (hole == null) return new List<SPUGCharge>();
+			Vector3 toe = hole.ToePt.ToVector3(), along = (hole.Coords.ToVector3() - toe).Normalized();
+			double from = 0;
+			return hole.Charges.Select(c => new { c, middle = toe + along * (float)((from += c.Length) - c.Length / 2) }).Where(x => x.c.EBS).OrderBy(x => (view.WorldToScreen(x.middle) - view.WorldToScreen(at)).Xy.Length).Take(1).Select(x => x.c).ToList();
+		}
 	}
 
-	public class SPEbsDeckSetTool : BaseTool
+	// A click gives the EBS deck nearest it the EBS tool's next time.
+	public class SPEbsDeckSetTool : SPEBSSetTool
 	{
-		private readonly ucEBSTool _EbsTool;
-		public SPEbsDeckSetTool(BarItem b, ucEBSTool ebsTool) : base(b) { _EbsTool = ebsTool; }
-		public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); }
+		public SPEbsDeckSetTool(BarItem b, ucEBSTool ebsTool) : base(b, ebsTool) { }
+		protected override List<SPUGCharge> Decks(EVOpenGLControl view, Vector3 at) { return NearestDeck(view, at); }
 	}
+
+	// A click asks how many ms to add to (or, negative, take from) the time of the EBS deck nearest it.
+	public class SPEbsDeckAddSubTool : PointsTool
+	{
+		public SPEbsDeckAddSubTool(BarItem b) : base(b) { }
+
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points)
+		{
+			List<SPUGCharge> decks = SPEBSSetTool.NearestDeck(view, points[0].ToVector3());
+			if (decks.Count > 0 && double.TryParse(AppDialogBase.Prompt(view.FindForm(), "Add to the EBS time (ms)", "0"), out double ms))
+				Owner.Change("EBS time", () => decks.ForEach(d => d.MeanTime += ms));
+		}
+	}
+
+	// The lead-in of the EBS firing line in ring view comes with issue F.
+	public class SPUGEbsLeadinTool : BaseTool { public SPUGEbsLeadinTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
 }
