@@ -145,6 +145,12 @@ namespace SPUG.Tests
 				TestApp.Answer("OK", f => TestApp.Find<TextBox>(f, "txtValue").Text = "-5");
 				ClickAt(view, new Vector3(0, 0, 0));
 				Assert.Equal(20, time("R4-2"));
+				Tool(form, "mnuEbsLeadinTool");
+				ClickAt(view, new Vector3(-1.02f, 0, 0));
+				ClickAt(view, new Vector3(0, 0, 0));
+				ClickAt(view, new Vector3(0, 0, 0), "OnMouseDoubleClick");
+				project.SelectAll();
+				Assert.Contains(project.Selected().OfType<PolylineClass>(), l => string.Join(" ", l.Vertices) == "-1; 0; 0 0; 0; 0.5");    // snapped to the collars
 				project.IsDirty = false;
 				form.Close();
 			}

@@ -332,6 +332,11 @@ namespace Galmevo.SPUground.Tools
 		}
 	}
 
-	// The lead-in of the EBS firing line in ring view comes with issue F.
-	public class SPUGEbsLeadinTool : BaseTool { public SPUGEbsLeadinTool(BarItem b) : base(b) { } public override void MouseUp(EVOpenGLControl view, MouseEventArgs e) { throw new NotImplementedException(); } }
+	// The EBS lead-in line of a ring: clicks (on a hole, its collar) until a double-click or Enter.
+	public class SPUGEbsLeadinTool : PointsTool
+	{
+		public SPUGEbsLeadinTool(BarItem b) : base(b) { }
+		protected override int Count { get { return int.MaxValue; } }
+		protected override void Finish(EVOpenGLControl view, List<T3DVector> points) { if (points.Count > 1) Owner.Add("EBS lead-in", new PolylineClass { Vertices = points.Select(p => PickHole(view, p.ToVector3())?.Coords ?? p).ToList() }); }
+	}
 }
