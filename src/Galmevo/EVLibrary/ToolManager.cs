@@ -34,6 +34,8 @@ namespace Galmevo.EVLibrary
 			tool.Manager = this;
 			_Tools.Add(tool);
 			tool.Button.ItemClick += Button_ItemClick;
+			// The context menu offers every tool.
+			_ContextMenu?.AddItem(tool.Button);
 		}
 
 		// A tool's button: an action tool acts at once, a view tool is taken up (or put down), any other becomes the current tool.
