@@ -90,6 +90,9 @@ namespace SPUG.Tests
 
 		public static T Find<T>(Form form, string name) where T : Control { return (T)form.Controls.Find(name, true)[0]; }
 
+		// Fills the file name of a file dialog (its editable combo box).
+		public static void FileName(Form dialog, string path) { All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path; }
+
 		// A copy of a file of tests/data in the temporary folder.
 		public static string Data(string name, string copyName = null)
 		{

@@ -185,11 +185,11 @@ namespace Galmevo.SPUground.Classes
 			_Data = null;
 		}
 
-		// A new item on the current layer, as one undo step.
-		public void Add(string description, SPEntity item)
+		// New items on the current layer, as one undo step.
+		public void Add(string description, params SPEntity[] items)
 		{
-			item.Layer = LayerManager.CurrentLayerID;
-			Change(description, () => _Data.Entities.Add(item));
+			foreach (SPEntity item in items) item.Layer = LayerManager.CurrentLayerID;
+			Change(description, () => _Data.Entities.AddRange(items));
 		}
 
 		// Within an edit: puts the new items in the old one's place.

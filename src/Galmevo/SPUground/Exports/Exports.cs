@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
+using Galmevo.SPUground.Forms;
 using Galmevo.EVLibrary;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Entities;
@@ -38,9 +40,16 @@ namespace Galmevo.SPUground.Exports.Excel
 
 namespace Galmevo.SPUground.Exports.Text
 {
+	// The holes, all or the selected ones, as the text the text import reads.
 	public class frmTextExportDialog : Form
 	{
-		public static void Execute(IWin32Window owner, SPUGBlast blast) { throw new NotImplementedException(); }
+		public static void Execute(IWin32Window owner, SPUGBlast blast)
+		{
+			if (!frmAllOrSelectedDlg.Execute(owner, out bool all, "Export text", "holes", blast.SelectionCount > 0)) return;
+			using (var save = new SaveFileDialog { Filter = Galmevo.Utils.Utilities.BuildFilterAllFiles("Text", "*.csv", "*.txt"), DefaultExt = "csv" })
+				if (save.ShowDialog(owner) == DialogResult.OK)
+					Imports.HoleText.Write(save.FileName, all ? blast.Holes() : blast.Selected().OfType<SPUGHole>());
+		}
 	}
 }
 

@@ -13,9 +13,25 @@ namespace Galmevo.SPUground.Forms
 {
 	public delegate void FindHoleCallback(string criteria, bool wildcardsAllowed, int numMatches, int? matchIndex);
 
-	public class frmAllOrSelectedDlg : Form
+	// Asks whether all the items or only the selected ones.
+	public class frmAllOrSelectedDlg : AppDialogBase
 	{
-		public static bool Execute(IWin32Window owner, out bool allHoles, string caption, string itemName, bool b) { throw new NotImplementedException(); }
+		private frmAllOrSelectedDlg(string caption) : base(caption, 260, 60) { }
+
+		public static bool Execute(IWin32Window owner, out bool allHoles, string caption, string itemName, bool selectedFirst)
+		{
+			using (var dlg = new frmAllOrSelectedDlg(caption))
+			{
+				var all = new RadioButton { Name = "rbAll", Text = "All " + itemName, Checked = !selectedFirst, Dock = DockStyle.Top };
+				dlg.Controls.Add(new RadioButton { Name = "rbSelected", Text = "Selected " + itemName, Checked = selectedFirst, Dock = DockStyle.Top });
+				dlg.Controls.Add(all);
+				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
+				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				bool ok = dlg.ShowDialog(owner) == DialogResult.OK;
+				allHoles = all.Checked;
+				return ok;
+			}
+		}
 	}
 
 	public class frmBlastOutcomesDlg : Form
