@@ -9,12 +9,8 @@ using Xunit;
 namespace SPUG.Tests
 {
 	// Jobs D1 to D9: imports and exports from the File menu.
-	public class ImportExportTests : System.IDisposable
+	public class ImportExportTests : FormTests
 	{
-		public void Dispose() { Galmevo.Utils.DataFileMgr.CheckForRecovery().ForEach(File.Delete); }
-
-		private static SPUGBlast Project(SPUGMainForm form) { return TestApp.Get<SPUGBlast>(form, "_Project"); }
-		private static void Click(SPUGMainForm form, string handler) { TestApp.Call(form, handler, null, null); }
 
 		[Fact]
 		public void TextImportMapsColumnsToHolesOrStringPointsAndExportReadsBack()

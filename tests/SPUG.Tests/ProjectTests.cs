@@ -14,13 +14,8 @@ using Xunit;
 namespace SPUG.Tests
 {
 	// Jobs B1 to B9: the project, its file, undo, selection and layers, through the form's handlers.
-	public class ProjectTests : System.IDisposable
+	public class ProjectTests : FormTests
 	{
-		// Recovery copies left by a test that failed are not offered to the next.
-		public void Dispose() { DataFileMgr.CheckForRecovery().ForEach(File.Delete); }
-
-		private static SPUGBlast Project(SPUGMainForm form) { return TestApp.Get<SPUGBlast>(form, "_Project"); }
-		private static void Click(SPUGMainForm form, string handler) { TestApp.Call(form, handler, null, null); }
 		private static void Drop(SPUGMainForm form, string path) { TestApp.Call(form, "SPUGMainForm_DragDrop", null, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy)); }
 		private static string Holes(SPUGBlast p) { return string.Join("|", p.Holes().Select(h => h.ID + h.Ring + h.Coords + h.ToePt + h.Diameter + string.Join(",", h.Charges.Select(c => c.Product + c.Length + c.EBS + c.EBSInitID + c.MeanTime)))); }
 

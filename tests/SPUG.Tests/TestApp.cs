@@ -11,6 +11,14 @@ using Xunit;
 
 namespace SPUG.Tests
 {
+	// Tests through the main window: recovery copies left by a test that failed are not offered to the next.
+	public abstract class FormTests : IDisposable
+	{
+		public void Dispose() { Galmevo.Utils.DataFileMgr.CheckForRecovery().ForEach(File.Delete); }
+		protected static Galmevo.SPUground.Classes.SPUGBlast Project(SPUGMainForm form) { return TestApp.Get<Galmevo.SPUground.Classes.SPUGBlast>(form, "_Project"); }
+		protected static void Click(SPUGMainForm form, string handler) { TestApp.Call(form, handler, null, null); }
+	}
+
 	// Runs the program's own code in a temporary application-data folder, as a user would start it.
 	internal static class TestApp
 	{

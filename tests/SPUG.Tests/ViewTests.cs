@@ -15,10 +15,8 @@ using Xunit;
 namespace SPUG.Tests
 {
 	// Jobs C1 and C6: the 3D view of the project, and ring view from the ring manager and the ring view controls.
-	public class ViewTests : System.IDisposable
+	public class ViewTests : FormTests
 	{
-		public void Dispose() { DataFileMgr.CheckForRecovery().ForEach(File.Delete); }
-
 		private static void Press(SPUGMainForm form, string text) { TestApp.Get<ucRingViewControls>(form, "ucRingViewControls1").Controls[0].Controls.OfType<Button>().Single(b => b.Text == text).PerformClick(); }
 
 		[Fact]
@@ -43,7 +41,7 @@ namespace SPUG.Tests
 					drawn.UnlockBits(data);
 					Assert.Contains(System.Drawing.Color.Orange.ToArgb(), pixels);    // the ANFO decks
 				}
-				var project = TestApp.Get<SPUGBlast>(form, "_Project");
+				var project = Project(form);
 				TestApp.Call(form, "btnTextLeft_Click", null, null);
 				TestApp.Call(form, "btnTextCWise_Click", null, null);
 				Assert.Equal(new Vector2(2, 15), new Vector2(project.HoleVisibilityMgr.Xoffset, project.HoleVisibilityMgr.Angle));
@@ -69,7 +67,7 @@ namespace SPUG.Tests
 		{
 			using (var form = TestApp.Open("tools.suz"))
 			{
-				var project = TestApp.Get<SPUGBlast>(form, "_Project");
+				var project = Project(form);
 				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
 				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
 				float size = view.Viewport.ViewSize;
@@ -118,7 +116,7 @@ namespace SPUG.Tests
 		{
 			using (var form = TestApp.Open("tie.suz"))
 			{
-				var project = TestApp.Get<SPUGBlast>(form, "_Project");
+				var project = Project(form);
 				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
 				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
 				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
@@ -161,7 +159,7 @@ namespace SPUG.Tests
 		{
 			using (var form = TestApp.Open("planes.suz"))
 			{
-				var project = TestApp.Get<SPUGBlast>(form, "_Project");
+				var project = Project(form);
 				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
 				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
 				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
@@ -191,7 +189,7 @@ namespace SPUG.Tests
 		{
 			using (var form = TestApp.Open("rings.suz"))
 			{
-				var project = TestApp.Get<SPUGBlast>(form, "_Project");
+				var project = Project(form);
 				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
 				var tree = (TreeView)TestApp.Get<ucRingManager>(form, "ucRingManager1").Controls[0];
 				TestApp.Call(tree, "OnNodeMouseDoubleClick", new TreeNodeMouseClickEventArgs(tree.Nodes[0], MouseButtons.Left, 2, 0, 0));
