@@ -4,6 +4,8 @@ using System.Windows.Forms;
 using Galmevo.SHOTPlusUG;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Entities;
+using Galmevo.SPUground.Imports.DXF;
+using Galmevo.SPUground.Exports.DXF;
 using Xunit;
 
 namespace SPUG.Tests
@@ -64,6 +66,46 @@ namespace SPUG.Tests
 				Click(form, "mnuFileImportSptHoles_ItemClick");    // the reader's message, nothing added
 				Assert.Equal(9, p.Holes().Count());
 				p.IsDirty = false;
+				form.Close();
+			}
+		}
+	
+		[Fact]
+		public void DxfImportFiltersPointsMakesABoundaryAndExportReadsBack()
+		{
+			string dxf = TestApp.Data("plan.dxf"), export = Path.Combine(TestApp.DataFolder, "export.dxf");
+			using (var form = TestApp.Open("dxf.suz"))
+			{
+				SPUGBlast p = Project(form);
+				var result = TestApp.Script(("Open", f => TestApp.FileName(f, dxf)), ("OK", f => { var o = (DxfImportOptions)TestApp.Find<PropertyGrid>(f, "grid").SelectedObject; o.MinDistanceBetweenPoints = 0.5; o.CreateBoundary = true; }), ("OK", null), ("Keep view", null));
+				Click(form, "MnuFileImportDxfFiles_ItemClick");
+				Assert.Contains("6 point(s), 5 entities, 1 failed", result());
+				p.SelectAll();
+				Assert.Equal(new[] { 0, 0.6 }, p.Selected().OfType<PointClass>().Select(q => q.Position.X));    // 0.3 is nearer than 0.5 to 0
+				Assert.Equal(new[] { 4, 5 }, p.Selected().OfType<PolylineClass>().Where(l => l.Type == PolylineClassType.Polygon && l.Vertices.All(v => v.Z == 5)).Select(l => l.Vertices.Count));    // the polygon, and the hull of all points
+				Assert.Equal("Import DXF", p.UndoManager.NextUndoDescription());
+
+				TestApp.Script(("Save", f => TestApp.FileName(f, export)), ("OK", null), ("OK", null));
+				Click(form, "mnuFileExportDXF_ItemClick");
+				var types = DxfFile.Entities(export).Select(e => e.Key).ToList();
+				Assert.Equal("6 3 2 2", string.Join(" ", new[] { "LINE", "POLYLINE", "TEXT", "POINT" }.Select(t => types.Count(x => x == t))));    // holes as lines
+
+				File.WriteAllText(dxf, "0\nSECTION\nnot a code\nENTITIES\n");
+				TestApp.Script(("Open", f => TestApp.FileName(f, dxf)), ("OK", null), ("OK", null), ("Keep view", null));
+				Click(form, "MnuFileImportDxfFiles_ItemClick");    // the reader's error, nothing added
+				Assert.Equal("Import DXF", p.UndoManager.NextUndoDescription());
+				p.IsDirty = false;
+				form.Close();
+			}
+		}
+
+		[Fact]
+		public void DxfPointFilterKeepsPointsAtTheMinimumFromTheLastKept()
+		{
+			using (var form = TestApp.Start())
+			{
+				TestApp.Set(form, "_DxfImportMinDist", 0.5);
+				Assert.Equal(new[] { true, false, true, true }, new[] { 0, 0.3, 0.5, 1.0 }.Select(x => (bool)TestApp.Call(form, "ImportDxfPointFilter", new Galmevo.Utils.T3DVector(x, 0, 0))));
 				form.Close();
 			}
 		}

@@ -200,7 +200,7 @@ namespace Galmevo.SPUground.Classes
 			_Data.Entities.InsertRange(at, items);
 		}
 
-		public int GetCount() { throw new NotImplementedException(); }
+		public int GetCount() { return _Data.Entities.Count; }
 		public bool PasteAvailable() { return _Clipboard != null; }
 		public void Copy() { _Clipboard = Write(_ItemSerializer, Selected().Cast<SPEntity>().ToList()); }
 
@@ -276,7 +276,7 @@ namespace Galmevo.SPUground.Classes
 			return RingManager.Rings.Find(r => r.GlobalId == id) ?? (IRingViewable)RingManager.Plans.Find(p => p.GlobalId == id) ?? RingManager.Sections.Find(s => s.GlobalId == id);
 		}
 
-		public IEnumerable<SPEntity> EntitiesOfType(ItemSelection selection) { throw new NotImplementedException(); }
+		public IEnumerable<SPEntity> EntitiesOfType(ItemSelection selection) { return selection == ItemSelection.All ? _Data.Entities : Selected().Cast<SPEntity>(); }
 		// Every other ring's views turn to look from the other side (the caller turns the current one).
 		public void ReverseRingViews(IRingViewable current)
 		{

@@ -1,25 +1,72 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
+using Galmevo.SHOTPlusUG.Forms;
 using Galmevo.SPUground.Forms;
+using Galmevo.Utils;
 using Galmevo.EVLibrary;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Entities;
 
 namespace Galmevo.SPUground.Exports.DXF
 {
+	// Writes an ASCII DXF of the items: holes as lines from collar to toe, polylines as POLYLINE (or as LINEs), triangles (three-point
+	// polygons, a surface) as 3DFACEs or as polylines, points, circles, texts, arrows and dimensions as lines.
 	public static class SPDxfWriter
 	{
-		public enum DxfExportFormat { }
-		public enum SurfaceExportMode { }
+		public enum DxfExportFormat { Polylines, Lines }
+		public enum SurfaceExportMode { Faces, Polylines }
 
-		public static void WriteDXF(string fileName, List<SPEntity> entities, DxfExportFormat format, SurfaceExportMode surfaceMode, out int numItems) { throw new NotImplementedException(); }
+		public static void WriteDXF(string fileName, List<SPEntity> entities, DxfExportFormat format, SurfaceExportMode surfaceMode, out int numItems)
+		{
+			var w = new StringBuilder("0\nSECTION\n2\nENTITIES\n");
+			Action<int, object> g = (code, value) => w.Append(code).Append('\n').Append(Convert.ToString(value, CultureInfo.InvariantCulture)).Append('\n');
+			Action<int, T3DVector> at = (code, p) => { g(code, p.X); g(code + 10, p.Y); g(code + 20, p.Z); };
+			Action<string> start = type => { g(0, type); g(8, "0"); };
+			Action<T3DVector, T3DVector> line = (a, b) => { start("LINE"); at(10, a); at(11, b); };
+			numItems = 0;
+			foreach (SPEntity e in entities)
+			{
+				var poly = e as PolylineClass;
+				List<T3DVector> points = e.Points().ToList();
+				if (poly != null && poly.Type == PolylineClassType.Polygon && points.Count == 3 && surfaceMode == SurfaceExportMode.Faces) { start("3DFACE"); for (int i = 0; i < 4; i++) at(10 + i, points[Math.Min(i, 2)]); }
+				else if (poly != null && format == DxfExportFormat.Lines) for (int i = 1; i < points.Count + (poly.Type == PolylineClassType.Polygon ? 1 : 0); i++) line(points[i - 1], points[i % points.Count]);
+				else if (poly != null) { start("POLYLINE"); g(66, 1); g(70, poly.Type == PolylineClassType.Polygon ? 9 : 8); points.ForEach(p => { start("VERTEX"); at(10, p); g(70, 32); }); start("SEQEND"); }
+				else if (e is TextClass t) { start("TEXT"); at(10, t.Position); g(40, t.Height); g(1, t.Text); }
+				else if (e is CircleClass c) { start("CIRCLE"); at(10, c.Centre); g(40, c.Radius); }
+				else if (e is PointClass pt) { start("POINT"); at(10, pt.Position); }
+				else if (points.Count == 2) line(points[0], points[1]);
+				else continue;
+				numItems++;
+			}
+			g(0, "ENDSEC");
+			g(0, "EOF");
+			File.WriteAllText(fileName, w.ToString());
+		}
+	}
+
+	public class DxfExportOptions
+	{
+		public ItemSelection Items { get; set; } = ItemSelection.All;
+		public SPDxfWriter.DxfExportFormat Format { get; set; }
+		public SPDxfWriter.SurfaceExportMode Surfaces { get; set; }
 	}
 
 	public class frmDXFExportOptions : Form
 	{
-		public static bool Execute(IWin32Window owner, out ItemSelection itemSel, out SPDxfWriter.DxfExportFormat format, out SPDxfWriter.SurfaceExportMode surfaceMode) { throw new NotImplementedException(); }
+		public static bool Execute(IWin32Window owner, out ItemSelection itemSel, out SPDxfWriter.DxfExportFormat format, out SPDxfWriter.SurfaceExportMode surfaceMode)
+		{
+			var o = new DxfExportOptions();
+			bool ok = frmPropertyGrid.Execute(owner, "DXF export", new object[] { o }, false);
+			itemSel = o.Items;
+			format = o.Format;
+			surfaceMode = o.Surfaces;
+			return ok;
+		}
 	}
 }
 

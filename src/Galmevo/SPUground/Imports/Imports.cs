@@ -124,20 +124,131 @@ namespace Galmevo.SPUground.Imports
 
 namespace Galmevo.SPUground.Imports.DXF
 {
+	// An ASCII DXF file: the entities of its ENTITIES section, each its type and its group code / value pairs.
+	public static class DxfFile
+	{
+		public static List<KeyValuePair<string, List<KeyValuePair<int, string>>>> Entities(string path)
+		{
+			string[] lines = File.ReadAllLines(path);
+			var entities = new List<KeyValuePair<string, List<KeyValuePair<int, string>>>>();
+			bool inEntities = false;
+			for (int i = 0; i + 1 < lines.Length; i += 2)
+			{
+				if (!int.TryParse(lines[i].Trim(), out int code)) throw new FormatException("Line " + (i + 1) + " holds no group code.");
+				string value = lines[i + 1].Trim();
+				if (code == 0 && value == "ENDSEC") inEntities = false;
+				else if (code == 2 && value == "ENTITIES" && i > 0 && lines[i - 1].Trim() == "SECTION") inEntities = true;
+				else if (inEntities && code == 0) entities.Add(new KeyValuePair<string, List<KeyValuePair<int, string>>>(value, new List<KeyValuePair<int, string>>()));
+				else if (inEntities && entities.Count > 0) entities.Last().Value.Add(new KeyValuePair<int, string>(code, value));
+			}
+			return entities;
+		}
+	}
+
+	// Reads POINT, LINE, LWPOLYLINE, POLYLINE/VERTEX, 3DFACE, CIRCLE and TEXT entities into the project as one undo step; the
+	// filter drops points, a boundary is the convex hull of all the points seen from above, and with the closest point each
+	// text moves to the point nearest it.
 	public static class SPDxfReader
 	{
 		public delegate bool DxfPointFilter(T3DVector point);
 
-		public static void ReadDXF(string fileName, SPUGBlast blast, bool createBoundary, bool useClosestPoint, DxfPointFilter filter, out int entCount, out int pointCount, out int failCount, double scale) { throw new NotImplementedException(); }
+		public static void ReadDXF(string fileName, SPUGBlast blast, bool createBoundary, bool useClosestPoint, DxfPointFilter filter, out int entCount, out int pointCount, out int failCount, double scale)
+		{
+			var items = new List<SPEntity>();
+			int points = 0, fails = 0;
+			foreach (var e in DxfFile.Entities(fileName))
+			{
+				Func<int, double> number = c => double.Parse(e.Value.Where(g => g.Key == c).Select(g => g.Value).FirstOrDefault() ?? "0", CultureInfo.InvariantCulture);
+				Func<int, T3DVector> at = c => new T3DVector(number(c) * scale, number(c + 10) * scale, number(c + 20) * scale);
+				List<T3DVector> vertices;
+				switch (e.Key)
+				{
+					case "POINT": vertices = new List<T3DVector> { at(10) }; break;
+					case "LINE": vertices = new List<T3DVector> { at(10), at(11) }; break;
+					case "3DFACE": vertices = new[] { at(10), at(11), at(12), at(13) }.Distinct(new T3DVectorComparer()).ToList(); break;
+					case "LWPOLYLINE": vertices = e.Value.Select((g, i) => new { g, i }).Where(x => x.g.Key == 10).Select(x => new T3DVector(double.Parse(x.g.Value, CultureInfo.InvariantCulture) * scale, double.Parse(e.Value[x.i + 1].Value, CultureInfo.InvariantCulture) * scale, number(38) * scale)).ToList(); break;
+					case "VERTEX":
+						if (items.LastOrDefault() is PolylineClass open && open.Layer < 0 && (filter == null || filter(at(10)))) { open.Vertices.Add(at(10)); points++; }
+						continue;
+					case "SEQEND":
+						if (items.LastOrDefault() is PolylineClass done) done.Layer = 0;
+						continue;
+					case "POLYLINE":
+						items.Add(new PolylineClass { Type = ((int)number(70) & 1) == 1 ? PolylineClassType.Polygon : PolylineClassType.Polyline, Layer = -1 });
+						continue;
+					case "CIRCLE": items.Add(new CircleClass { Centre = at(10), Radius = number(40) * scale }); continue;
+					case "TEXT": case "MTEXT": items.Add(new TextClass { Text = e.Value.FirstOrDefault(g => g.Key == 1).Value ?? "", Height = number(40) * scale, Position = at(10) }); continue;
+					default: fails++; continue;
+				}
+				vertices = vertices.Where(v => filter == null || filter(v)).ToList();
+				points += vertices.Count;
+				if (vertices.Count == 1) items.Add(new PointClass { Position = vertices[0] });
+				else if (vertices.Count > 1) items.Add(new PolylineClass { Vertices = vertices, Type = e.Key == "3DFACE" || ((int)number(70) & 1) == 1 ? PolylineClassType.Polygon : PolylineClassType.Polyline });
+			}
+			List<T3DVector> all = items.SelectMany(i => i is TextClass ? new T3DVector[0] : i.Points()).ToList();
+			if (useClosestPoint && all.Count > 0)
+				foreach (TextClass t in items.OfType<TextClass>()) t.Position = all.OrderBy(p => p.MagnOfDifference(t.Position)).First();
+			if (createBoundary && all.Count > 2) items.Add(new PolylineClass { Type = PolylineClassType.Polygon, Vertices = Hull(all) });
+			entCount = items.Count;
+			pointCount = points;
+			failCount = fails;
+			if (items.Count > 0) blast.Add("Import DXF", items.ToArray());
+		}
+
+		// The convex hull in plan (monotone chain), at the points' mean level.
+		private static List<T3DVector> Hull(List<T3DVector> points)
+		{
+			double z = points.Average(p => p.Z);
+			var hull = new List<T3DVector>();
+			foreach (var run in new[] { points.OrderBy(p => p.X).ThenBy(p => p.Y).ToList(), points.OrderByDescending(p => p.X).ThenByDescending(p => p.Y).ToList() })
+			{
+				int start = hull.Count;
+				foreach (T3DVector p in run)
+				{
+					while (hull.Count >= start + 2 && (hull[hull.Count - 1].X - hull[hull.Count - 2].X) * (p.Y - hull[hull.Count - 2].Y) - (hull[hull.Count - 1].Y - hull[hull.Count - 2].Y) * (p.X - hull[hull.Count - 2].X) <= 0) hull.RemoveAt(hull.Count - 1);
+					hull.Add(p);
+				}
+				hull.RemoveAt(hull.Count - 1);
+			}
+			return hull.Select(p => new T3DVector(p.X, p.Y, z)).ToList();
+		}
+
+		private class T3DVectorComparer : IEqualityComparer<T3DVector>
+		{
+			public bool Equals(T3DVector a, T3DVector b) { return a.MagnOfDifference(b) < 1e-9; }
+			public int GetHashCode(T3DVector v) { return 0; }
+		}
 	}
 
+	// The newer reader: the same, and says what it could not read.
 	public static class SPnetDxfReader
 	{
-		public static void ReadDXF(string fileName, SPUGBlast blast, bool createBoundary, bool useClosestPoint, SPDxfReader.DxfPointFilter filter, out int entCount, out int pointCount, out int failCount, out string message, double scale) { throw new NotImplementedException(); }
+		public static void ReadDXF(string fileName, SPUGBlast blast, bool createBoundary, bool useClosestPoint, SPDxfReader.DxfPointFilter filter, out int entCount, out int pointCount, out int failCount, out string message, double scale)
+		{
+			SPDxfReader.ReadDXF(fileName, blast, createBoundary, useClosestPoint, filter, out entCount, out pointCount, out failCount, scale);
+			message = failCount == 0 ? "" : failCount + " entities of other types were not read.";
+		}
+	}
+
+	public class DxfImportOptions
+	{
+		public bool LegacyReader { get; set; }
+		public double MinDistanceBetweenPoints { get; set; }
+		public bool CreateBoundary { get; set; }
+		public bool UseClosestPoint { get; set; }
 	}
 
 	public class frmDXFImportOptions : Form
 	{
-		public static bool Execute(IWin32Window owner, out bool useLegacyReader, out double minDistBetweenPoints, out bool createBoundary, out bool useClosestPoint) { throw new NotImplementedException(); }
+		public static bool Execute(IWin32Window owner, out bool useLegacyReader, out double minDistBetweenPoints, out bool createBoundary, out bool useClosestPoint)
+		{
+			var o = new DxfImportOptions();
+			bool ok = frmPropertyGrid.Execute(owner, "DXF import", new object[] { o }, false);
+			useLegacyReader = o.LegacyReader;
+			minDistBetweenPoints = UnitsMgr.ConvertExternal(o.MinDistanceBetweenPoints, UnitType.Distance);
+			createBoundary = o.CreateBoundary;
+			useClosestPoint = o.UseClosestPoint;
+			return ok;
+		}
 	}
 }
