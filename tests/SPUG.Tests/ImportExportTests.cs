@@ -100,6 +100,43 @@ namespace SPUG.Tests
 		}
 
 		[Fact]
+		public void SurpacStringsAndDtmImportAndIsolatedDataIsOfferedForRemoval()
+		{
+			string str = TestApp.Data("pit.str"), dtm = TestApp.Data("pit.dtm");
+			using (var form = TestApp.Open("surpac.suz"))
+			{
+				SPUGBlast p = Project(form);
+				TestApp.Script(("Open", f => TestApp.FileName(f, str)), ("Yes", null));
+				Click(form, "MnuFileImportStrFiles_ItemClick");
+				TestApp.Script(("Open", f => TestApp.FileName(f, dtm)), ("No", null));
+				Click(form, "mnuFileImportSurpacDtm_ItemClick");    // keeps the isolated data
+				p.SelectAll();
+				var lines = p.Selected().OfType<PolylineClass>().Where(l => l.Vertices[0].X > 100).ToList();
+				Assert.Equal("200; 100; 50 210; 100; 50 210; 110; 51|200; 120; 52 205; 120; 52|200; 100; 50 210; 100; 50 210; 110; 51|210; 100; 50 210; 110; 51 205; 120; 52", string.Join("|", lines.Select(l => string.Join(" ", l.Vertices))));    // Y before X in the file
+				TestApp.Answer("Yes");
+				TestApp.Call(form, "ProcessIsolatedData");
+				p.SelectAll();
+				Assert.DoesNotContain(p.Selected().OfType<PolylineClass>(), l => l.Vertices[0].X > 100);
+				Assert.Equal(6, p.Holes().Count());
+				p.IsDirty = false;
+				form.Close();
+			}
+		}
+
+		[Fact]
+		public void FiringDataListsHolesByTimeWithTheirDirectionCosines()
+		{
+			using (var form = TestApp.Open("firing.suz"))
+			{
+				string[] lines = Project(form).WriteTimingLinkedList(out int connectors, out int points, true, 2, true).Trim().Split('\n');
+				Assert.Equal("1 6 ID,X,Y,Z,Time,CosX,CosY,CosZ,Length,Diameter,Ring,TiedFrom", connectors + " " + points + " " + lines[0].Trim());
+				Assert.StartsWith("R4-3,1,0,0,0,0.38", lines[1]);    // an empty hole without a tie fires at 0
+				Assert.Equal("R5-1,-1,2.5,0,75", string.Join(",", lines.Last().Split(',').Take(5)));
+				form.Close();
+			}
+		}
+
+		[Fact]
 		public void DxfPointFilterKeepsPointsAtTheMinimumFromTheLastKept()
 		{
 			using (var form = TestApp.Start())

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using Calnoza.WinForms;
@@ -13,6 +14,7 @@ using Galmevo.EVLibrary;
 using Galmevo.RMLibrary;
 using Galmevo.SPUground.Entities;
 using Galmevo.Utils;
+using OpenTK;
 using Galmevo.SHOTPlusUG.Forms;
 
 namespace Galmevo.SPUground.Classes
@@ -287,7 +289,35 @@ namespace Galmevo.SPUground.Classes
 		public void ApplyRules() { throw new NotImplementedException(); }
 		public void ClearRules() { throw new NotImplementedException(); }
 		public void RemoveTiming(bool allHoles) { throw new NotImplementedException(); }
-		public string WriteTimingLinkedList(out int connectors, out int points, bool b1, int format, bool b2) { throw new NotImplementedException(); }
+		// The firing data: each hole's collar, firing time and direction cosines (format 2 adds length, diameter, ring and the hole
+		// tied to it), from the earliest. A hole's time is its first EBS deck's time, else its tie's delay after the hole before it.
+		public string WriteTimingLinkedList(out int connectors, out int points, bool header, int format, bool byTime)
+		{
+			List<TieClass> ties = _Data.Entities.OfType<TieClass>().ToList();
+			var times = new Dictionary<string, double>();
+			Func<SPUGHole, double> time = null;
+			time = h =>
+			{
+				if (times.ContainsKey(h.ID)) return times[h.ID];
+				times[h.ID] = 0;
+				TieClass tie = ties.Find(t => t.ToHole == h.ID);
+				SPUGHole from = tie == null ? null : Holes().FirstOrDefault(o => o.ID == tie.FromHole);
+				return times[h.ID] = h.Charges.Where(c => c.EBS).Select(c => c.MeanTime).DefaultIfEmpty(from == null ? 0 : time(from) + tie.Delay).Min();
+			};
+			List<SPUGHole> holes = Holes().ToList();
+			if (byTime) holes = holes.OrderBy(time).ToList();
+			var text = new StringBuilder(header ? "ID,X,Y,Z,Time,CosX,CosY,CosZ" + (format == 2 ? ",Length,Diameter,Ring,TiedFrom" : "") + Environment.NewLine : "");
+			foreach (SPUGHole h in holes)
+			{
+				Vector3 d = (h.ToePt.ToVector3() - h.Coords.ToVector3()).Normalized();
+				var values = new List<object> { h.ID, h.Coords.X, h.Coords.Y, h.Coords.Z, time(h), d.X, d.Y, d.Z };
+				if (format == 2) values.AddRange(new object[] { h.Coords.MagnOfDifference(h.ToePt), h.Diameter, h.Ring, ties.Find(t => t.ToHole == h.ID)?.FromHole });
+				text.AppendLine(string.Join(",", values.Select(v => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture))));
+			}
+			connectors = ties.Count;
+			points = holes.Count;
+			return text.ToString();
+		}
 		public int FindAllEmptyHoles(bool select) { throw new NotImplementedException(); }
 		public int FindAllHolesWithChargingData(bool select) { throw new NotImplementedException(); }
 		public int FindAllMisfiredHoles(bool select) { throw new NotImplementedException(); }

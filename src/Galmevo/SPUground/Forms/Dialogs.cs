@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -7,6 +8,7 @@ using Galmevo.SHOTPlusUG.Forms;
 using Galmevo.EVLibrary;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Controls;
+using Galmevo.SPUground.Entities;
 using Galmevo.SPUground.Printing;
 
 namespace Galmevo.SPUground.Forms
@@ -49,9 +51,23 @@ namespace Galmevo.SPUground.Forms
 		public static bool Execute(IWin32Window owner, out double startValue, out double endValue) { throw new NotImplementedException(); }
 	}
 
+	// Offers to remove the items shown that lie far from the rest: more than five times the median distance of the items from
+	// their median centre.
 	public class frmProcessIsolatedData : Form
 	{
-		public static bool Execute(IWin32Window owner, EVOpenGLControl view, SPUGBlast blast) { throw new NotImplementedException(); }
+		public static bool Execute(IWin32Window owner, EVOpenGLControl view, SPUGBlast blast)
+		{
+			var centres = view.ViewObjects.Cast<SPEntity>().Where(o => o.Points().Any()).Select(o => new { o, c = o.Points().Aggregate(OpenTK.Vector3.Zero, (a, p) => a + p.ToVector3()) / o.Points().Count() }).ToList();
+			if (centres.Count < 3) return false;
+			Func<Func<OpenTK.Vector3, float>, float> median = f => centres.Select(x => f(x.c)).OrderBy(v => v).ElementAt(centres.Count / 2);
+			var middle = new OpenTK.Vector3(median(c => c.X), median(c => c.Y), median(c => c.Z));
+			float limit = 5 * Math.Max(median(c => (c - middle).Length), 1);
+			List<SPEntity> far = centres.Where(x => (x.c - middle).Length > limit).Select(x => x.o).ToList();
+			if (far.Count == 0 || MessageBoxEnh.Show(far.Count + " items lie far from the rest. Remove them?", "Isolated data", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return false;
+			blast.Change("Remove isolated data", () => far.ForEach(o => blast.Replace(o, new SPEntity[0])));
+			blast.RefreshViews();
+			return true;
+		}
 	}
 
 	public class frmScalePrintingDlg : Form

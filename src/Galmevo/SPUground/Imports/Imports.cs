@@ -13,10 +13,53 @@ using Galmevo.Utils;
 
 namespace Galmevo.SPUground.Imports
 {
+	// Surpac text files. A string file (.str): a header line, an axis line, then records "string, Y, X, Z[, ...]", a string 0 ending
+	// each run (its record saying END ends the file). A DTM (.dtm) over the .str of the same name: triangles "id, p1, p2, p3, ..."
+	// numbering the string file's points from 1, after its TRISOLATION line.
 	public class SPSurpacFiles
 	{
-		public bool ImportDTMFile(string path, SPUGBlast blast, out string results) { throw new NotImplementedException(); }
-		public bool ImportFile(string path, SPUGBlast blast, out string results) { throw new NotImplementedException(); }
+		private static List<List<T3DVector>> Strings(string path)
+		{
+			var strings = new List<List<T3DVector>>();
+			string last = "0";
+			foreach (string[] f in File.ReadLines(path).Skip(2).Select(l => l.Split(',').Select(v => v.Trim()).ToArray()).TakeWhile(f => f.Length < 5 || f[4] != "END"))
+			{
+				if (f.Length < 4) throw new FormatException("A string record needs a string number, Y, X and Z: " + string.Join(",", f));
+				if (f[0] != "0" && f[0] != last) strings.Add(new List<T3DVector>());
+				if (f[0] != "0") strings.Last().Add(new T3DVector(double.Parse(f[2], CultureInfo.InvariantCulture), double.Parse(f[1], CultureInfo.InvariantCulture), double.Parse(f[3], CultureInfo.InvariantCulture)));
+				last = f[0];
+			}
+			return strings;
+		}
+
+		private static bool Import(SPUGBlast blast, string description, Func<IEnumerable<SPEntity>> read, out string results)
+		{
+			try
+			{
+				SPEntity[] items = read().ToArray();
+				blast.Add(description, items);
+				blast.RefreshViews();
+				results = items.Length + " items imported.";
+				return true;
+			}
+			catch (Exception ex) when (ex is FormatException || ex is IOException || ex is IndexOutOfRangeException || ex is ArgumentOutOfRangeException)
+			{
+				results = ex.Message;
+				return false;
+			}
+		}
+
+		public bool ImportDTMFile(string path, SPUGBlast blast, out string results)
+		{
+			return Import(blast, "Import DTM", () =>
+			{
+				List<T3DVector> points = Strings(Path.ChangeExtension(path, ".str")).SelectMany(p => p).ToList();
+				return File.ReadLines(path).SkipWhile(l => !l.StartsWith("TRISOLATION")).Skip(1).Select(l => l.Split(',')).Where(f => f.Length >= 4 && int.TryParse(f[0], out int id) && id > 0)
+					.Select(f => new PolylineClass { Type = PolylineClassType.Polygon, Vertices = f.Skip(1).Take(3).Select(i => points[int.Parse(i) - 1]).ToList() });
+			}, out results);
+		}
+
+		public bool ImportFile(string path, SPUGBlast blast, out string results) { return Import(blast, "Import strings", () => Strings(path).Select(p => p.Count == 1 ? new PointClass { Position = p[0] } : (SPEntity)new PolylineClass { Vertices = p }), out results); }
 	}
 
 	// Holes as comma-separated text with a header row (the fields below): the text import and export, and the SPT transfer file.
@@ -72,9 +115,26 @@ namespace Galmevo.SPUground.Imports
 		public static bool Execute(IWin32Window owner, SPUGBlast blast) { throw new NotImplementedException(); }
 	}
 
+	// Surpac string files into the project, and whether to zoom to them.
 	public class frmSurpacImportDialog : Form
 	{
-		public static bool Execute(IWin32Window owner, SPUGBlast blast, out bool zoomExtent) { throw new NotImplementedException(); }
+		public static bool Execute(IWin32Window owner, SPUGBlast blast, out bool zoomExtent)
+		{
+			zoomExtent = false;
+			using (var open = new OpenFileDialog { Multiselect = true, Filter = Utilities.BuildFilterAllFiles("Surpac strings", "*.str") })
+			{
+				if (open.ShowDialog(owner) != DialogResult.OK) return false;
+				zoomExtent = MessageBoxEnh.Show("Zoom to the imported data?", "Surpac", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+				bool imported = false;
+				foreach (string file in open.FileNames)
+				{
+					bool ok = new SPSurpacFiles().ImportFile(file, blast, out string results);
+					if (!ok) MessageBoxEnh.Show(results);
+					imported |= ok;
+				}
+				return imported;
+			}
+		}
 	}
 
 	// A delimited text file with a header row: each field takes a column (matched by name at first), and the rows become holes
