@@ -137,6 +137,26 @@ namespace SPUG.Tests
 		}
 
 		[Fact]
+		public void QuantitiesPerHoleAsTextOrWorksheets()
+		{
+			string csv = Path.Combine(TestApp.DataFolder, "q.csv"), xlsx = Path.Combine(TestApp.DataFolder, "q.xlsx");
+			using (var form = TestApp.Open("quantities.suz"))
+			{
+				SPUGBlast p = Project(form);
+				p.SelectRange(p.Holes().Where(h => h.ID == "R4-1"), true);
+				TestApp.Script(("Save", f => TestApp.FileName(f, csv)), ("OK", null));
+				Click(form, "mnuFileExportQuantities_ItemClick");    // the selected hole
+				string[] lines = File.ReadAllLines(csv);
+				Assert.Equal("ID,Ring,Length,Diameter,ANFO length,ANFO kg,Booster length,Booster kg", lines[0]);
+				Assert.StartsWith("R4-1,R4,13,89,8,42.3", lines[1]);    // 0.85 kg/l over 8 m of 89 mm
+				Galmevo.SPUground.Exports.Excel.ExcelExport.ExportQuantities(xlsx, p, ItemSelection.All, Galmevo.SPUground.Exports.Excel.ExcelExportFormat.ByFileExtension);
+				using (var file = File.OpenRead(xlsx))
+					Assert.Equal(7, new NPOI.XSSF.UserModel.XSSFWorkbook(file).GetSheetAt(0).PhysicalNumberOfRows);
+				form.Close();
+			}
+		}
+
+		[Fact]
 		public void DxfPointFilterKeepsPointsAtTheMinimumFromTheLastKept()
 		{
 			using (var form = TestApp.Start())

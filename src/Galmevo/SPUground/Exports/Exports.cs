@@ -72,16 +72,59 @@ namespace Galmevo.SPUground.Exports.DXF
 
 namespace Galmevo.SPUground.Exports.Excel
 {
-	public enum ExcelExportFormat { }
+	public enum ExcelExportFormat { ByFileExtension, Csv, Xls, Xlsx }
 
+	// The quantities of each hole: ID, ring, length, diameter, then the length and mass (kg) of each product charged; as text
+	// (.csv) or a worksheet (.xls, .xlsx), after the format or else the file's extension.
 	public static class ExcelExport
 	{
-		public static void ExportQuantities(string fileName, SPUGBlast blast, ItemSelection itemSel, ExcelExportFormat format) { throw new NotImplementedException(); }
+		public static void ExportQuantities(string fileName, SPUGBlast blast, ItemSelection itemSel, ExcelExportFormat format)
+		{
+			List<SPUGHole> holes = blast.EntitiesOfType(itemSel).OfType<SPUGHole>().ToList();
+			List<string> products = holes.SelectMany(h => h.Charges).Select(c => c.Product).Distinct().ToList();
+			var rows = new List<object[]> { new object[] { "ID", "Ring", "Length", "Diameter" }.Concat(products.SelectMany(p => new[] { p + " length", p + " kg" })).ToArray() };
+			foreach (SPUGHole h in holes)
+				rows.Add(new object[] { h.ID, h.Ring, h.Coords.MagnOfDifference(h.ToePt), h.Diameter }.Concat(products.SelectMany(p =>
+				{
+					double length = h.Charges.Where(c => c.Product == p).Sum(c => c.Length), density = blast.PickLists.Products.Find(r => r.Name == p)?.Density ?? 0;
+					return new object[] { length, density * 1000 * Math.PI * Math.Pow(h.Diameter / 2000, 2) * length };
+				})).ToArray());
+			if (format == ExcelExportFormat.ByFileExtension) Enum.TryParse(Path.GetExtension(fileName).TrimStart('.'), true, out format);
+			if (format != ExcelExportFormat.Xls && format != ExcelExportFormat.Xlsx)
+			{
+				File.WriteAllLines(fileName, rows.Select(r => string.Join(",", r.Select(v => Convert.ToString(v, CultureInfo.InvariantCulture)))));
+				return;
+			}
+			NPOI.SS.UserModel.IWorkbook book = format == ExcelExportFormat.Xls ? (NPOI.SS.UserModel.IWorkbook)new NPOI.HSSF.UserModel.HSSFWorkbook() : new NPOI.XSSF.UserModel.XSSFWorkbook();
+			NPOI.SS.UserModel.ISheet sheet = book.CreateSheet("Quantities");
+			for (int i = 0; i < rows.Count; i++)
+			{
+				NPOI.SS.UserModel.IRow row = sheet.CreateRow(i);
+				for (int j = 0; j < rows[i].Length; j++)
+					if (rows[i][j] is double d) row.CreateCell(j).SetCellValue(d);
+					else row.CreateCell(j).SetCellValue(Convert.ToString(rows[i][j]));
+			}
+			using (var file = File.Create(fileName))
+				book.Write(file);
+		}
+	}
+
+	public class ExcelExportOptions
+	{
+		public ItemSelection Items { get; set; }
+		public ExcelExportFormat Format { get; set; }
 	}
 
 	public class frmExcelExportOptions : Form
 	{
-		public static bool Execute(IWin32Window owner, out ItemSelection itemSel, out ExcelExportFormat format, string unknownNullArgument, string itemsName, ItemSelection defaultSelection) { throw new NotImplementedException(); }
+		public static bool Execute(IWin32Window owner, out ItemSelection itemSel, out ExcelExportFormat format, string unknownNullArgument, string itemsName, ItemSelection defaultSelection)
+		{
+			var o = new ExcelExportOptions { Items = defaultSelection };
+			bool ok = frmPropertyGrid.Execute(owner, "Export quantities (" + itemsName + ")", new object[] { o }, false);
+			itemSel = o.Items;
+			format = o.Format;
+			return ok;
+		}
 	}
 }
 
