@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
 using Calnoza.WinForms;
@@ -43,6 +44,8 @@ namespace Galmevo.SPUground.Classes
 		private SPBlastData _Data = new SPBlastData();
 		private readonly List<IDataViewer> _Views = new List<IDataViewer>();
 		private bool _IsDirty;
+		private int _FindIndex;
+		private string _LastSearch;
 
 		public SPUGBlast()
 		{
@@ -318,17 +321,64 @@ namespace Galmevo.SPUground.Classes
 			points = holes.Count;
 			return text.ToString();
 		}
-		public int FindAllEmptyHoles(bool select) { throw new NotImplementedException(); }
-		public int FindAllHolesWithChargingData(bool select) { throw new NotImplementedException(); }
-		public int FindAllMisfiredHoles(bool select) { throw new NotImplementedException(); }
-		public int FindAllHolesWithUnprogrammedEBSInits(bool select) { throw new NotImplementedException(); }
-		public Tuple<int, int> FindNextMatchingHoleByID(string criteria, bool wildcardsAllowed, bool select) { throw new NotImplementedException(); }
-		public Tuple<int, int> FindNextMatchingHoleByEBSInitID(string criteria, bool wildcardsAllowed, bool select, FindHoleMode mode) { throw new NotImplementedException(); }
-		public Tuple<int, int> FindNextMatchingHoleByWirelessBoosterID(string criteria, bool wildcardsAllowed, bool select) { throw new NotImplementedException(); }
-		public Tuple<int, int> FindNextMatchingHoleByWirelessDrxID(string criteria, bool wildcardsAllowed, bool select) { throw new NotImplementedException(); }
-		public Tuple<int, int> FindNextEmptyHole(bool select) { throw new NotImplementedException(); }
-		public Tuple<int, int> FindNextHoleWithChargingData(bool select) { throw new NotImplementedException(); }
-		public Tuple<int, int> FindNextMisfiredHole(bool select) { throw new NotImplementedException(); }
-		public Tuple<int, int> FindNextHoleWithUnprogrammedEBSInits(bool select) { throw new NotImplementedException(); }
+		// The holes a search finds, in project order: by ID, EBS init ID or wireless ID (with '*' and '?' when wildcards are
+		// allowed, any case), or by state.
+		public IEnumerable<SPUGHole> Matching(FindHoleMode mode, string criteria, bool wildcardsAllowed)
+		{
+			var pattern = new Regex("^" + (wildcardsAllowed ? Regex.Escape(criteria ?? "").Replace("\\*", ".*").Replace("\\?", ".") : Regex.Escape(criteria ?? "")) + "$", RegexOptions.IgnoreCase);
+			Func<SPUGHole, bool> match;
+			switch (mode)
+			{
+				case FindHoleMode.ByID: match = h => pattern.IsMatch(h.ID); break;
+				case FindHoleMode.ByEBSInitID: match = h => h.Charges.Any(c => c.EBS && pattern.IsMatch(c.EBSInitID)); break;
+				case FindHoleMode.ByWirelessDrxID: match = h => pattern.IsMatch(h.WirelessDrxID); break;
+				case FindHoleMode.ByWirelessBoosterID: match = h => pattern.IsMatch(h.WirelessBoosterID); break;
+				case FindHoleMode.Empty: match = h => h.Charges.Count == 0; break;
+				case FindHoleMode.LoadedWithChargingData: match = h => h.Charges.Count > 0; break;
+				case FindHoleMode.Misfired: match = h => h.Misfired; break;
+				default: match = h => h.Charges.Any(c => c.EBS && string.IsNullOrEmpty(c.EBSInitID)); break;
+			}
+			return Holes().Where(match);
+		}
+
+		private int FindAll(FindHoleMode mode, bool select)
+		{
+			List<SPUGHole> found = Matching(mode, null, false).ToList();
+			if (select)
+			{
+				SelectNone();
+				SelectRange(found, true);
+			}
+			return found.Count;
+		}
+
+		// The next hole the search finds after the one it found last (from the first again past the last, or when the search
+		// changes): its number and how many there are.
+		private Tuple<int, int> FindNext(FindHoleMode mode, string criteria, bool wildcardsAllowed, bool select)
+		{
+			List<SPUGHole> found = Matching(mode, criteria, wildcardsAllowed).ToList();
+			string search = mode + "\n" + criteria + "\n" + wildcardsAllowed;
+			_FindIndex = search == _LastSearch && found.Count > 0 ? (_FindIndex + 1) % found.Count : 0;
+			_LastSearch = search;
+			if (select && found.Count > 0)
+			{
+				SelectNone();
+				found[_FindIndex].Selected = true;
+			}
+			return Tuple.Create(found.Count == 0 ? 0 : _FindIndex + 1, found.Count);
+		}
+
+		public int FindAllEmptyHoles(bool select) { return FindAll(FindHoleMode.Empty, select); }
+		public int FindAllHolesWithChargingData(bool select) { return FindAll(FindHoleMode.LoadedWithChargingData, select); }
+		public int FindAllMisfiredHoles(bool select) { return FindAll(FindHoleMode.Misfired, select); }
+		public int FindAllHolesWithUnprogrammedEBSInits(bool select) { return FindAll(FindHoleMode.IkonNotProgrammed, select); }
+		public Tuple<int, int> FindNextMatchingHoleByID(string criteria, bool wildcardsAllowed, bool select) { return FindNext(FindHoleMode.ByID, criteria, wildcardsAllowed, select); }
+		public Tuple<int, int> FindNextMatchingHoleByEBSInitID(string criteria, bool wildcardsAllowed, bool select, FindHoleMode mode) { return FindNext(mode, criteria, wildcardsAllowed, select); }
+		public Tuple<int, int> FindNextMatchingHoleByWirelessBoosterID(string criteria, bool wildcardsAllowed, bool select) { return FindNext(FindHoleMode.ByWirelessBoosterID, criteria, wildcardsAllowed, select); }
+		public Tuple<int, int> FindNextMatchingHoleByWirelessDrxID(string criteria, bool wildcardsAllowed, bool select) { return FindNext(FindHoleMode.ByWirelessDrxID, criteria, wildcardsAllowed, select); }
+		public Tuple<int, int> FindNextEmptyHole(bool select) { return FindNext(FindHoleMode.Empty, null, false, select); }
+		public Tuple<int, int> FindNextHoleWithChargingData(bool select) { return FindNext(FindHoleMode.LoadedWithChargingData, null, false, select); }
+		public Tuple<int, int> FindNextMisfiredHole(bool select) { return FindNext(FindHoleMode.Misfired, null, false, select); }
+		public Tuple<int, int> FindNextHoleWithUnprogrammedEBSInits(bool select) { return FindNext(FindHoleMode.IkonNotProgrammed, null, false, select); }
 	}
 }

@@ -116,15 +116,57 @@ namespace Galmevo.SPUground.Forms
 		}
 	}
 
-	public class frmFindHoleByIDDlg : Form
+	// Finds holes by ID (by EBS init or wireless ID in the derived dialog): Find all selects every match, Find next the next one;
+	// the callback gets the criteria, the wildcards flag, the number of matches and the match's number (none for Find all).
+	public class frmFindHoleByIDDlg : AppDialogBase
 	{
-		public void Show(IWin32Window owner, SPUGBlast blast, FindHoleCallback callback, Tuple<string, bool> defaultFindArgs) { throw new NotImplementedException(); }
+		private readonly TextBox _Criteria = new TextBox { Name = "txtCriteria", Dock = DockStyle.Top };
+		private readonly CheckBox _Wildcards = new CheckBox { Name = "chkWildcards", Text = "Wildcards (* and ?)", Dock = DockStyle.Top };
+		private SPUGBlast _Blast;
+		private FindHoleMode _Mode;
+		private FindHoleCallback _Callback;
+
+		public frmFindHoleByIDDlg() : base("Find holes", 280, 80)
+		{
+			Controls.Add(_Wildcards);
+			Controls.Add(_Criteria);
+			CancelButton = AddButton("btnClose", "Close", DialogResult.None);
+			CancelButton.DialogResult = DialogResult.None;
+			((Button)CancelButton).Click += (s, e) => Hide();
+			AddButton("btnFindNext", "Find next", DialogResult.None).Click += (s, e) =>
+			{
+				var r = _Blast.FindNextMatchingHoleByEBSInitID(_Criteria.Text, _Wildcards.Checked, true, _Mode);
+				Found(r.Item2, r.Item1);
+			};
+			AddButton("btnFindAll", "Find all", DialogResult.None).Click += (s, e) =>
+			{
+				List<SPUGHole> found = _Blast.Matching(_Mode, _Criteria.Text, _Wildcards.Checked).ToList();
+				_Blast.SelectNone();
+				_Blast.SelectRange(found, true);
+				Found(found.Count, null);
+			};
+		}
+
+		private void Found(int count, int? index)
+		{
+			_Blast.RefreshViews();
+			_Callback(_Criteria.Text, _Wildcards.Checked, count, index);
+		}
+
+		public void Show(IWin32Window owner, SPUGBlast blast, FindHoleCallback callback, Tuple<string, bool> defaultFindArgs) { Show(owner, blast, FindHoleMode.ByID, callback, defaultFindArgs); }
+
+		public void Show(IWin32Window owner, SPUGBlast blast, FindHoleMode mode, FindHoleCallback callback, Tuple<string, bool> defaultFindArgs)
+		{
+			_Blast = blast;
+			_Mode = mode;
+			_Callback = callback;
+			_Criteria.Text = defaultFindArgs?.Item1 ?? "";
+			_Wildcards.Checked = defaultFindArgs?.Item2 ?? false;
+			if (!Visible) Show(owner);
+		}
 	}
 
-	public class frmFindHoleByEBSInitIDDlg : Form
-	{
-		public void Show(IWin32Window owner, SPUGBlast blast, FindHoleMode mode, FindHoleCallback callback, Tuple<string, bool> defaultFindArgs) { throw new NotImplementedException(); }
-	}
+	public class frmFindHoleByEBSInitIDDlg : frmFindHoleByIDDlg { }
 
 	// The floating views come with issue F.
 	public class frmHoleTableView : Form, IDataViewer
