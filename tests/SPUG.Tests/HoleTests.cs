@@ -40,5 +40,37 @@ namespace SPUG.Tests
 				form.Close();
 			}
 		}
+	
+		[Fact]
+		public void EbsMenuAddsFindsTimesDeprogramsAndKeepsPreferences()
+		{
+			using (var form = TestApp.Open("ebs.suz"))
+			{
+				var p = Project(form);
+				System.Func<string, SPUGCharge> ebs = id => p.Holes().Single(h => h.ID == id).Charges.SingleOrDefault(c => c.EBS);
+				p.SelectRange(p.Holes().Where(h => h.ID == "R4-3"), true);
+				Click(form, "mnuToolsEbsAddEbsDetonator_ItemClick");
+				Assert.Equal("EBS unit", ebs("R4-3").Product);
+				TestApp.Answer("OK", f => TestApp.Find<TextBox>(f, "txtValue").Text = "e1003");
+				Click(form, "mnuToolsEbsFindIkonId_ItemClick");
+				Assert.Equal("R5-1", ((SPUGHole)p.Selected().Single()).ID);
+				p.SelectNone();
+				TestApp.Answer("OK", f => { var w = (frmEnterTimeWindow.TimeWindow)TestApp.Find<PropertyGrid>(f, "grid").SelectedObject; w.Start = 25; w.End = 50; });
+				Click(form, "mnuToolsEbsFindHolesInTimeWindow_ItemClick");
+				Assert.Equal(new[] { "R4-1", "R4-2" }, p.Selected().Cast<SPUGHole>().Select(h => h.ID));    // both ends included
+				TestApp.Answer("OK");
+				Click(form, "mnuToolsEbsRemoveTiming_ItemClick");    // all holes
+				Assert.Equal(0, ebs("R5-1").MeanTime);
+				p.SelectAll();
+				Assert.Empty(p.Selected().OfType<TieClass>());
+				Click(form, "mnuToolsEbsDeprogramEbs_ItemClick");
+				Assert.Equal(4, p.FindAllHolesWithUnprogrammedEBSInits(false));
+				TestApp.Answer("OK", f => ((SPEBSOptions)TestApp.Find<PropertyGrid>(f, "grid").SelectedObject).EBSMaxFiringTime = 5000);
+				Click(form, "mnuToolsEbsPreferences_ItemClick");
+				Assert.Equal(5000, Calnoza.WinForms.AppUtils.UserData.asDouble("SPDesignData/EBSMaxFiringTime", 0));
+				p.IsDirty = false;
+				form.Close();
+			}
+		}
 	}
 }

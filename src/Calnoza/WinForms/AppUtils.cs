@@ -44,6 +44,18 @@ namespace Calnoza.WinForms
 		public static void RegisterDataModule(object module) { if (!_DataModules.Contains(module)) _DataModules.Add(module); }
 		public static void DeRegisterDataModules() { _DataModules.Clear(); }
 		public static System.Windows.Forms.DialogResult EditSettings(string caption, bool noProjectOpen) { throw new NotImplementedException(); }
+
+		// A property dialog over preferences: each property of the options object is the UserData entry node/name; OK saves them.
+		public static bool EditPreferences(System.Windows.Forms.IWin32Window owner, string caption, string node, object options)
+		{
+			System.Reflection.PropertyInfo[] properties = options.GetType().GetProperties();
+			foreach (var p in properties)
+				p.SetValue(options, AppUtils.UserData.asObject(node + "/" + p.Name, p.PropertyType) ?? p.GetValue(options));
+			if (!Galmevo.SHOTPlusUG.Forms.frmPropertyGrid.Execute(owner, caption, new[] { options }, false)) return false;
+			foreach (var p in properties)
+				AppUtils.UserData.SetValue(node + "/" + p.Name, p.GetValue(options));
+			return true;
+		}
 		public static System.Windows.Forms.DialogResult EditDataCaption(string caption) { throw new NotImplementedException(); }
 	}
 }

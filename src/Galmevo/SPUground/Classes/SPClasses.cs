@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Calnoza.WinForms;
+using Galmevo.SHOTPlusUG.Forms;
 using Galmevo.EVLibrary;
 using Galmevo.RMLibrary;
 using Galmevo.SPUground.Entities;
@@ -212,11 +213,46 @@ namespace Galmevo.SPUground.Classes
 		public void ResetText() { Xoffset = Yoffset = Angle = 0; }
 	}
 
+	// The EBS menu's work: EBS detonators for the selected holes, deprogramming, finding a detonator ID, the EBS preferences.
 	public class SPEBSUtils
 	{
-		public void AddEbsToHoles(IWin32Window owner) { throw new NotImplementedException(); }
-		public void DeProgramEBS(IWin32Window owner, bool b) { throw new NotImplementedException(); }
-		public void FindID(IWin32Window owner) { throw new NotImplementedException(); }
-		public void EditEBSOptions(IWin32Window owner) { throw new NotImplementedException(); }
+		private readonly SPUGBlast _Project;
+		public SPEBSUtils(SPUGBlast project) { _Project = project; }
+
+		// Each selected hole without an EBS deck gets the library's EBS unit as a deck at its toe.
+		public void AddEbsToHoles(IWin32Window owner)
+		{
+			RMProduct unit = _Project.PickLists.Products.Find(p => p.Kind == "EBS");
+			List<SPUGHole> holes = _Project.Selected().OfType<SPUGHole>().Where(h => !h.Charges.Any(c => c.EBS)).ToList();
+			if (unit != null && holes.Count > 0) _Project.Change("Add EBS detonator", () => holes.ForEach(h => h.Charges.Insert(0, new SPUGCharge { Product = unit.Name, EBS = true })));
+		}
+
+		// Clears the detonator IDs and times of the EBS decks (of every hole, or of the selected ones).
+		public void DeProgramEBS(IWin32Window owner, bool allHoles)
+		{
+			List<SPUGCharge> decks = (allHoles ? _Project.Holes() : _Project.Selected().OfType<SPUGHole>()).SelectMany(h => h.Charges).Where(c => c.EBS).ToList();
+			_Project.Change("Deprogram EBS", () => decks.ForEach(c => { c.EBSInitID = ""; c.MeanTime = 0; }));
+		}
+
+		public void FindID(IWin32Window owner)
+		{
+			string id = AppDialogBase.Prompt(owner, "Find EBS detonator ID", "");
+			if (id == null) return;
+			_Project.SelectNone();
+			_Project.SelectRange(_Project.Matching(FindHoleMode.ByEBSInitID, id, true), true);
+		}
+
+		public void EditEBSOptions(IWin32Window owner) { AppSettingsMgr.EditPreferences(owner, "EBS preferences", "SPDesignData", new SPEBSOptions()); }
+	}
+
+	// The EBS preferences (UserData SPDesignData/...).
+	public class SPEBSOptions
+	{
+		public double EBSInterDeckDelay1 { get; set; }
+		public double EBSIntraDeckDelay1 { get; set; }
+		public double EBSMaxFiringTime { get; set; }
+		public bool EBSMarkManualTimes { get; set; }
+		public bool EBSUseOffsets { get; set; }
+		public bool EBSSupportReload { get; set; }
 	}
 }

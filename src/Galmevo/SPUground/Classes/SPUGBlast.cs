@@ -51,6 +51,7 @@ namespace Galmevo.SPUground.Classes
 		{
 			UndoManager = new SPUndoManager(this);
 			Resources = new SPResources(this);
+			EBSUtils = new SPEBSUtils(this);
 			DataFileMgr = new DataFileMgr(path => File.WriteAllText(path, ToXml()));
 			// Text, drawing and measurements are the layers the tools switch to; holes have their own.
 			foreach (var layer in new[] { new SPLayer { ID = 1, Name = "Holes" }, new SPLayer { ID = 7, Name = "Text" }, new SPLayer { ID = 33, Name = "Drawing" }, new SPLayer { ID = 34, Name = "Measurements" } })
@@ -76,7 +77,7 @@ namespace Galmevo.SPUground.Classes
 		public SPHoleVisibilityMgr HoleVisibilityMgr { get; } = new SPHoleVisibilityMgr();
 		public SPResources Resources { get; }
 		public PickLists PickLists { get { return _Data.PickLists; } }
-		public SPEBSUtils EBSUtils { get { throw new NotImplementedException(); } }
+		public SPEBSUtils EBSUtils { get; }
 		public int SelectionCount { get { return Selected().Count(); } }
 		// The ring view state the 3D view draws by.
 		public bool ShowCurrentRingOnly { get; set; }
@@ -291,7 +292,16 @@ namespace Galmevo.SPUground.Classes
 		public void EditRules() { throw new NotImplementedException(); }
 		public void ApplyRules() { throw new NotImplementedException(); }
 		public void ClearRules() { throw new NotImplementedException(); }
-		public void RemoveTiming(bool allHoles) { throw new NotImplementedException(); }
+		// Takes the timing off the holes (all, or the selected): their EBS times and the ties to and from them.
+		public void RemoveTiming(bool allHoles)
+		{
+			List<SPUGHole> holes = (allHoles ? Holes() : Selected().OfType<SPUGHole>()).ToList();
+			Change("Remove timing", () =>
+			{
+				holes.SelectMany(h => h.Charges).Where(c => c.EBS).ToList().ForEach(c => c.MeanTime = 0);
+				_Data.Entities.RemoveAll(e => e is TieClass t && holes.Any(h => h.ID == t.FromHole || h.ID == t.ToHole));
+			});
+		}
 		// The firing data: each hole's collar, firing time and direction cosines (format 2 adds length, diameter, ring and the hole
 		// tied to it), from the earliest. A hole's time is its first EBS deck's time, else its tie's delay after the hole before it.
 		public string WriteTimingLinkedList(out int connectors, out int points, bool header, int format, bool byTime)

@@ -46,9 +46,23 @@ namespace Galmevo.SPUground.Forms
 		public static bool Execute(IWin32Window owner) { throw new NotImplementedException(); }
 	}
 
+	// A time window (ms), ends included.
 	public class frmEnterTimeWindow : Form
 	{
-		public static bool Execute(IWin32Window owner, out double startValue, out double endValue) { throw new NotImplementedException(); }
+		public class TimeWindow
+		{
+			public double Start { get; set; }
+			public double End { get; set; }
+		}
+
+		public static bool Execute(IWin32Window owner, out double startValue, out double endValue)
+		{
+			var window = new TimeWindow();
+			bool ok = frmPropertyGrid.Execute(owner, "Time window (ms)", new object[] { window }, false);
+			startValue = window.Start;
+			endValue = window.End;
+			return ok;
+		}
 	}
 
 	// Offers to remove the items shown that lie far from the rest: more than five times the median distance of the items from
