@@ -72,5 +72,51 @@ namespace SPUG.Tests
 				form.Close();
 			}
 		}
+	
+		[Fact]
+		public void LoadingRulesApplyToTheHolesTheyTakeAndClearTakesThemOff()
+		{
+			using (var form = TestApp.Open("rules.suz"))
+			{
+				var p = Project(form);
+				TestApp.Answer("OK", f => ((SPRulesView)TestApp.Find<PropertyGrid>(f, "grid").SelectedObject).Rules.Add(new SPLoadingRule { Ring = "R5", MinLength = 14, Product = "Emulsion", Length = 3 }));
+				Click(form, "MnuToolsAutoLoadingEdit_ItemClick");
+				Click(form, "MnuToolsAutoLoadingApply_ItemClick");
+				Assert.Equal(new[] { "R5-2" }, p.Holes().Where(h => h.Charges.Any(c => c.Product == "Emulsion" && c.Length == 3)).Select(h => h.ID));    // the 15 m hole of R5
+				Click(form, "MnuToolsAutoLoadingClear_ItemClick");
+				Assert.DoesNotContain(p.Holes(), h => h.Charges.Any(c => c.Product == "Emulsion"));
+				Assert.Equal(6, p.Holes().Sum(h => h.Charges.Count));    // what the file loaded stays
+				p.IsDirty = false;
+				form.Close();
+			}
+		}
+
+		[Fact]
+		public void ResourcesOutcomesCostsAndBlastProperties()
+		{
+			using (var form = TestApp.Open("resources.suz"))
+			{
+				var p = Project(form);
+				TestApp.Answer("OK", f => { var l = TestApp.Find<CheckedListBox>(f, "lstProducts"); l.SetItemChecked(l.Items.IndexOf("Emulsion"), false); });
+				Click(form, "MnuEditResourceAvailability_ItemClick");
+				Assert.False(p.PickLists.Products.Single(r => r.Name == "Emulsion").Available);
+				Assert.True(p.IsDirty);
+				TestApp.Answer("OK", f => { TestApp.Find<CheckedListBox>(f, "lstMisfired").SetItemChecked(2, true); TestApp.Find<TextBox>(f, "txtOutcome").Text = "R4-3 misfired"; });
+				Click(form, "MnuEditBlastOutcomes_ItemClick");
+				Assert.Equal(1, p.FindAllMisfiredHoles(false));
+				Assert.Equal("R4-3 misfired", p.BlastHeader.Outcome);
+				TestApp.Answer("OK", f => TestApp.Find<NumericUpDown>(f, "ANFO").Value = 1.5M);
+				Click(form, "mnuEditResourceCostSchema_ItemClick");    // a licensed item, tried behind its check
+				Assert.Equal(1.5, Calnoza.WinForms.AppUtils.UserData.asDouble("CostSchema/ANFO", 0));
+				TestApp.Answer("OK", f => ((SPBlastProperties)TestApp.Find<PropertyGrid>(f, "grid").SelectedObject).Blast.Mine = "South Mine");
+				Click(form, "MnuEditBlastProperties_ItemClick");
+				Assert.Equal("South Mine", p.BlastHeader.Mine);
+				TestApp.Answer("Cancel", f => ((SPBlastProperties)TestApp.Find<PropertyGrid>(f, "grid").SelectedObject).Blast.Mine = "West");
+				Click(form, "MnuEditBlastProperties_ItemClick");
+				Assert.Equal("South Mine", p.BlastHeader.Mine);
+				p.IsDirty = false;
+				form.Close();
+			}
+		}
 	}
 }

@@ -56,6 +56,11 @@ namespace Calnoza.WinForms
 				AppUtils.UserData.SetValue(node + "/" + p.Name, p.GetValue(options));
 			return true;
 		}
-		public static System.Windows.Forms.DialogResult EditDataCaption(string caption) { throw new NotImplementedException(); }
+		// The open blast's properties (its file and blast headers) in a property grid; OK is an edit of the project.
+		public static System.Windows.Forms.DialogResult EditDataCaption(string caption)
+		{
+			var blast = Galmevo.CommonDesign.BlastContext.Context as Galmevo.SPUground.Classes.SPUGBlast;
+			return blast != null && blast.EditInGrid(caption, new Galmevo.SPUground.Classes.SPBlastProperties { File = blast.FileHeader, Blast = blast.BlastHeader }) ? System.Windows.Forms.DialogResult.OK : System.Windows.Forms.DialogResult.Cancel;
+		}
 	}
 }

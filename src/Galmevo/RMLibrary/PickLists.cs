@@ -11,6 +11,8 @@ namespace Galmevo.RMLibrary
 		public string Name { get; set; }
 		public string Kind { get; set; }
 		public double Density { get; set; }
+		// Whether the project may use it (Edit > Resource availability).
+		public bool Available { get; set; } = true;
 	}
 
 	// The delays (ms) and products a project may use: a new project takes the library's (Data/Library.xml beside the program) and keeps them.

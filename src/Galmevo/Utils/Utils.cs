@@ -57,6 +57,7 @@ namespace Galmevo.Utils
 		public static void Initialize(bool flag) { _Enabled = flag; }
 	}
 
+	[System.ComponentModel.TypeConverter(typeof(System.ComponentModel.ExpandableObjectConverter))]
 	public class FileHeader
 	{
 		public string Title { get; set; } = "";

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -60,6 +61,7 @@ namespace Galmevo.SPUground.Classes
 		public bool HoleIdsAtCollar { get; set; }
 	}
 
+	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public class SPBlastHeader
 	{
 		public string Customer { get; set; } = "";
@@ -67,6 +69,36 @@ namespace Galmevo.SPUground.Classes
 		public string Location { get; set; } = "";
 		public string Comment { get; set; } = "";
 		public Guid Guid { get; set; } = Guid.NewGuid();
+		// The blast's outcome notes (Edit > Blast outcomes).
+		public string Outcome { get; set; } = "";
+	}
+
+	// An auto loading rule: the holes it takes (a ring, or any when empty; diameter and length ranges) and what it loads in
+	// them (the product; its length, or 0 to fill what is left).
+	public class SPLoadingRule
+	{
+		public string Ring { get; set; } = "";
+		public double MinDiameter { get; set; }
+		public double MaxDiameter { get; set; } = 1000;
+		public double MinLength { get; set; }
+		public double MaxLength { get; set; } = 1000;
+		public string Product { get; set; } = "";
+		public double Length { get; set; }
+
+		internal bool Takes(SPUGHole h)
+		{
+			double length = h.Coords.MagnOfDifference(h.ToePt);
+			return (Ring == "" || Ring == h.Ring) && h.Diameter >= MinDiameter && h.Diameter <= MaxDiameter && length >= MinLength && length <= MaxLength;
+		}
+	}
+
+	// What Edit rules and Blast properties show in their property grids.
+	public class SPRulesView { public List<SPLoadingRule> Rules { get; set; } }
+
+	public class SPBlastProperties
+	{
+		public Galmevo.Utils.FileHeader File { get; set; }
+		public SPBlastHeader Blast { get; set; }
 	}
 
 	public class SPUIDefaults

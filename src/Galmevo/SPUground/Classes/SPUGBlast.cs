@@ -32,6 +32,7 @@ namespace Galmevo.SPUground.Classes
 		public SPLayerManager LayerManager { get; set; } = new SPLayerManager();
 		public SPRingManager RingManager { get; set; } = new SPRingManager();
 		public List<SPEntity> Entities { get; set; } = new List<SPEntity>();
+		public List<SPLoadingRule> Rules { get; set; } = new List<SPLoadingRule>();
 		public string Thumbnail { get; set; }
 	}
 
@@ -289,9 +290,37 @@ namespace Galmevo.SPUground.Classes
 			foreach (SPUGBasePlane ring in RingManager.Rings.Where(r => r != current))
 				ring.ToggleViewDirection(new EVOpenGLControlState());
 		}
-		public void EditRules() { throw new NotImplementedException(); }
-		public void ApplyRules() { throw new NotImplementedException(); }
-		public void ClearRules() { throw new NotImplementedException(); }
+		// Part of the project in a property grid: OK keeps the change as one undo step, Cancel puts the project back.
+		internal bool EditInGrid(string description, object view)
+		{
+			string before = ToXml();
+			if (!frmPropertyGrid.Execute(null, description, new[] { view }, Readonly))
+			{
+				Load(new StringReader(before));
+				return false;
+			}
+			UndoManager.Keep(description, before);
+			SetModified();
+			return true;
+		}
+
+		public void EditRules() { EditInGrid("Auto loading rules", new SPRulesView { Rules = _Data.Rules }); }
+
+		// Each rule loads the holes it takes with its product, after what they hold already.
+		public void ApplyRules()
+		{
+			Change("Apply loading rules", () =>
+			{
+				foreach (SPUGHole h in Holes())
+					foreach (SPLoadingRule rule in _Data.Rules.Where(r => r.Takes(h)))
+					{
+						double left = h.Coords.MagnOfDifference(h.ToePt) - h.Charges.Sum(c => c.Length);
+						if (left > 0) h.Charges.Add(new SPUGCharge { Product = rule.Product, Length = rule.Length > 0 ? Math.Min(rule.Length, left) : left, EBS = PickLists.Products.Find(p => p.Name == rule.Product)?.Kind == "EBS", ByRule = true });
+					}
+			});
+		}
+
+		public void ClearRules() { Change("Clear loading rules", () => Holes().ToList().ForEach(h => h.Charges.RemoveAll(c => c.ByRule))); }
 		// Takes the timing off the holes (all, or the selected): their EBS times and the ties to and from them.
 		public void RemoveTiming(bool allHoles)
 		{

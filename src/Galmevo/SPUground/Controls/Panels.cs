@@ -179,7 +179,7 @@ namespace Galmevo.SPUground.Controls
 		{
 			_Buttons.Controls.Clear();
 			if (pickLists != null)
-				foreach (object item in pickLists.Delays.Cast<object>().Concat(pickLists.Products))
+				foreach (object item in pickLists.Delays.Cast<object>().Concat(pickLists.Products.Where(p => p.Available)))
 				{
 					string text = (item as RMProduct)?.Name ?? item.ToString();
 					var button = new CheckBox { Appearance = Appearance.Button, Size = new Size(ButtonWidth, ButtonHeight), Margin = new Padding(1), Tag = item, Text = text.Length > 4 ? text.Substring(0, 4) : text, Font = new Font(Font.FontFamily, 7) };

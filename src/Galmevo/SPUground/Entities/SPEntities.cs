@@ -242,6 +242,8 @@ namespace Galmevo.SPUground.Entities
 		public bool EBS { get; set; }
 		public string EBSInitID { get; set; } = "";
 		public double MeanTime { get; set; }
+		// Loaded by an auto loading rule (Clear rules takes it off).
+		public bool ByRule { get; set; }
 		public override string ToString() { return Product; }
 	}
 }

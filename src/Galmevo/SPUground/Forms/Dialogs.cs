@@ -36,14 +36,52 @@ namespace Galmevo.SPUground.Forms
 		}
 	}
 
-	public class frmBlastOutcomesDlg : Form
+	// The holes that misfired (checked) and the blast's outcome notes, as one undo step.
+	public class frmBlastOutcomesDlg : AppDialogBase
 	{
-		public static void Execute(IWin32Window owner, SPUGBlast blast) { throw new NotImplementedException(); }
+		private frmBlastOutcomesDlg() : base("Blast outcomes", 300, 300) { }
+
+		public static void Execute(IWin32Window owner, SPUGBlast blast)
+		{
+			using (var dlg = new frmBlastOutcomesDlg())
+			{
+				var holes = new CheckedListBox { Name = "lstMisfired", Dock = DockStyle.Fill, CheckOnClick = true };
+				var notes = new TextBox { Name = "txtOutcome", Dock = DockStyle.Bottom, Multiline = true, Height = 60, Text = blast.BlastHeader.Outcome };
+				foreach (SPUGHole h in blast.Holes()) holes.Items.Add(h, h.Misfired);
+				dlg.Controls.Add(holes);
+				dlg.Controls.Add(notes);
+				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
+				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				if (dlg.ShowDialog(owner) == DialogResult.OK)
+					blast.Change("Blast outcomes", () =>
+					{
+						for (int i = 0; i < holes.Items.Count; i++) ((SPUGHole)holes.Items[i]).Misfired = holes.GetItemChecked(i);
+						blast.BlastHeader.Outcome = notes.Text;
+					});
+			}
+		}
 	}
 
-	public class frmEditCostSchema : Form
+	// The unit cost of each product of the library (per kg), kept in the preferences (CostSchema/product).
+	public class frmEditCostSchema : AppDialogBase
 	{
-		public static bool Execute(IWin32Window owner) { throw new NotImplementedException(); }
+		private frmEditCostSchema() : base("Resource cost schema", 280, 220) { }
+
+		public static bool Execute(IWin32Window owner)
+		{
+			using (var dlg = new frmEditCostSchema())
+			{
+				var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Padding = new Padding(6) };
+				var costs = RMLibrary.PickLists.Library().Products.Select(p => new NumericUpDown { Name = p.Name, Maximum = 100000, DecimalPlaces = 2, Value = (decimal)Calnoza.WinForms.AppUtils.UserData.asDouble("CostSchema/" + p.Name, 0) }).ToList();
+				costs.ForEach(c => table.Controls.AddRange(new Control[] { new Label { Text = c.Name, AutoSize = true, Anchor = AnchorStyles.Left }, c }));
+				dlg.Controls.Add(table);
+				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
+				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				if (dlg.ShowDialog(owner) != DialogResult.OK) return false;
+				costs.ForEach(c => Calnoza.WinForms.AppUtils.UserData.SetValue("CostSchema/" + c.Name, (double)c.Value));
+				return true;
+			}
+		}
 	}
 
 	// A time window (ms), ends included.
