@@ -25,9 +25,9 @@ namespace SPUG.Tests
 			using (var form = TestApp.Open("view.suz"))
 			{
 				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
-				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
+				Click(form, "MnuViewZoomAll_ItemClick");
 				Assert.Equal(new Vector3(0, 1, 7.5f), view.Viewport.WorldCentre);    // the middle of the holes, polygon and text
-				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
+				Click(form, "mnuViewPlanView_ItemClick");
 				Assert.Equal(-Vector3.UnitZ, view.Viewport.EyeLine);
 				string image = Path.Combine(TestApp.DataFolder, "view.jpg");
 				TestApp.Call(form, "SaveScreenBitmapToFile", image);
@@ -54,6 +54,14 @@ namespace SPUG.Tests
 			}
 		}
 
+		// The view looking down on everything.
+		private static EVOpenGLControl PlanView(SPUGMainForm form)
+		{
+			Click(form, "mnuViewPlanView_ItemClick");
+			Click(form, "MnuViewZoomAll_ItemClick");
+			return TestApp.Get<EVOpenGLControl>(form, "glControl1");
+		}
+
 		private static void Tool(SPUGMainForm form, string button) { TestApp.Call(TestApp.Get<ToolManager>(form, "_ToolManager"), "Button_ItemClick", null, new DevExpress.XtraBars.ItemClickEventArgs(TestApp.Get<DevExpress.XtraBars.BarItem>(form, button))); }
 		private static void ClickAt(EVOpenGLControl view, Vector3 at, params string[] events)
 		{
@@ -69,7 +77,7 @@ namespace SPUG.Tests
 			{
 				var project = Project(form);
 				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
-				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
+				Click(form, "mnuViewPlanView_ItemClick");
 				float size = view.Viewport.ViewSize;
 				Tool(form, "mnuZoomInTool");
 				Assert.Equal(size / 2, view.Viewport.ViewSize);
@@ -79,7 +87,7 @@ namespace SPUG.Tests
 				TestApp.Call(view, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, 150, 100, 0));
 				Assert.Equal(centre.X - 50 * view.Viewport.ViewSize / view.Height, view.Viewport.WorldCentre.X, 3);
 				Tool(form, "mnuPanTool");    // put down again
-				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
+				Click(form, "MnuViewZoomAll_ItemClick");
 
 				Tool(form, "mnuEVSelectTool");
 				ClickAt(view, new Vector3(-1, 0, 7.5f));    // the collar of R4-1, seen from above
@@ -117,9 +125,7 @@ namespace SPUG.Tests
 			using (var form = TestApp.Open("tie.suz"))
 			{
 				var project = Project(form);
-				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
-				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
-				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
+				EVOpenGLControl view = PlanView(form);
 				var buttons = TestApp.Get<ucISPalette>(form, "ucISPalette1").Controls[0].Controls.OfType<CheckBox>().ToList();
 				Assert.Equal(11, buttons.Count);    // the library's six delays and five products
 				TestApp.Call(buttons.Single(b => b.Text == "42"), "OnClick", EventArgs.Empty);
@@ -160,9 +166,7 @@ namespace SPUG.Tests
 			using (var form = TestApp.Open("planes.suz"))
 			{
 				var project = Project(form);
-				var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
-				TestApp.Call(form, "mnuViewPlanView_ItemClick", null, null);
-				TestApp.Call(form, "MnuViewZoomAll_ItemClick", null, null);
+				EVOpenGLControl view = PlanView(form);
 				project.Add("Line", new PolylineClass { Vertices = { new T3DVector(-10, 0, 0), new T3DVector(10, 0, 0) } });
 				project.RefreshViews();
 				Tool(form, "mnuToolsGeneralClipPolylines");
