@@ -30,6 +30,13 @@ namespace Galmevo.SHOTPlusUG.Forms
 			return button;
 		}
 	
+		// The OK and Cancel buttons (Enter and Escape).
+		protected void AddOKCancel()
+		{
+			CancelButton = AddButton("btnCancel", "Cancel", DialogResult.Cancel);
+			AcceptButton = AddButton("btnOK", "OK", DialogResult.OK);
+		}
+
 		// Asks for one line of text; null when cancelled.
 		public static string Prompt(IWin32Window owner, string caption, string value)
 		{
@@ -37,8 +44,7 @@ namespace Galmevo.SHOTPlusUG.Forms
 			{
 				var text = new TextBox { Name = "txtValue", Text = value, Dock = DockStyle.Top };
 				dlg.Controls.Add(text);
-				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
-				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				dlg.AddOKCancel();
 				return dlg.ShowDialog(owner) == DialogResult.OK ? text.Text : null;
 			}
 		}
@@ -54,8 +60,7 @@ namespace Galmevo.SHOTPlusUG.Forms
 			using (var dlg = new frmPropertyGrid(caption))
 			{
 				dlg.Controls.Add(new PropertyGrid { Name = "grid", Dock = DockStyle.Fill, SelectedObjects = objects, Enabled = !readOnly, ToolbarVisible = false });
-				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
-				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				dlg.AddOKCancel();
 				return dlg.ShowDialog(owner) == DialogResult.OK;
 			}
 		}

@@ -36,8 +36,7 @@ namespace Galmevo.SHOTPlusUG.Forms
 				_Template.SelectedIndex = 0;
 			}
 			Controls.Add(table);
-			CancelButton = AddButton("btnCancel", "Cancel", DialogResult.Cancel);
-			AcceptButton = AddButton("btnOK", "OK", DialogResult.OK);
+			AddOKCancel();
 		}
 
 		public static bool Execute(IWin32Window owner, ref string title, ref string description, ref string author, ref string mine, ref string location, ref string customer, ref string comment, out string templateFile, bool editable, bool forTemplate)

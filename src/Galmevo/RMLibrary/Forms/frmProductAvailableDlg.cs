@@ -21,8 +21,7 @@ namespace Galmevo.RMLibrary.Forms
 				foreach (RMProduct p in pickLists.Products.Where(p => p.Kind != "Detonator" || (allowed & ShowTypes.PyroDisplay) != 0))
 					list.Items.Add(p.Name, p.Available);
 				dlg.Controls.Add(list);
-				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
-				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				dlg.AddOKCancel();
 				if (dlg.ShowDialog(owner) != DialogResult.OK) return false;
 				for (int i = 0; i < list.Items.Count; i++)
 					pickLists.Products.Find(p => p.Name == (string)list.Items[i]).Available = list.GetItemChecked(i);

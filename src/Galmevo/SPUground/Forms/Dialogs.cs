@@ -27,8 +27,7 @@ namespace Galmevo.SPUground.Forms
 				var all = new RadioButton { Name = "rbAll", Text = "All " + itemName, Checked = !selectedFirst, Dock = DockStyle.Top };
 				dlg.Controls.Add(new RadioButton { Name = "rbSelected", Text = "Selected " + itemName, Checked = selectedFirst, Dock = DockStyle.Top });
 				dlg.Controls.Add(all);
-				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
-				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				dlg.AddOKCancel();
 				bool ok = dlg.ShowDialog(owner) == DialogResult.OK;
 				allHoles = all.Checked;
 				return ok;
@@ -50,8 +49,7 @@ namespace Galmevo.SPUground.Forms
 				foreach (SPUGHole h in blast.Holes()) holes.Items.Add(h, h.Misfired);
 				dlg.Controls.Add(holes);
 				dlg.Controls.Add(notes);
-				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
-				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				dlg.AddOKCancel();
 				if (dlg.ShowDialog(owner) == DialogResult.OK)
 					blast.Change("Blast outcomes", () =>
 					{
@@ -75,8 +73,7 @@ namespace Galmevo.SPUground.Forms
 				var costs = RMLibrary.PickLists.Library().Products.Select(p => new NumericUpDown { Name = p.Name, Maximum = 100000, DecimalPlaces = 2, Value = (decimal)Calnoza.WinForms.AppUtils.UserData.asDouble("CostSchema/" + p.Name, 0) }).ToList();
 				costs.ForEach(c => table.Controls.AddRange(new Control[] { new Label { Text = c.Name, AutoSize = true, Anchor = AnchorStyles.Left }, c }));
 				dlg.Controls.Add(table);
-				dlg.CancelButton = dlg.AddButton("btnCancel", "Cancel", DialogResult.Cancel);
-				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				dlg.AddOKCancel();
 				if (dlg.ShowDialog(owner) != DialogResult.OK) return false;
 				costs.ForEach(c => Calnoza.WinForms.AppUtils.UserData.SetValue("CostSchema/" + c.Name, (double)c.Value));
 				return true;

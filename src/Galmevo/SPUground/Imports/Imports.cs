@@ -158,8 +158,7 @@ namespace Galmevo.SPUground.Imports
 			}
 			table.Controls.Add(_Points);
 			Controls.Add(table);
-			CancelButton = AddButton("btnCancel", "Cancel", DialogResult.Cancel);
-			AcceptButton = AddButton("btnOK", "OK", DialogResult.OK);
+			AddOKCancel();
 		}
 
 		public static bool Execute(IWin32Window owner, SPUGBlast blast)
