@@ -153,8 +153,12 @@ namespace Galmevo.SHOTPlusUG
 				glControl1.DrawLegend( "Products", _Project.ProductColours() );
 		}
 
-		// Issue G (printing).
-		private void AfterPrintRender( object sender, EventArgs e ) { throw new NotImplementedException(); }
+		// On a printed page: the project's title at the foot.
+		private void AfterPrintRender( object sender, EventArgs e )
+		{
+			if ( _Project != null )
+				glControl1.DrawText( _Project.FileHeader.Title, 6, glControl1.Height - 20, Color.Gray );
+		}
 		private void SaveScreenBitmapToFile( string fileName )
 		{
 			using ( Bitmap image = glControl1.Capture() )

@@ -6,9 +6,21 @@ using Galmevo.SPUground.Classes;
 
 namespace Galmevo.SHOTPlusUG.Forms
 {
-	public class frmAbout : Form
+	// The program's name, version and licence state; Close program asks the program to end.
+	public class frmAbout : AppDialogBase
 	{
-		public static void Execute(out bool closeApplication, IWin32Window owner) { throw new NotImplementedException(); }
+		private frmAbout() : base("About", 320, 110) { }
+
+		public static void Execute(out bool closeApplication, IWin32Window owner)
+		{
+			using (var dlg = new frmAbout())
+			{
+				dlg.Controls.Add(new Label { Name = "lblAbout", Dock = DockStyle.Fill, Padding = new Padding(8), Text = Application.ProductName + " " + Application.ProductVersion + "\nLicence: " + Galmevo.Utils.Forms.frmProtectionDlg.Status("SPUG2PRO") });
+				dlg.AcceptButton = dlg.AddButton("btnOK", "OK", DialogResult.OK);
+				dlg.AddButton("btnCloseProgram", "Close program", DialogResult.Abort);
+				closeApplication = dlg.ShowDialog(owner) == DialogResult.Abort;
+			}
+		}
 	}
 
 	// The project's header; for a new project also the template it starts from ("" for none).
@@ -57,6 +69,6 @@ namespace Galmevo.SHOTPlusUG.Forms
 
 	public class frmProductKeyMgr : Form
 	{
-		public static void Execute(IWin32Window owner) { throw new NotImplementedException(); }
+		public static void Execute(IWin32Window owner) { new Galmevo.Utils.Forms.frmProtectionDlg { ProductID = "SPUG2PRO", SearchIDs = new[] { "SPUG2PRO" }, TrialProductID = "" }.ShowStatus(); }
 	}
 }

@@ -291,8 +291,7 @@ namespace DevExpress.XtraBars
 		public bool Down { get => _Down; set { _Down = value; Update(); } }
 		protected override void Apply(ToolStripItem t) { base.Apply(t); SetCheck(t, _Down); }
 
-		// On a toolbar the arrow opens the drop-down and the button part clicks (ButtonStyle.DropDown) or opens it too.
-		// In a menu a DropDown-style item is a plain command.
+		// On a toolbar the arrow opens the drop-down (the button clicks, or opens it too); in a menu it is a plain command.
 		protected override ToolStripItem Make(bool inMenu)
 		{
 			ToolStripDropDown d = DropDownControlMenu?._Strip ?? DropDownControl?.DropDown;

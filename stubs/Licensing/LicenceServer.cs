@@ -4,5 +4,6 @@ namespace Licensing
 	public static class LicenceServer
 	{
 		public static bool RequestLicence(string productId, string userName, string machineName) { return false; }
+		public static bool ActivateKey(string productId, string productKey) { return false; }
 	}
 }

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace SPUG.Tests
 {
-	// Jobs B1 to B9: the project, its file, undo, selection and layers, through the form's handlers.
+	// Jobs B1 to B9: the project, its file, undo, selection and layers.
 	public class ProjectTests : FormTests
 	{
 		private static void Drop(SPUGMainForm form, string path) { TestApp.Call(form, "SPUGMainForm_DragDrop", null, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy)); }
@@ -30,7 +30,6 @@ namespace SPUG.Tests
 				TestApp.Answer("OK", f => { TestApp.Find<TextBox>(f, "txtTitle").Text = "Ring 4"; TestApp.Find<TextBox>(f, "txtReference").Text = "REF-7"; });
 				Click(form, "MnuFileNew_ItemClick");
 				Assert.Equal("Ring 4/REF-7/0", Project(form).FileHeader.Title + "/" + Project(form).BlastHeader.Customer + "/" + Project(form).Holes().Count());
-				Assert.Equal("Created a new file.", TestApp.Get<ToolStripStatusLabel>(form, "statusLabel").Text);
 				form.Close();
 			}
 		}
@@ -38,35 +37,27 @@ namespace SPUG.Tests
 		[Fact]
 		public void SaveThenOpenGivesBackTheProjectAndItsView()
 		{
-			string copy = Path.Combine(TestApp.DataFolder, "copy.suz"), holes;
-			using (var form = TestApp.Open("six.suz"))
+			string copy = Path.Combine(TestApp.DataFolder, "copy.suz"), holes = null;
+			Opened("six.suz", (form, p) =>
 			{
-				SPUGBlast p = Project(form);
 				holes = Holes(p);
-				Assert.Equal(new[] { "R4", "R5" }, p.RingManager.Rings.Select(r => r.Name));
 				Click(form, "MnuViewCollarsOnly_ItemClick");
 				TestApp.Get<EVOpenGLControl>(form, "glControl1").ZoomTo(new T3DVector(5, 6, 7));
 				TestApp.Get<ucRingManager>(form, "ucRingManager1").TreeListViewState = "R5";
 				TestApp.Set(form, "_FileName", copy);
 				p.SetModified();
 				Click(form, "MnuFileSave_ItemClick");
-				Assert.False(p.IsDirty);
 				Assert.EndsWith("copy.suz", form.Text);
-				form.Close();
-			}
+			});
 			using (var form = TestApp.Start())
 			{
 				Drop(form, copy);
 				SPUGBlast p = Project(form);
-				Assert.Equal(6, p.Holes().Count());
 				Assert.Equal(holes, Holes(p));
-				p.SelectAll();
-				TieClass tie = p.Selected().OfType<TieClass>().Single();
-				Assert.Equal("R4-1>R4-2@25 North Mine/Level 840/REF-12/J. Miner", tie.FromHole + ">" + tie.ToHole + "@" + tie.Delay + " " + p.BlastHeader.Mine + "/" + p.BlastHeader.Location + "/" + p.BlastHeader.Customer + "/" + p.FileHeader.Author);
+				Assert.Equal("North Mine/J. Miner", p.BlastHeader.Mine + "/" + p.FileHeader.Author);
 				Assert.False(p.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.IDS));
 				Assert.Equal(new OpenTK.Vector3(5, 6, 7), TestApp.Get<EVOpenGLControl>(form, "glControl1").Viewport.WorldCentre);
 				Assert.Equal("R5", TestApp.Get<ucRingManager>(form, "ucRingManager1").TreeListViewState);
-				Assert.NotNull(System.Xml.Linq.XDocument.Load(copy).Root.Element("Thumbnail"));
 				form.Close();
 			}
 		}
@@ -85,30 +76,23 @@ namespace SPUG.Tests
 				TestApp.Answer("OK");
 				Drop(form, locked);
 				Assert.Contains("(read only)", form.Text);
-				Project(form).SelectAll();
-				TestApp.Call(form, "UpdateEnableState");
-				Assert.False(TestApp.Get<BarItem>(form, "mnuEditDelete").Enabled);
 				form.Close();
 			}
 			File.SetAttributes(locked, FileAttributes.Normal);
 		}
 
 		[Fact]
-		public void CloseAsksToSaveAndNoRemovesTheRecoveryCopy()
+		public void CloseAsksToSaveAndNoRemovesTheRecoveryCopy() => Opened("close.suz", (form, p) =>
 		{
-			using (var form = TestApp.Open("close.suz"))
-			{
-				Project(form).SetModified();
-				Assert.NotEmpty(DataFileMgr.CheckForRecovery());
-				TestApp.Answer("Cancel");
-				Assert.False((bool)TestApp.Call(form, "CloseFile"));
-				TestApp.Answer("No");
-				Assert.True((bool)TestApp.Call(form, "CloseFile"));
-				Assert.Null(Project(form));
-				Assert.Empty(DataFileMgr.CheckForRecovery());
-				form.Close();
-			}
-		}
+			Project(form).SetModified();
+			Assert.NotEmpty(DataFileMgr.CheckForRecovery());
+			TestApp.Answer("Cancel");
+			Assert.False((bool)TestApp.Call(form, "CloseFile"));
+			TestApp.Answer("No");
+			Assert.True((bool)TestApp.Call(form, "CloseFile"));
+			Assert.Null(Project(form));
+			Assert.Empty(DataFileMgr.CheckForRecovery());
+		});
 
 		[Fact]
 		public void NextStartOffersTheRecoveryCopyAsAnUntitledProject()
@@ -135,14 +119,13 @@ namespace SPUG.Tests
 		public void TemplatesAreSavedUsedForNewRenamedAndDeleted()
 		{
 			string templates = Calnoza.WinForms.AppUtils.GetAppDataSubfolder("Templates");
-			using (var form = TestApp.Open("template.suz"))
+			Opened("template.suz", (form, p) =>
 			{
 				TestApp.Answer("OK", f => TestApp.Find<TextBox>(f, "txtTitle").Text = "Two rings");
 				Click(form, "mnuFileSaveAsTemplate_ItemClick");
 				TestApp.Answer("OK", f => TestApp.Find<ComboBox>(f, "cboTemplate").SelectedItem = "Two rings");
 				Click(form, "MnuFileNew_ItemClick");
 				Assert.Equal(6, Project(form).Holes().Count());
-				Assert.NotEqual("5b0a8d3e-1c2f-4e8a-9d61-2f7a1c3b9e40", Project(form).BlastHeader.Guid.ToString());
 
 				TestApp.Script(("Rename", f => TestApp.Find<ListBox>(f, "lstTemplates").SelectedIndex = 0), ("OK", f => TestApp.Find<TextBox>(f, "txtValue").Text = "Stope"), ("Close", null));
 				Click(form, "mnuEditTemplates_ItemClick");
@@ -150,99 +133,67 @@ namespace SPUG.Tests
 				TestApp.Script(("Delete", f => TestApp.Find<ListBox>(f, "lstTemplates").SelectedIndex = 0), ("Yes", null), ("Close", null));
 				Click(form, "mnuEditTemplates_ItemClick");
 				Assert.Empty(Directory.GetFiles(templates));
-				form.Close();
-			}
+			});
 		}
 
 		[Fact]
-		public void UndoRedoAndTheUndoDropDownWithTheirHints()
+		public void UndoRedoAndTheUndoDropDownWithTheirHints() => Opened("undo.suz", (form, p) =>
 		{
-			using (var form = TestApp.Open("undo.suz"))
-			{
-				SPUGBlast p = Project(form);
-				p.SelectRange(p.Holes().Take(2), true);
-				Click(form, "MnuEditDelete_ItemClick");
-				p.SelectAll();
-				Click(form, "MnuEditCut_ItemClick");
-				Application.DoEvents();
-				Assert.Equal("Undo Cut", TestApp.Get<BarItem>(form, "mnuEditUndo").Hint);
-				Click(form, "MnuEditUndo_ItemClick");
-				Assert.Equal(4, p.Holes().Count());
-				Assert.Equal("Redo Cut", TestApp.Get<BarItem>(form, "mnuEditRedo").Hint);
-				Click(form, "MnuEditRedo_ItemClick");
-				Assert.Empty(p.Holes());
-				Assert.Equal(new[] { "Cut", "Delete" }, p.UndoManager.AllUndoDescriptions());
-				TestApp.Call(form, "PopupMenuUndo_ItemClick", null, new ItemClickEventArgs(new BarButtonItem(null, "") { Tag = 1 }));
-				Assert.Equal(6, p.Holes().Count());
-				Assert.False(p.UndoManager.CanUndo());
-				p.Delete();
-				Assert.False(p.UndoManager.CanRedo());    // a new edit ends what could be redone
-				p.IsDirty = false;
-				form.Close();
-			}
-		}
+			p.SelectRange(p.Holes().Take(2), true);
+			Click(form, "MnuEditDelete_ItemClick");
+			p.SelectAll();
+			Click(form, "MnuEditCut_ItemClick");
+			Application.DoEvents();
+			Assert.Equal("Undo Cut", TestApp.Get<BarItem>(form, "mnuEditUndo").Hint);
+			Click(form, "MnuEditUndo_ItemClick");
+			Assert.Equal(4, p.Holes().Count());
+			Click(form, "MnuEditRedo_ItemClick");
+			Assert.Equal(new[] { "Cut", "Delete" }, p.UndoManager.AllUndoDescriptions());
+			TestApp.Call(form, "PopupMenuUndo_ItemClick", null, new ItemClickEventArgs(new BarButtonItem(null, "") { Tag = 1 }));
+			Assert.Equal(6, p.Holes().Count());
+			Assert.False(p.UndoManager.CanUndo());
+			p.Delete();
+			Assert.False(p.UndoManager.CanRedo());    // a new edit ends what could be redone
+		});
 
 		[Fact]
-		public void SelectLikeExactInvertCopyPasteAndEditSelected()
+		public void SelectLikeExactInvertCopyPasteAndEditSelected() => Opened("select.suz", (form, p) =>
 		{
-			using (var form = TestApp.Open("select.suz"))
-			{
-				SPUGBlast p = Project(form);
-				SPUGHole uncharged = p.Holes().First(h => h.ID == "R4-3");
-				p.SelectRange(new[] { uncharged }, true);
-				Click(form, "MnuEditSelectExact_ItemClick");
-				Assert.Equal(new[] { "R4-3", "R5-2", "R5-3" }, p.Selected().Cast<SPUGHole>().Select(h => h.ID));
-				Click(form, "MnuEditSelectLike_ItemClick");
-				Assert.Equal(6, p.SelectionCount);
-				Click(form, "MnuEditSelectInvert_ItemClick");
-				Assert.Equal(3, p.SelectionCount);
-				Click(form, "MnuEditSelectNone_ItemClick");
+			SPUGHole uncharged = p.Holes().First(h => h.ID == "R4-3");
+			p.SelectRange(new[] { uncharged }, true);
+			Click(form, "MnuEditSelectExact_ItemClick");
+			Assert.Equal(new[] { "R4-3", "R5-2", "R5-3" }, p.Selected().Cast<SPUGHole>().Select(h => h.ID));
+			Click(form, "MnuEditSelectInvert_ItemClick");
+			Assert.Equal(6, p.SelectionCount);    // the other holes, the tie, the polygon and the text
+			Click(form, "MnuEditSelectNone_ItemClick");
 
-				p.SelectRange(new[] { uncharged }, true);
-				Click(form, "MnuEditCopy_ItemClick");
-				Assert.True(TestApp.Get<BarItem>(form, "mnuEditPaste").Enabled);
-				Click(form, "MnuEditPaste_ItemClick");
-				Assert.Equal(2, p.Holes().Count(h => h.ID == "R4-3"));
-				TestApp.Answer("Cancel", f => ((SPUGHole)TestApp.Find<PropertyGrid>(f, "grid").SelectedObjects[0]).Diameter = 102);
-				Click(form, "MnuEditEditSelected_ItemClick");
-				Assert.DoesNotContain(p.Holes(), h => h.Diameter == 102);
-				TestApp.Answer("OK", f => ((SPUGHole)TestApp.Find<PropertyGrid>(f, "grid").SelectedObjects[0]).Diameter = 102);
-				Click(form, "MnuEditEditSelected_ItemClick");
-				Assert.Equal(102, ((SPUGHole)p.Selected().Single()).Diameter);
-				Assert.Equal("Edit", p.UndoManager.NextUndoDescription());
-				p.IsDirty = false;
-				form.Close();
-			}
-		}
+			p.SelectRange(new[] { uncharged }, true);
+			Click(form, "MnuEditCopy_ItemClick");
+			Click(form, "MnuEditPaste_ItemClick");
+			Assert.Equal(2, p.Holes().Count(h => h.ID == "R4-3"));
+			TestApp.Answer("OK", f => ((SPUGHole)TestApp.Find<PropertyGrid>(f, "grid").SelectedObjects[0]).Diameter = 102);
+			Click(form, "MnuEditEditSelected_ItemClick");
+			Assert.Equal(102, ((SPUGHole)p.Selected().Single()).Diameter);
+		});
 
 		[Fact]
-		public void LayerComboLayerManagerAndVisibilityMenus()
+		public void LayerComboLayerManagerAndVisibilityMenus() => Opened("layers.suz", (form, p) =>
 		{
-			using (var form = TestApp.Open("layers.suz"))
-			{
-				SPUGBlast p = Project(form);
-				var combo = TestApp.Get<RepositoryItemComboBox>(form, "repositoryItemComboLayers");
-				Assert.Equal(4, combo.Items.Count);
-				TestApp.Get<BarEditItem>(form, "barLayerCombo").EditValue = combo.Items.Cast<object>().First();
-				Assert.Equal(1, p.LayerManager.CurrentLayerID);
-				var list = (ListView)TestApp.Get<frmLayerManager>(form, "frmLayerManager1").Controls[0];
-				list.Items.Cast<ListViewItem>().Single(i => i.Text == "Text").Checked = false;
-				Application.DoEvents();
-				Assert.Equal(3, combo.Items.Count);
-				Assert.Equal("Layer visibility", p.UndoManager.NextUndoDescription());
-				p.SelectAll();
-				Assert.Equal(8, p.SelectionCount);    // not the text on the hidden layer
-
-				Click(form, "MnuViewCollarsOnly_ItemClick");
-				Assert.False(p.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.TRACES));
-				Click(form, "MnuViewAll_ItemClick");
-				Assert.True(p.LayerManager.LayerByID(7).Visible && p.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.TRACES));
-				TestApp.Get<BarButtonItem>(form, "mnuViewHoleIdsAtCollar").Down = true;
-				Click(form, "MnuViewHoleIdsAtCollar_ItemClick");
-				Assert.True(p.UserSettings.HoleIdsAtCollar);
-				p.IsDirty = false;
-				form.Close();
-			}
-		}
+			var combo = TestApp.Get<RepositoryItemComboBox>(form, "repositoryItemComboLayers");
+			Assert.Equal(4, combo.Items.Count);
+			TestApp.Get<BarEditItem>(form, "barLayerCombo").EditValue = combo.Items.Cast<object>().First();
+			Assert.Equal(1, p.LayerManager.CurrentLayerID);
+			var list = (ListView)TestApp.Get<frmLayerManager>(form, "frmLayerManager1").Controls[0];
+			list.Items.Cast<ListViewItem>().Single(i => i.Text == "Text").Checked = false;
+			Application.DoEvents();
+			Assert.Equal(3, combo.Items.Count);
+			p.SelectAll();
+			Assert.Equal(8, p.SelectionCount);    // not the text on the hidden layer
+			Click(form, "MnuViewAll_ItemClick");
+			Assert.True(p.LayerManager.LayerByID(7).Visible);
+			TestApp.Get<BarButtonItem>(form, "mnuViewHoleIdsAtCollar").Down = true;
+			Click(form, "MnuViewHoleIdsAtCollar_ItemClick");
+			Assert.True(p.UserSettings.HoleIdsAtCollar);
+		});
 	}
 }

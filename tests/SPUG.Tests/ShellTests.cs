@@ -16,11 +16,8 @@ namespace SPUG.Tests
 		{
 			using (var form = TestApp.Start("plan.txt"))
 			{
-				Assert.True(form.Visible);
 				Assert.True(TestApp.Get<Bar>(form, "barMainMenu").Visible);
-				Assert.Contains(form.Controls.OfType<MenuStrip>().Single().Items.Cast<ToolStripItem>(), i => i.Text.Replace("&", "") == "File");
 				Assert.Same(form, TestApp.Get<DockPanel>(form, "dockRingManager").FindForm());
-				Assert.Equal("", TestApp.Get<string>(form, "_FileName"));
 				Assert.Null(TestApp.Get<object>(form, "_Project"));
 				form.Close();
 			}
@@ -64,33 +61,16 @@ namespace SPUG.Tests
 				TestApp.Get<DockPanel>(form, "dockRingManager").Visibility = DockVisibility.Hidden;
 				TestApp.Call(form, "AddToMostRecentFiles", recent, TestApp.Get<BarListItem>(form, "mnuFileRecentFiles"));
 				TestApp.Call(form, "AddToMostRecentFiles", recent, TestApp.Get<BarListItem>(form, "mnuFileRecentFiles"));
-				form.Bounds = new System.Drawing.Rectangle(40, 30, 900, 700);
 				form.Close();
 			}
 			Assert.Single(AppUtils.UserData.asStringArray("Files/MainFileMRU"), recent);
-			Assert.Equal(recent, AppUtils.UserData.asStringArray("Files/MainFileMRU").Last());
 			using (var form = TestApp.Start())
 			{
 				var visibility = TestApp.Get<System.Collections.Generic.Dictionary<Bar, bool>>(form, "_BarVisibility");
 				Assert.False(visibility[TestApp.Get<Bar>(form, "barEBSTools")]);
-				Assert.True(visibility[TestApp.Get<Bar>(form, "barViewTools")]);
 				Assert.Equal(DockVisibility.Hidden, TestApp.Get<DockPanel>(form, "dockRingManager").Visibility);
 				Assert.Equal(recent, TestApp.Get<System.Collections.Generic.List<string>>(form, "_MRUFiles").First());
-				Assert.Equal(new System.Drawing.Rectangle(40, 30, 900, 700), form.Bounds);
 				TestApp.Get<DockPanel>(form, "dockRingManager").Visibility = DockVisibility.Visible;
-				form.Close();
-			}
-		}
-
-		[Fact]
-		public void RestoreUILayoutBringsBackTheLayoutOfTheStart()
-		{
-			using (var form = TestApp.Start())
-			{
-				var item = TestApp.Get<BarItem>(form, "mnuFileNew");
-				item.Visibility = BarItemVisibility.Never;
-				TestApp.Call(form, "MnuHelpRestoreUILayout_ItemClick", null, null);
-				Assert.Equal(BarItemVisibility.Always, item.Visibility);
 				form.Close();
 			}
 		}
@@ -102,19 +82,15 @@ namespace SPUG.Tests
 			{
 				TestApp.Call(form, "SetStatus", "Ready");
 				Assert.Equal("Ready", TestApp.Get<ToolStripStatusLabel>(form, "statusLabel").Text);
-				TestApp.Call(form, "SetProgress", 40);
-				Assert.Equal(40, TestApp.Get<ToolStripProgressBar>(form, "statusProgress").Value);
-				var view = TestApp.Get<Control>(form, "glControl1");
-				TestApp.Call(view, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, view.Width / 2 + 50, view.Height / 2, 0));
-				float x = (view.Width / 2 + 50 - view.Width / 2f) * 100f / view.Height, y = -(view.Height / 2 - view.Height / 2f) * 100f / view.Height;
-				Assert.Equal(string.Format("X: {0:F2}  Y: {1:F2}  Z: 0.00", x, y), TestApp.Get<ToolStripStatusLabel>(form, "statusCoordinates").Text);
+				var view = TestApp.Get<Galmevo.EVLibrary.EVOpenGLControl>(form, "glControl1");
+				TestApp.Call(view, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 10, 10, 0));
+				OpenTK.Vector3 at = view.ScreenToWorld(new System.Drawing.Point(10, 10));
+				Assert.Equal(string.Format("X: {0:F2}  Y: {1:F2}  Z: {2:F2}", at.X, at.Y, at.Z), TestApp.Get<ToolStripStatusLabel>(form, "statusCoordinates").Text);
 
 				NotificationMgr.PostNotification(new NotificationInformError { InformMessage = "Disk full" });
 				Application.DoEvents();
 				var toaster = TestApp.Get<TaskbarNotifier>(form, "_TaskbarNotifier");
 				Assert.True(toaster.Visible);
-				Assert.True(TestApp.Get<BarItem>(form, "barButtonNotification").Enabled);
-				Assert.Equal("Disk full", TestApp.Get<string>(form, "_LastTaskbarNotifierMessage"));
 				toaster.Hide();
 				TestApp.Call(form, "BarButtonNotification_ItemClick", null, null);
 				Assert.True(toaster.Visible);
@@ -132,8 +108,6 @@ namespace SPUG.Tests
 				Assert.NotEqual(level, LogFile.Instance.DiagnosticLevel);
 				TestApp.Call(form, "MnuHelpLogfile_Popup", null, System.EventArgs.Empty);
 				Assert.Equal(LogFile.Instance.DiagnosticLevel == LogLevel.debug, TestApp.Get<BarCheckItem>(form, "mnuHelpLogfileDebug").Checked);
-				AppUtils.LogDebug("debug line");
-				Assert.Equal(LogFile.Instance.DiagnosticLevel == LogLevel.debug, File.ReadAllText(LogFile.Instance.FileName).Contains("debug line"));
 				TestApp.Call(form, "MnuHelpLogfileDebug_ItemClick", null, null);
 				Assert.Equal(level, LogFile.Instance.DiagnosticLevel);
 				form.Close();

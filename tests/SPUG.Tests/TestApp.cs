@@ -11,15 +11,26 @@ using Xunit;
 
 namespace SPUG.Tests
 {
-	// Tests through the main window: recovery copies left by a test that failed are not offered to the next.
+	// Tests through the main window; a failed test's recovery copies are removed.
 	public abstract class FormTests : IDisposable
 	{
 		public void Dispose() { Galmevo.Utils.DataFileMgr.CheckForRecovery().ForEach(File.Delete); }
 		protected static Galmevo.SPUground.Classes.SPUGBlast Project(SPUGMainForm form) { return TestApp.Get<Galmevo.SPUground.Classes.SPUGBlast>(form, "_Project"); }
 		protected static void Click(SPUGMainForm form, string handler) { TestApp.Call(form, handler, null, null); }
+
+		// The test on a copy of the six-hole project; its changes are not kept.
+		protected static void Opened(string name, Action<SPUGMainForm, Galmevo.SPUground.Classes.SPUGBlast> test)
+		{
+			using (var form = TestApp.Open(name))
+			{
+				test(form, Project(form));
+				if (Project(form) != null) Project(form).IsDirty = false;
+				form.Close();
+			}
+		}
 	}
 
-	// Runs the program's own code in a temporary application-data folder, as a user would start it.
+	// The program's own code in a temporary application-data folder.
 	internal static class TestApp
 	{
 		private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
@@ -31,7 +42,7 @@ namespace SPUG.Tests
 			Answered(true);
 		}
 
-		// The preferences of a user who has already accepted the EULA and answered the CEIP question.
+		// A user who has answered the EULA and CEIP questions.
 		public static void Answered(bool answered)
 		{
 			AppUtils.UserData.SetValue("General/EULAAccepted", answered);
@@ -48,7 +59,7 @@ namespace SPUG.Tests
 			return form;
 		}
 
-		// The six-hole project of tests/data, copied under the given name and opened as from the File menu.
+		// A copy of tests/data/sixholes.suz opened as from the File menu.
 		public static SPUGMainForm Open(string name)
 		{
 			var form = Start();
@@ -70,10 +81,10 @@ namespace SPUG.Tests
 			return o.GetType().GetMethods(Any).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
 		}
 
-		// Clicks the button with the given text on the next modal dialog that shows one; returns its text.
+		// Clicks the button on the next modal dialog that shows it; returns its text.
 		public static Func<string> Answer(string buttonText, Action<Form> fill = null) { return Script((buttonText, fill)); }
 
-		// Answers the modal dialogs in turn: each step waits for a dialog with its button, fills it, then clicks.
+		// Answers modal dialogs in turn: each step fills the dialog with its button, then clicks.
 		public static Func<string> Script(params (string Button, Action<Form> Fill)[] steps)
 		{
 			string seen = null;

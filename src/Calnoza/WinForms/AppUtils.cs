@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using Calnoza.Utils.IO;
@@ -37,23 +38,27 @@ namespace Calnoza.WinForms
 		public static void LogSession(string msg) { LogFile.Instance.AddSession(msg); }
 	}
 
-	// Settings pages of the open project register here; the settings dialogs are issue G.
+	// Settings pages of the open project register here; the program and preference settings dialogs.
 	public static class AppSettingsMgr
 	{
 		private static readonly List<object> _DataModules = new List<object>();
 		public static void RegisterDataModule(object module) { if (!_DataModules.Contains(module)) _DataModules.Add(module); }
 		public static void DeRegisterDataModules() { _DataModules.Clear(); }
-		public static System.Windows.Forms.DialogResult EditSettings(string caption, bool noProjectOpen) { throw new NotImplementedException(); }
+		public static System.Windows.Forms.DialogResult EditSettings(string caption, bool noProjectOpen)
+		{
+			return EditPreferences(System.Windows.Forms.Form.ActiveForm, caption, null, new ProgramSettings()) ? System.Windows.Forms.DialogResult.OK : System.Windows.Forms.DialogResult.Cancel;
+		}
 
-		// A property dialog over preferences: each property of the options object is the UserData entry node/name; OK saves them.
+		// Preferences in a property dialog: each property is UserData node/name (or category/name); OK sets them.
 		public static bool EditPreferences(System.Windows.Forms.IWin32Window owner, string caption, string node, object options)
 		{
 			System.Reflection.PropertyInfo[] properties = options.GetType().GetProperties();
+			Func<System.Reflection.PropertyInfo, string> path = p => (node ?? ((CategoryAttribute)p.GetCustomAttributes(typeof(CategoryAttribute), false)[0]).Category) + "/" + p.Name;
 			foreach (var p in properties)
-				p.SetValue(options, AppUtils.UserData.asObject(node + "/" + p.Name, p.PropertyType) ?? p.GetValue(options));
+				p.SetValue(options, AppUtils.UserData.asObject(path(p), p.PropertyType) ?? p.GetValue(options));
 			if (!Galmevo.SHOTPlusUG.Forms.frmPropertyGrid.Execute(owner, caption, new[] { options }, false)) return false;
 			foreach (var p in properties)
-				AppUtils.UserData.SetValue(node + "/" + p.Name, p.GetValue(options));
+				AppUtils.UserData.SetValue(path(p), p.GetValue(options));
 			return true;
 		}
 		// The open blast's properties (its file and blast headers) in a property grid; OK is an edit of the project.
@@ -61,6 +66,32 @@ namespace Calnoza.WinForms
 		{
 			var blast = Galmevo.CommonDesign.BlastContext.Context as Galmevo.SPUground.Classes.SPUGBlast;
 			return blast != null && blast.EditInGrid(caption, new Galmevo.SPUground.Classes.SPBlastProperties { File = blast.FileHeader, Blast = blast.BlastHeader }) ? System.Windows.Forms.DialogResult.OK : System.Windows.Forms.DialogResult.Cancel;
+		}
+	}
+
+	// The program settings that the code reads, with the defaults it reads them with.
+	public class ProgramSettings
+	{
+		[Category("General"), TypeConverter(typeof(CultureConverter))] public string Culture { get; set; } = LocalizationMgr.CurrentCultureName;
+		[Category("General")] public bool BlackBackground { get; set; } = true;
+		[Category("General")] public bool ShowGrid { get; set; } = true;
+		[Category("General")] public bool ShowProgramStartup { get; set; } = true;
+		[Category("General")] public bool Full3DRotate { get; set; } = true;
+		[Category("General")] public int EditValueChangedFiringDelay { get; set; } = DevExpress.XtraEditors.Repository.RepositoryItem.EditValueChangedFiringDelay;
+		[Category("General/Units")] public bool Metric { get; set; } = true;
+		[Category("General/Units")] public bool FeetAndInches { get; set; }
+		[Category("Recovery")] public bool AutoRecovery { get; set; } = true;
+		[Category("Recovery")] public int Interval { get; set; } = 5;
+	}
+
+	// The languages the program has resources for: its own (English) and each folder of satellite resources beside it.
+	public class CultureConverter : StringConverter
+	{
+		public override bool GetStandardValuesSupported(ITypeDescriptorContext context) { return true; }
+		public override bool GetStandardValuesExclusive(ITypeDescriptorContext context) { return true; }
+		public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
+		{
+			return new StandardValuesCollection(new[] { "en" }.Concat(Directory.GetDirectories(AppUtils.ExePath()).Where(d => File.Exists(Path.Combine(d, "SPUG.resources.dll"))).Select(Path.GetFileName)).ToArray());
 		}
 	}
 }

@@ -71,7 +71,13 @@ namespace Calnoza.WinForms
 			NotificationMgr.PostNotification(new NotificationFloatingWindow());
 		}
 
-		public static void CloseAllForms() { foreach (Form f in _Windows.ToArray()) f.Close(); }
+		// Disposed rather than closed: a floating window hides when closed.
+		public static void CloseAllForms()
+		{
+			foreach (Form f in _Windows.ToArray()) f.Dispose();
+			_Windows.Clear();
+			NotificationMgr.PostNotification(new NotificationFloatingWindow());
+		}
 	}
 
 	// A (text, value) pair for list and combo boxes; shows its text.

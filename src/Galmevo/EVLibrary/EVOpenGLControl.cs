@@ -42,8 +42,7 @@ namespace Galmevo.EVLibrary
 		public static float Spacing(float viewSize) { return (float)Math.Pow(10, Math.Floor(Math.Log10(Math.Max(viewSize, 1e-3f) / 5))); }
 	}
 
-	// Camera of a view: look-at point, viewing direction, up, height of the view in world units,
-	// projection and the two clip planes (distances along the eye line from the centre).
+	// Camera of a view: centre, eye line, up, height in world units, projection and clip planes.
 	public class EVOpenGLControlState
 	{
 		public const float FarClip = 1e5f;
@@ -78,8 +77,7 @@ namespace Galmevo.EVLibrary
 		public EVOpenGLControlState Clone() { var c = new EVOpenGLControlState(); c.AssignData(this); return c; }
 	}
 
-	// The 3D view. Makes its own OpenTK context on its window handle (GLControl is not available);
-	// without a context it paints its background with GDI.
+	// The 3D view, with its own OpenTK context on its handle (or a GDI background without one).
 	public class EVOpenGLControl : UserControl, IEditView, IDataViewer
 	{
 		private IGraphicsContext _Context;
@@ -115,7 +113,7 @@ namespace Galmevo.EVLibrary
 		public EVOpenGLControlState LastViewState { get { return _ZoomStack.Count > 0 ? _ZoomStack.Peek() : null; } }
 		public ICollection<object> ViewObjects { get { return _ViewObjects; } }
 		public float MinimumZoomSize { set { _MinimumZoomSize = value; } }
-		public bool BlackBackground { set { _BlackBackground = value; Invalidate(); } }
+		public bool BlackBackground { get { return _BlackBackground; } set { _BlackBackground = value; Invalidate(); } }
 		public bool ShowGrid { get { return _ShowGrid; } set { _ShowGrid = value; Invalidate(); } }
 		public bool ShowAxes { set { _ShowAxes = value; Invalidate(); } }
 		public bool Perspective { set { _State.Perspective = value; Invalidate(); } }

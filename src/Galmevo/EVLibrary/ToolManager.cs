@@ -22,7 +22,18 @@ namespace Galmevo.EVLibrary
 		public IEditView EditView { get; set; }
 		public PopupMenu ContextMenu { set { _ContextMenu = value; } }
 		public BaseTool DefaultTool { get; set; }
-		public BaseTool CurrentTool { get { return _CurrentTool; } set { _CurrentTool = value; SetStates(); } }
+		// Taking up or putting down an EBS timing tool shows or hides the EBS hole view.
+		public BaseTool CurrentTool
+		{
+			get { return _CurrentTool; }
+			set
+			{
+				Func<BaseTool, bool> ebs = t => t is SPUground.Tools.SPEBSSetTool || t is SPUground.Tools.SPEbsDeckAddSubTool;
+				if (ebs(_CurrentTool) != ebs(value)) NotificationMgr.PostNotification(new NotifyEBSToolState { _State = ebs(value) });
+				_CurrentTool = value;
+				SetStates();
+			}
+		}
 		public BaseTool CurrentViewTool { set { _CurrentViewTool = value; SetStates(); } }
 		public SPUGBlast EntityOwner { set { _EntityOwner = value; SetStates(); } }
 

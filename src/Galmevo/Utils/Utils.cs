@@ -66,8 +66,7 @@ namespace Galmevo.Utils
 		public string ApplicationVersion { get; set; } = typeof(FileHeader).Assembly.GetName().Version.ToString();
 	}
 
-	// The project's file: its name, read-only state and thumbnail, and the recovery copy kept while it has unsaved changes
-	// (in the Recovery folder of the program's data, written at most every Recovery/Interval minutes while Recovery/AutoRecovery is on).
+	// The project's file, read-only state, thumbnail, and the recovery copy kept while it has unsaved changes (Recovery/*).
 	public class DataFileMgr
 	{
 		private readonly Action<string> _Write;

@@ -73,8 +73,7 @@ namespace Galmevo.SPUground.Classes
 		public string Outcome { get; set; } = "";
 	}
 
-	// An auto loading rule: the holes it takes (a ring, or any when empty; diameter and length ranges) and what it loads in
-	// them (the product; its length, or 0 to fill what is left).
+	// An auto loading rule: the holes it takes (ring, diameter and length ranges) and the product it loads (length 0: fill).
 	public class SPLoadingRule
 	{
 		public string Ring { get; set; } = "";
@@ -209,8 +208,7 @@ namespace Galmevo.SPUground.Classes
 		public SPUGBasePlane PrevRing(SPUGBasePlane current) { return Rings.ElementAtOrDefault(Rings.IndexOf(current) - 1); }
 	}
 
-	// Which hole data the views show (all but those listed in Hidden), and how hole texts are shifted (pixels; X to the left,
-	// Y down) and turned (degrees clockwise).
+	// The hole data shown (all but Hidden), and the hole texts' shift (pixels) and turn (degrees clockwise).
 	public class SPHoleVisibilityMgr
 	{
 		public List<SPHoleVisibilityType> Hidden { get; set; } = new List<SPHoleVisibilityType>();

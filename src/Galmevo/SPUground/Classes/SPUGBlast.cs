@@ -36,7 +36,7 @@ namespace Galmevo.SPUground.Classes
 		public string Thumbnail { get; set; }
 	}
 
-	// The project (document): its file, undo, selection, layers and rings; what still throws comes with issues D (export) and E (finding holes, EBS, rules).
+	// The project (document): its file, undo, selection, layers, rings, timing and searches.
 	public class SPUGBlast : INotifyObserver, IBlastContext
 	{
 		private static readonly XmlSerializer _Serializer = new XmlSerializer(typeof(SPBlastData)), _ItemSerializer = new XmlSerializer(typeof(List<SPEntity>));
@@ -84,7 +84,7 @@ namespace Galmevo.SPUground.Classes
 		public bool ShowCurrentRingOnly { get; set; }
 		public SPUGBasePlane FocussedRing { get; set; }
 		public SPUGPlanClass FocussedPlan { get; set; }
-		public string MainWindowBitmapFilename { set { throw new NotImplementedException(); } }
+		public string MainWindowBitmapFilename { get; set; }
 
 		// A dirty project keeps a recovery copy; a clean one has none.
 		public bool IsDirty
@@ -331,28 +331,36 @@ namespace Galmevo.SPUground.Classes
 				_Data.Entities.RemoveAll(e => e is TieClass t && holes.Any(h => h.ID == t.FromHole || h.ID == t.ToHole));
 			});
 		}
-		// The firing data: each hole's collar, firing time and direction cosines (format 2 adds length, diameter, ring and the hole
-		// tied to it), from the earliest. A hole's time is its first EBS deck's time, else its tie's delay after the hole before it.
-		public string WriteTimingLinkedList(out int connectors, out int points, bool header, int format, bool byTime)
+		// Each hole's firing time: its first EBS deck's time, else its tie's delay after the hole before it (0 with neither).
+		public Dictionary<SPUGHole, double> FiringTimes()
 		{
 			List<TieClass> ties = _Data.Entities.OfType<TieClass>().ToList();
-			var times = new Dictionary<string, double>();
+			var times = new Dictionary<SPUGHole, double>();
 			Func<SPUGHole, double> time = null;
 			time = h =>
 			{
-				if (times.ContainsKey(h.ID)) return times[h.ID];
-				times[h.ID] = 0;
+				if (times.ContainsKey(h)) return times[h];
+				times[h] = 0;
 				TieClass tie = ties.Find(t => t.ToHole == h.ID);
 				SPUGHole from = tie == null ? null : Holes().FirstOrDefault(o => o.ID == tie.FromHole);
-				return times[h.ID] = h.Charges.Where(c => c.EBS).Select(c => c.MeanTime).DefaultIfEmpty(from == null ? 0 : time(from) + tie.Delay).Min();
+				return times[h] = h.Charges.Where(c => c.EBS).Select(c => c.MeanTime).DefaultIfEmpty(from == null ? 0 : time(from) + tie.Delay).Min();
 			};
+			foreach (SPUGHole h in Holes()) time(h);
+			return times;
+		}
+
+		// Each hole's collar, firing time and direction cosines (format 2 adds length, diameter, ring, tied from).
+		public string WriteTimingLinkedList(out int connectors, out int points, bool header, int format, bool byTime)
+		{
+			List<TieClass> ties = _Data.Entities.OfType<TieClass>().ToList();
+			Dictionary<SPUGHole, double> times = FiringTimes();
 			List<SPUGHole> holes = Holes().ToList();
-			if (byTime) holes = holes.OrderBy(time).ToList();
+			if (byTime) holes = holes.OrderBy(h => times[h]).ToList();
 			var text = new StringBuilder(header ? "ID,X,Y,Z,Time,CosX,CosY,CosZ" + (format == 2 ? ",Length,Diameter,Ring,TiedFrom" : "") + Environment.NewLine : "");
 			foreach (SPUGHole h in holes)
 			{
 				Vector3 d = (h.ToePt.ToVector3() - h.Coords.ToVector3()).Normalized();
-				var values = new List<object> { h.ID, h.Coords.X, h.Coords.Y, h.Coords.Z, time(h), d.X, d.Y, d.Z };
+				var values = new List<object> { h.ID, h.Coords.X, h.Coords.Y, h.Coords.Z, times[h], d.X, d.Y, d.Z };
 				if (format == 2) values.AddRange(new object[] { h.Coords.MagnOfDifference(h.ToePt), h.Diameter, h.Ring, ties.Find(t => t.ToHole == h.ID)?.FromHole });
 				text.AppendLine(string.Join(",", values.Select(v => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture))));
 			}
@@ -360,8 +368,7 @@ namespace Galmevo.SPUground.Classes
 			points = holes.Count;
 			return text.ToString();
 		}
-		// The holes a search finds, in project order: by ID, EBS init ID or wireless ID (with '*' and '?' when wildcards are
-		// allowed, any case), or by state.
+		// The holes found by ID, EBS or wireless ID (any case, '*' and '?' with wildcards), or by state.
 		public IEnumerable<SPUGHole> Matching(FindHoleMode mode, string criteria, bool wildcardsAllowed)
 		{
 			var pattern = new Regex("^" + (wildcardsAllowed ? Regex.Escape(criteria ?? "").Replace("\\*", ".*").Replace("\\?", ".") : Regex.Escape(criteria ?? "")) + "$", RegexOptions.IgnoreCase);
@@ -391,8 +398,7 @@ namespace Galmevo.SPUground.Classes
 			return found.Count;
 		}
 
-		// The next hole the search finds after the one it found last (from the first again past the last, or when the search
-		// changes): its number and how many there are.
+		// The next match after the last found (wrapping; from the first when the search changes): its number and the count.
 		private Tuple<int, int> FindNext(FindHoleMode mode, string criteria, bool wildcardsAllowed, bool select)
 		{
 			List<SPUGHole> found = Matching(mode, criteria, wildcardsAllowed).ToList();

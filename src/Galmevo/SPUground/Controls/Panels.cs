@@ -30,7 +30,6 @@ namespace Galmevo.SPUground.Controls
 		public SPUGBlast DataOwner { set { Attach(value); } }
 		public void Update(SPInvalidationSet flags) { RefreshView(); }
 
-		// Listing a project's contents comes with issue F.
 		public virtual void RefreshView()
 		{
 			(_Content as ListView)?.Items.Clear();
@@ -41,6 +40,17 @@ namespace Galmevo.SPUground.Controls
 		{
 			_Project = project;
 			RefreshView();
+		}
+
+		// Lists the rows (the first value of each is its tag) under the columns, numbers to two places; none without rows.
+		protected void Fill(IEnumerable<object> columns, IEnumerable<object[]> rows)
+		{
+			var list = (ListView)_Content;
+			list.Items.Clear();
+			if (rows == null) return;
+			list.Columns.Clear();
+			foreach (object c in columns) list.Columns.Add(c.ToString(), 90);
+			list.Items.AddRange(rows.Select(r => new ListViewItem(r.Select(v => v is double d ? d.ToString("0.##") : Convert.ToString(v)).ToArray()) { Tag = r[0] }).ToArray());
 		}
 	}
 
@@ -78,25 +88,126 @@ namespace Galmevo.SPUground.Controls
 		}
 	}
 
+	// Which hole initiates which: from each hole no tie leads to, the holes tied from it in turn, each with its firing time.
 	public class ucTimingDependency : SPPanel
 	{
 		public ucTimingDependency() : base(new TreeView()) { }
 		public SPUGBlast Project { set { Attach(value); } }
+
+		public override void RefreshView()
+		{
+			base.RefreshView();
+			if (_Project == null) return;
+			Dictionary<SPUGHole, double> times = _Project.FiringTimes();
+			List<TieClass> ties = _Project.EntitiesOfType(ItemSelection.All).OfType<TieClass>().ToList();
+			var shown = new HashSet<SPUGHole>();
+			Func<SPUGHole, TreeNode> node = null;
+			node = h => new TreeNode(h.ID + "  " + times[h] + " ms", ties.Where(t => t.FromHole == h.ID).SelectMany(t => times.Keys.Where(o => o.ID == t.ToHole && shown.Add(o))).Select(node).ToArray());
+			((TreeView)_Content).Nodes.AddRange(times.Keys.Where(h => !ties.Any(t => t.ToHole == h.ID) && shown.Add(h)).OrderBy(h => times[h]).Select(node).ToArray());
+		}
 	}
 
+	// The EBS holes each logger programs.
 	public class ucLoggerAssignment : SPPanel
 	{
 		public SPUGBlast Project { set { Attach(value); } }
+
+		public override void RefreshView() { Fill(new[] { "Logger", "EBS holes" }, _Project?.Holes().Where(h => h.Charges.Any(c => c.EBS)).GroupBy(h => h.Logger).Select(g => new object[] { g.Key, string.Join(", ", g.Select(h => h.ID)) })); }
 	}
 
+	// The custom data of the selected holes.
 	public class ucSPUGViewCustomData : SPPanel
 	{
 		public void Initialise(SPUGBlast project, ToolManager toolManager) { Attach(project); }
+
+		public override void RefreshView() { Fill(new[] { "Hole", "Custom data" }, _Project?.Selected().OfType<SPUGHole>().Select(h => new object[] { h.ID, h.CustomData })); }
 	}
 
+	// The hole searches: activating one asks the main window to filter the holes by it.
 	public class ucFilterAndSearch : SPPanel
 	{
+		public ucFilterAndSearch() : base(new ListView { View = View.List }) { ((ListView)_Content).ItemActivate += (s, e) => NotificationMgr.PostNotification(new NotificationFindHolesRequest { _Type = (NotificationFindHolesRequestType)((ListView)s).FocusedItem.Tag }); }
 		public void Initialise(SPUGBlast project, ToolManager toolManager) { Attach(project); }
+
+		public override void RefreshView()
+		{
+			base.RefreshView();
+			if (_Project != null)
+				foreach (NotificationFindHolesRequestType type in Enum.GetValues(typeof(NotificationFindHolesRequestType)))
+					((ListView)_Content).Items.Add(new ListViewItem(type.ToString()) { Tag = type });
+		}
+	}
+
+	// The timing envelope: each pair of holes that fire less than the window (ms) apart, earliest first.
+	public class ucTimingOverlap : SPPanel
+	{
+		private readonly NumericUpDown _Window = new NumericUpDown { Dock = DockStyle.Top, Maximum = 10000, Value = 8 };
+
+		public ucTimingOverlap()
+		{
+			Controls.Add(_Window);
+			_Window.ValueChanged += (s, e) => RefreshView();
+		}
+
+		public override void RefreshView()
+		{
+			base.RefreshView();
+			if (_Project == null) return;
+			List<KeyValuePair<SPUGHole, double>> times = _Project.FiringTimes().OrderBy(t => t.Value).ToList();
+			Fill(new[] { "Hole", "Time", "With", "Time" }, times.SelectMany((a, i) => times.Skip(i + 1).TakeWhile(b => b.Value - a.Value < (double)_Window.Value).Select(b => new object[] { a.Key.ID, a.Value, b.Key.ID, b.Value })));
+		}
+	}
+
+	// The holes in a grid; an edited ID, ring or diameter changes the hole as one undo step.
+	public class ucHoleTable : SPPanel
+	{
+		private bool _Filling;
+		private DataGridView Grid { get { return (DataGridView)_Content; } }
+
+		public ucHoleTable() : base(new DataGridView { AllowUserToAddRows = false, RowHeadersVisible = false })
+		{
+			foreach (string c in new[] { "ID", "Ring", "Collar", "Length", "Diameter", "Charges", "Time" })
+				Grid.Columns[Grid.Columns.Add(c, c)].ReadOnly = Grid.Columns.Count > 2 && c != "Diameter";
+			Grid.Columns[4].ValueType = typeof(double);
+			Grid.CellValueChanged += (s, e) =>
+			{
+				if (_Filling) return;
+				var hole = (SPUGHole)Grid.Rows[e.RowIndex].Tag;
+				object value = Grid[e.ColumnIndex, e.RowIndex].Value;
+				_Project.Change("Edit hole " + hole.ID, () => { if (e.ColumnIndex == 0) hole.ID = (string)value; else if (e.ColumnIndex == 1) hole.Ring = (string)value; else hole.Diameter = (double)value; });
+				BeginInvoke(new Action(_Project.RefreshViews));
+			};
+		}
+
+		public override void RefreshView()
+		{
+			_Filling = true;
+			Grid.Rows.Clear();
+			Dictionary<SPUGHole, double> times = _Project?.FiringTimes() ?? new Dictionary<SPUGHole, double>();
+			foreach (SPUGHole h in times.Keys)
+				Grid.Rows[Grid.Rows.Add(h.ID, h.Ring, h.Coords, Math.Round(h.Coords.MagnOfDifference(h.ToePt), 2), h.Diameter, string.Join(", ", h.Charges), times[h])].Tag = h;
+			_Filling = false;
+		}
+	}
+
+	// The quantities of each hole and their totals.
+	public class ucQuantities : SPPanel
+	{
+		public override void RefreshView()
+		{
+			List<object[]> rows = _Project == null ? null : Rows(_Project);
+			Fill(rows?[0], rows?.Skip(1));
+		}
+
+		// The header, the row of each hole, the totals and the costs when the cost schema has them.
+		public static List<object[]> Rows(SPUGBlast project)
+		{
+			List<object[]> rows = Exports.Excel.ExcelExport.QuantityRows(project, project.Holes().ToList());
+			object[] header = rows[0], total = header.Select((c, i) => i == 0 ? rows.Count - 1 + " holes" : i == 1 || i == 3 ? "" : (object)rows.Skip(1).Sum(r => (double)r[i])).ToArray();
+			object[] cost = header.Select((c, i) => i == 0 ? "Cost" : c.ToString().EndsWith(" kg") ? (object)((double)total[i] * AppUtils.UserData.asDouble("CostSchema/" + c.ToString().Substring(0, c.ToString().Length - 3), 0)) : "").ToArray();
+			rows.AddRange(new[] { total, cost }.Take(cost.OfType<double>().Any(c => c > 0) ? 2 : 1));
+			return rows;
+		}
 	}
 
 	// The layers with a check box each: checking shows the layer, as one undo step.
@@ -147,16 +258,34 @@ namespace Galmevo.SPUground.Controls
 		}
 	}
 
-	// The EBS hole view chart; drawing a hole's loading comes with issue F.
-	public class LoadingChart : UserControl
+	// A hole's decks from the toe up in their products' colours; in a project's window, the first selected hole.
+	public class LoadingChart : SPPanel
 	{
 		private SPUGHole _Hole;
+
+		public LoadingChart() : base(new PictureBox { BackColor = Color.White }) { _Content.Paint += (s, e) => Draw(e.Graphics); }
+
 		public SPUGHole GetHoleData() { return _Hole; }
-		public SPUGHole Loading { set { if (value != null) throw new NotImplementedException(); _Hole = value; Invalidate(); } }
+		public SPUGHole Loading { set { _Hole = value; _Content.Invalidate(); } }
+		public override void RefreshView() { if (_Project != null) Loading = _Project.Selected().OfType<SPUGHole>().FirstOrDefault(); }
+
+		private void Draw(Graphics g)
+		{
+			if (_Hole == null) return;
+			float length = (float)Math.Max(_Hole.Coords.MagnOfDifference(_Hole.ToePt), _Hole.Charges.Sum(c => c.Length)), scale = (Height - 40) / Math.Max(length, 0.01f), y = Height - 10;
+			Dictionary<string, Color> colours = (_Project ?? CommonDesign.BlastContext.Context as SPUGBlast)?.ProductColours() ?? new Dictionary<string, Color>();
+			g.DrawString(_Hole.ID, Font, Brushes.Black, 4, 4);
+			g.DrawRectangle(Pens.Black, 10, y - length * scale, 30, length * scale);
+			foreach (SPUGCharge c in _Hole.Charges)
+				using (var brush = new SolidBrush(colours.TryGetValue(c.Product, out Color colour) ? colour : Color.Gray))
+				{
+					g.FillRectangle(brush, 10, y -= (float)c.Length * scale, 30, (float)c.Length * scale);
+					g.DrawString(c.Product + " " + c.Length.ToString("0.##") + (c.EBS ? " EBS " + c.MeanTime + " ms" : ""), Font, Brushes.Black, 44, y);
+				}
+		}
 	}
 
-	// Initiation system palette: one 32-pixel button per delay and per product of the project's pick lists, in a column; the
-	// delay and the product pressed are what the tie and loading tools use (the first of each at the start).
+	// Palette: a button per pick-list delay and product; the pressed ones are what the tie and loading tools use.
 	public class ucISPalette : UserControl
 	{
 		private readonly FlowLayoutPanel _Buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
@@ -200,8 +329,7 @@ namespace Galmevo.SPUground.Controls
 		public void Sync(SPResources resources) { Initialize(resources, resources.PickLists); }
 	}
 
-	// Ring view controls: the depth trackbar (the front clip plane), the view direction, current ring only, next and previous
-	// ring, reversing this or every ring's view, saving and restoring the view slots 1 to 3 (restore 0 is the ring's own view).
+	// Ring view controls: depth (front clip), direction, current ring only, next/previous, reverse, view slots (0: the ring's own).
 	public class ucRingViewControls : UserControl
 	{
 		private EVOpenGLControl _GlControl;

@@ -113,8 +113,7 @@ namespace Galmevo.SPUground.Entities
 		}
 	}
 
-	// A ring: the holes whose Ring names it (SPRingManager.Link fills Holes). Its ring view looks square onto the plane of its
-	// holes (slot 0 unless the user saved another view there); slots 1 to 3 keep the views the user saves.
+	// A ring: the holes whose Ring names it; its view (slot 0) looks square onto their plane, slots 1-3 are the user's.
 	public class SPUGBasePlane : IRingViewable
 	{
 		public string Name { get; set; }
@@ -208,6 +207,9 @@ namespace Galmevo.SPUground.Entities
 		public string WirelessDrxID { get; set; } = "";
 		public string WirelessBoosterID { get; set; } = "";
 		public bool Misfired { get; set; }
+		// The logger that programs the hole's EBS detonators, and the user's own data.
+		public string Logger { get; set; } = "";
+		public string CustomData { get; set; } = "";
 
 		// The colours of HoleColours: misfired, charged, empty.
 		internal Color State { get { return Misfired ? HoleColours[0].Value : Charges.Count > 0 ? HoleColours[1].Value : HoleColours[2].Value; } }

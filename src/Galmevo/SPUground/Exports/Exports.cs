@@ -14,8 +14,7 @@ using Galmevo.SPUground.Entities;
 
 namespace Galmevo.SPUground.Exports.DXF
 {
-	// Writes an ASCII DXF of the items: holes as lines from collar to toe, polylines as POLYLINE (or as LINEs), triangles (three-point
-	// polygons, a surface) as 3DFACEs or as polylines, points, circles, texts, arrows and dimensions as lines.
+	// An ASCII DXF of the items: holes as lines, polylines (or LINEs), triangles as 3DFACEs (or polylines), points, circles, texts.
 	public static class SPDxfWriter
 	{
 		public enum DxfExportFormat { Polylines, Lines }
@@ -74,21 +73,12 @@ namespace Galmevo.SPUground.Exports.Excel
 {
 	public enum ExcelExportFormat { ByFileExtension, Csv, Xls, Xlsx }
 
-	// The quantities of each hole: ID, ring, length, diameter, then the length and mass (kg) of each product charged; as text
-	// (.csv) or a worksheet (.xls, .xlsx), after the format or else the file's extension.
+	// Each hole's ID, ring, length, diameter and each product's length and kg, as .csv, .xls or .xlsx.
 	public static class ExcelExport
 	{
 		public static void ExportQuantities(string fileName, SPUGBlast blast, ItemSelection itemSel, ExcelExportFormat format)
 		{
-			List<SPUGHole> holes = blast.EntitiesOfType(itemSel).OfType<SPUGHole>().ToList();
-			List<string> products = holes.SelectMany(h => h.Charges).Select(c => c.Product).Distinct().ToList();
-			var rows = new List<object[]> { new object[] { "ID", "Ring", "Length", "Diameter" }.Concat(products.SelectMany(p => new[] { p + " length", p + " kg" })).ToArray() };
-			foreach (SPUGHole h in holes)
-				rows.Add(new object[] { h.ID, h.Ring, h.Coords.MagnOfDifference(h.ToePt), h.Diameter }.Concat(products.SelectMany(p =>
-				{
-					double length = h.Charges.Where(c => c.Product == p).Sum(c => c.Length), density = blast.PickLists.Products.Find(r => r.Name == p)?.Density ?? 0;
-					return new object[] { length, density * 1000 * Math.PI * Math.Pow(h.Diameter / 2000, 2) * length };
-				})).ToArray());
+			List<object[]> rows = QuantityRows(blast, blast.EntitiesOfType(itemSel).OfType<SPUGHole>().ToList());
 			if (format == ExcelExportFormat.ByFileExtension) Enum.TryParse(Path.GetExtension(fileName).TrimStart('.'), true, out format);
 			if (format != ExcelExportFormat.Xls && format != ExcelExportFormat.Xlsx)
 			{
@@ -106,6 +96,20 @@ namespace Galmevo.SPUground.Exports.Excel
 			}
 			using (var file = File.Create(fileName))
 				book.Write(file);
+		}
+
+		// The header, then a row per hole.
+		public static List<object[]> QuantityRows(SPUGBlast blast, List<SPUGHole> holes)
+		{
+			List<string> products = holes.SelectMany(h => h.Charges).Select(c => c.Product).Distinct().ToList();
+			var rows = new List<object[]> { new object[] { "ID", "Ring", "Length", "Diameter" }.Concat(products.SelectMany(p => new[] { p + " length", p + " kg" })).ToArray() };
+			foreach (SPUGHole h in holes)
+				rows.Add(new object[] { h.ID, h.Ring, h.Coords.MagnOfDifference(h.ToePt), h.Diameter }.Concat(products.SelectMany(p =>
+				{
+					double length = h.Charges.Where(c => c.Product == p).Sum(c => c.Length), density = blast.PickLists.Products.Find(r => r.Name == p)?.Density ?? 0;
+					return new object[] { length, density * 1000 * Math.PI * Math.Pow(h.Diameter / 2000, 2) * length };
+				})).ToArray());
+			return rows;
 		}
 	}
 
@@ -145,9 +149,5 @@ namespace Galmevo.SPUground.Exports.Text
 
 namespace Galmevo.SPUground.Exports.Quantities
 {
-	public class frmQuantitiesCalculation : Form
-	{
-		public IDataViewer DataViewer { get { throw new NotImplementedException(); } }
-		public SPUGBlast DataOwner { set { throw new NotImplementedException(); } }
-	}
+	public class frmQuantitiesCalculation : SPFloatingWindow { public frmQuantitiesCalculation() : base("Quantities", new Controls.ucQuantities()) { } }
 }

@@ -10,6 +10,7 @@ using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Controls;
 using Galmevo.SPUground.Entities;
 using Galmevo.SPUground.Printing;
+using Galmevo.Utils;
 
 namespace Galmevo.SPUground.Forms
 {
@@ -100,8 +101,7 @@ namespace Galmevo.SPUground.Forms
 		}
 	}
 
-	// Offers to remove the items shown that lie far from the rest: more than five times the median distance of the items from
-	// their median centre.
+	// Offers to remove the items beyond 5x the median distance from the median centre.
 	public class frmProcessIsolatedData : Form
 	{
 		public static bool Execute(IWin32Window owner, EVOpenGLControl view, SPUGBlast blast)
@@ -119,9 +119,10 @@ namespace Galmevo.SPUground.Forms
 		}
 	}
 
+	// The view printed at a chosen scale.
 	public class frmScalePrintingDlg : Form
 	{
-		public static void Execute(IWin32Window owner, BlastPrintManager printManager, bool b) { throw new NotImplementedException(); }
+		public static void Execute(IWin32Window owner, BlastPrintManager printManager, bool b) { printManager.Preview(owner, "Print plan", new PrintOptions(), o => new[] { printManager.Page(null, o.Scale, "") }); }
 	}
 
 	// The templates in the Templates folder: delete or rename them.
@@ -165,8 +166,7 @@ namespace Galmevo.SPUground.Forms
 		}
 	}
 
-	// Finds holes by ID (by EBS init or wireless ID in the derived dialog): Find all selects every match, Find next the next one;
-	// the callback gets the criteria, the wildcards flag, the number of matches and the match's number (none for Find all).
+	// Finds holes by ID (or EBS or wireless ID): Find all selects every match, Find next the next one; the callback reports.
 	public class frmFindHoleByIDDlg : AppDialogBase
 	{
 		private readonly TextBox _Criteria = new TextBox { Name = "txtCriteria", Dock = DockStyle.Top };
@@ -217,49 +217,99 @@ namespace Galmevo.SPUground.Forms
 
 	public class frmFindHoleByEBSInitIDDlg : frmFindHoleByIDDlg { }
 
-	// The floating views come with issue F.
-	public class frmHoleTableView : Form, IDataViewer
+	// A floating window of the project around one view: the user's close hides it; it closes with the project.
+	public class SPFloatingWindow : Form, IDataViewer
 	{
-		public SPUGBlast DataOwner { set { throw new NotImplementedException(); } }
-		public void RefreshView() { throw new NotImplementedException(); }
-		public void Update(SPInvalidationSet flags) { throw new NotImplementedException(); }
+		protected readonly Control _View;
+
+		public SPFloatingWindow(string caption, Control view)
+		{
+			Text = caption;
+			Size = new System.Drawing.Size(520, 400);
+			ShowInTaskbar = false;
+			_View = view;
+			view.Dock = DockStyle.Fill;
+			Controls.Add(view);
+			FormClosing += (s, e) =>
+			{
+				if (e.CloseReason != CloseReason.UserClosing) return;
+				e.Cancel = true;
+				Hide();
+			};
+		}
+
+		public IDataViewer DataViewer { get { return (IDataViewer)_View; } }
+		public IDataViewer Viewer { get { return DataViewer; } }
+		public virtual SPUGBlast DataOwner { set { DataViewer.DataOwner = value; } }
+		public virtual void RefreshView() { DataViewer.RefreshView(); }
+		public void Update(SPInvalidationSet flags) { RefreshView(); }
+		// The main view, whose background this view takes.
+		public EVOpenGLControl _ParentWindow { set { ((EVOpenGLControl)_View).BlackBackground = value.BlackBackground; } }
 	}
 
-	public class frmLayoutViewWindow : Form, IDataViewer
+	public class frmHoleTableView : SPFloatingWindow { public frmHoleTableView() : base("Hole table", new ucHoleTable()) { } }
+	public class frmSingleHoleView : SPFloatingWindow { public frmSingleHoleView() : base("Hole loading", new LoadingChart()) { } }
+	public class frmTimingOverlap : SPFloatingWindow { public frmTimingOverlap() : base("Timing envelope", new ucTimingOverlap()) { } }
+	public class TimingOverviewWindow : SPFloatingWindow { public TimingOverviewWindow() : base("Timing dependency", new ucTimingDependency()) { } }
+
+	// A second view of the blast, in plan and zoomed to all of it.
+	public class frmLayoutViewWindow : SPFloatingWindow
 	{
-		public EVOpenGLControl _ParentWindow { set { throw new NotImplementedException(); } }
-		public SPUGBlast Blast { set { throw new NotImplementedException(); } }
-		public ucISPalette Palette { set { throw new NotImplementedException(); } }
-		public SPUGBlast DataOwner { set { throw new NotImplementedException(); } }
-		public void RefreshView() { throw new NotImplementedException(); }
-		public void Update(SPInvalidationSet flags) { throw new NotImplementedException(); }
+		public frmLayoutViewWindow() : base("Plan view", new EVOpenGLControl()) { }
+		public SPUGBlast Blast { set { DataOwner = value; } }
+		public ucISPalette Palette { get; set; }
+
+		public override void RefreshView()
+		{
+			base.RefreshView();
+			((EVOpenGLControl)_View).ZoomAll();
+		}
 	}
 
-	public class frmSingleHoleView : Form
+	// Replays the firing order: the holes appear in time order at a tenth of the real pace, with their bangs.
+	public class frmVisualiseTiming : SPFloatingWindow
 	{
-		public IDataViewer DataViewer { get { throw new NotImplementedException(); } }
-		public SPUGBlast DataOwner { set { throw new NotImplementedException(); } }
-	}
+		private readonly Timer _Timer = new Timer { Interval = 50 };
+		private SPUGBlast _Project;
+		private List<KeyValuePair<SPUGHole, double>> _Order;
+		private int _Fired;
+		private double _Time;
 
-	public class frmTimingOverlap : Form
-	{
-		public IDataViewer DataViewer { get { throw new NotImplementedException(); } }
-		public SPUGBlast DataOwner { set { throw new NotImplementedException(); } }
-	}
+		public frmVisualiseTiming() : base("Visualise timing", new EVOpenGLControl())
+		{
+			var play = new Button { Name = "btnPlay", Text = "Play", Dock = DockStyle.Bottom };
+			Controls.Add(play);
+			play.Click += (s, e) =>
+			{
+				RefreshView();
+				_Order = _Project.FiringTimes().OrderBy(t => t.Value).ToList();
+				_Order.ForEach(t => View.ViewObjects.Remove(t.Key));
+				_Fired = 0;
+				_Time = _Order.Select(t => t.Value).DefaultIfEmpty().First() - 5;
+				SoundManager.Play("DetBang.WAV");
+				_Timer.Start();
+			};
+			_Timer.Tick += (s, e) => Step();
+			View.AfterRender += (s, e) => View.DrawText(_Time + " ms", 6, 6, System.Drawing.Color.White);
+		}
 
-	public class TimingOverviewWindow : Form
-	{
-		public IDataViewer DataViewer { get { throw new NotImplementedException(); } }
-		public SPUGBlast DataOwner { set { throw new NotImplementedException(); } }
-	}
+		private EVOpenGLControl View { get { return (EVOpenGLControl)_View; } }
+		public override SPUGBlast DataOwner { set { base.DataOwner = _Project = value; } }
+		public void InitialiseView() { View.ResetView(false); }
+		public void ZoomAll() { View.ZoomAll(); }
+		public void InvalidateView() { View.InvalidateView(); }
 
-	public class frmVisualiseTiming : Form
-	{
-		public EVOpenGLControl _ParentWindow { set { throw new NotImplementedException(); } }
-		public IDataViewer Viewer { get { throw new NotImplementedException(); } }
-		public SPUGBlast DataOwner { set { throw new NotImplementedException(); } }
-		public void InitialiseView() { throw new NotImplementedException(); }
-		public void ZoomAll() { throw new NotImplementedException(); }
-		public void InvalidateView() { throw new NotImplementedException(); }
+		// 5 ms of firing a step: the holes due by then light up.
+		private void Step()
+		{
+			_Time += 5;
+			for (; _Fired < _Order.Count && _Order[_Fired].Value <= _Time; _Fired++)
+			{
+				View.ViewObjects.Add(_Order[_Fired].Key);
+				SoundManager.Play("HoleBang.WAV");
+			}
+			if (_Fired == _Order.Count) _Timer.Stop();
+			View.Invalidate();
+		}
 	}
 }

@@ -13,9 +13,8 @@ using Galmevo.Utils;
 
 namespace Galmevo.SPUground.Imports
 {
-	// Surpac text files. A string file (.str): a header line, an axis line, then records "string, Y, X, Z[, ...]", a string 0 ending
-	// each run (its record saying END ends the file). A DTM (.dtm) over the .str of the same name: triangles "id, p1, p2, p3, ..."
-	// numbering the string file's points from 1, after its TRISOLATION line.
+	// Surpac .str: two header lines, then "string, Y, X, Z" records (string 0 ends a run, END the file); its .dtm: triangles of
+	// the .str's points (from 1) after TRISOLATION.
 	public class SPSurpacFiles
 	{
 		private static List<List<T3DVector>> Strings(string path)
@@ -75,8 +74,7 @@ namespace Galmevo.SPUground.Imports
 		// The rows of a text file split at commas, tabs or semicolons; the first is the header.
 		public static List<string[]> Rows(string path) { return File.ReadAllLines(path).Where(l => l.Trim() != "").Select(l => l.Split(',', '\t', ';').Select(v => v.Trim()).ToArray()).ToList(); }
 
-		// The holes of the rows after the header, each field from its column (-1: none); a number that cannot be read fails the
-		// import with its message (null).
+		// The holes of the rows after the header (column -1: none); null after the message of a bad number.
 		public static List<SPUGHole> Holes(List<string[]> rows, int[] columns)
 		{
 			Func<string[], int, string> text = (row, field) => columns[field] < 0 || columns[field] >= row.Length ? "" : row[columns[field]];
@@ -137,8 +135,7 @@ namespace Galmevo.SPUground.Imports
 		}
 	}
 
-	// A delimited text file with a header row: each field takes a column (matched by name at first), and the rows become holes
-	// or, as string points, the points of strings (a string for each run of rows with the same ID).
+	// Text with a header row: each field takes a column; rows become holes, or string points (a string per run of one ID).
 	public class frmTextImportDialog : AppDialogBase
 	{
 		private readonly ComboBox[] _Columns = new ComboBox[HoleText.Fields.Length];
@@ -204,9 +201,7 @@ namespace Galmevo.SPUground.Imports.DXF
 		}
 	}
 
-	// Reads POINT, LINE, LWPOLYLINE, POLYLINE/VERTEX, 3DFACE, CIRCLE and TEXT entities into the project as one undo step; the
-	// filter drops points, a boundary is the convex hull of all the points seen from above, and with the closest point each
-	// text moves to the point nearest it.
+	// Reads POINT, LINE, (LW)POLYLINE, 3DFACE, CIRCLE and TEXT as one undo step; boundary: the convex hull in plan.
 	public static class SPDxfReader
 	{
 		public delegate bool DxfPointFilter(T3DVector point);

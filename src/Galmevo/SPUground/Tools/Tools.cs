@@ -16,8 +16,7 @@ using OpenTK;
 
 namespace Galmevo.SPUground.Tools
 {
-	// Takes the points clicked (on the plane through the view centre that faces the viewer) until it has Count of them; a
-	// double-click or Enter ends a run of any length, Escape drops it. Each item made is one undo step on the current layer.
+	// Takes Count points clicked (a double-click or Enter ends a run, Escape drops it); each item made is one undo step.
 	public abstract class PointsTool : BaseTool
 	{
 		protected readonly List<Vector3> _Points = new List<Vector3>();
@@ -42,6 +41,8 @@ namespace Galmevo.SPUground.Tools
 		{
 			_Mouse = view.ScreenToWorld(e.Location);
 			if (_Points.Count > 0) view.Invalidate();
+			SPUGHole hole = PickHole(view, _Mouse);
+			if (hole != null) NotificationMgr.PostNotification(new NotifyMouseOverHole { _Hole = hole });
 		}
 
 		public override void KeyDown(EVOpenGLControl view, KeyEventArgs e)
