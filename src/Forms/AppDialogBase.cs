@@ -29,7 +29,7 @@ namespace Galmevo.SHOTPlusUG.Forms
 			_Buttons.Controls.Add(button);
 			return button;
 		}
-	
+
 		// The OK and Cancel buttons (Enter and Escape).
 		protected void AddOKCancel()
 		{

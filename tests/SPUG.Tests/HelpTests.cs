@@ -29,7 +29,7 @@ namespace SPUG.Tests
 			Bitmap report = null;
 			TestApp.Script(("Preview", null), ("Close", f => report = (Bitmap)f.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<PictureBox>().Single().Image.Clone()));
 			Click(form, "MnuFilePrintReports_ItemClick");
-			Assert.NotEqual(Color.White.ToArgb(), report.GetPixel(380, 600).ToArgb());    // the main window's picture under the text
+			Assert.NotEqual(Color.White.ToArgb(), report.GetPixel(380, 600).ToArgb());    // the main window's picture
 		});
 
 		[Fact]
@@ -58,6 +58,7 @@ namespace SPUG.Tests
 			Click(form, "mnuHelpManageProductKeys_ItemClick");
 			Assert.Contains("The product key was refused.", refusal);
 			Assert.Contains("SPUG2PRO: not licensed", status());
+			TestApp.Answer("OK");
 			Click(form, "mnuHelpRequestBlastIqLicence_ItemClick");
 			TestApp.Answer("Close");
 			Click(form, "MnuHelpCheckFormsTranslation_ItemClick");

@@ -29,7 +29,7 @@ namespace SPUG.Tests
 			Assert.Equal(new[] { "R4-3", "R5-2", "R5-3" }, p.Selected().Cast<SPUGHole>().Select(h => h.ID));
 			dialog.Close();
 		});
-	
+
 		[Fact]
 		public void EbsMenuAddsFindsTimesDeprogramsAndKeepsPreferences() => Opened("ebs.suz", (form, p) =>
 		{
@@ -50,7 +50,7 @@ namespace SPUG.Tests
 			Click(form, "mnuToolsEbsDeprogramEbs_ItemClick");
 			Assert.Equal(4, p.FindAllHolesWithUnprogrammedEBSInits(false));
 		});
-	
+
 		[Fact]
 		public void LoadingRulesApplyToTheHolesTheyTakeAndClearTakesThemOff() => Opened("rules.suz", (form, p) =>
 		{

@@ -60,7 +60,7 @@ namespace SPUG.Tests
 				Assert.Equal(9, p.Holes().Count());
 			});
 		}
-	
+
 		[Fact]
 		public void DxfImportFiltersPointsMakesABoundaryAndExportReadsBack()
 		{

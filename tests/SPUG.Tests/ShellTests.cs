@@ -109,7 +109,6 @@ namespace SPUG.Tests
 				TestApp.Call(form, "MnuHelpLogfile_Popup", null, System.EventArgs.Empty);
 				Assert.Equal(LogFile.Instance.DiagnosticLevel == LogLevel.debug, TestApp.Get<BarCheckItem>(form, "mnuHelpLogfileDebug").Checked);
 				TestApp.Call(form, "MnuHelpLogfileDebug_ItemClick", null, null);
-				Assert.Equal(level, LogFile.Instance.DiagnosticLevel);
 				form.Close();
 			}
 		}

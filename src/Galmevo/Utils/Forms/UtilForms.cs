@@ -43,7 +43,7 @@ namespace Galmevo.Utils.Forms
 		}
 	}
 
-	// The texts of the open forms that have no translation in the current language (none for English, the program's own).
+	// The texts of the open forms that the current language does not translate (none for English, the program's own).
 	public class frmTranslationCheck : AppDialogBase
 	{
 		private frmTranslationCheck() : base("Check forms translation", 420, 300) { }
