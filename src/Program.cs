@@ -12,6 +12,8 @@ namespace Galmevo.SHOTPlusUG
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
 			AppUtils.CmdLineParams = args;
+			// As on Windows (Mono would end), a handler's exception shows the standard error dialog.
+			Application.ThreadException += (s, e) => { using (var d = new ThreadExceptionDialog(e.Exception)) if (d.ShowDialog() == DialogResult.Abort) Application.Exit(); };
 			Application.Run(new SPUGMainForm());
 		}
 

@@ -88,7 +88,7 @@ namespace Galmevo.SPUground.Controls
 		}
 	}
 
-	// Which hole initiates which: from each hole no tie leads to, the holes tied from it in turn, each with its firing time.
+	// Which hole initiates which, from the first holes, with the firing times.
 	public class ucTimingDependency : SPPanel
 	{
 		public ucTimingDependency() : base(new TreeView()) { }
@@ -123,7 +123,7 @@ namespace Galmevo.SPUground.Controls
 		public override void RefreshView() { Fill(new[] { "Hole", "Custom data" }, _Project?.Selected().OfType<SPUGHole>().Select(h => new object[] { h.ID, h.CustomData })); }
 	}
 
-	// The hole searches: activating one asks the main window to filter the holes by it.
+	// The hole searches; activating one asks the main window to run it.
 	public class ucFilterAndSearch : SPPanel
 	{
 		public ucFilterAndSearch() : base(new ListView { View = View.List }) { ((ListView)_Content).ItemActivate += (s, e) => NotificationMgr.PostNotification(new NotificationFindHolesRequest { _Type = (NotificationFindHolesRequestType)((ListView)s).FocusedItem.Tag }); }
@@ -138,7 +138,7 @@ namespace Galmevo.SPUground.Controls
 		}
 	}
 
-	// The timing envelope: each pair of holes that fire less than the window (ms) apart, earliest first.
+	// The timing envelope: the pairs of holes firing less than the window (ms) apart.
 	public class ucTimingOverlap : SPPanel
 	{
 		private readonly NumericUpDown _Window = new NumericUpDown { Dock = DockStyle.Top, Maximum = 10000, Value = 8 };

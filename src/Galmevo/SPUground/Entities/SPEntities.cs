@@ -207,7 +207,7 @@ namespace Galmevo.SPUground.Entities
 		public string WirelessDrxID { get; set; } = "";
 		public string WirelessBoosterID { get; set; } = "";
 		public bool Misfired { get; set; }
-		// The logger that programs the hole's EBS detonators, and the user's own data.
+		// The logger of its EBS detonators; the user's own data.
 		public string Logger { get; set; } = "";
 		public string CustomData { get; set; } = "";
 

@@ -252,7 +252,7 @@ namespace Galmevo.SPUground.Forms
 	public class frmTimingOverlap : SPFloatingWindow { public frmTimingOverlap() : base("Timing envelope", new ucTimingOverlap()) { } }
 	public class TimingOverviewWindow : SPFloatingWindow { public TimingOverviewWindow() : base("Timing dependency", new ucTimingDependency()) { } }
 
-	// A second view of the blast, in plan and zoomed to all of it.
+	// A second plan view, zoomed to all.
 	public class frmLayoutViewWindow : SPFloatingWindow
 	{
 		public frmLayoutViewWindow() : base("Plan view", new EVOpenGLControl()) { }

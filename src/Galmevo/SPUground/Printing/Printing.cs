@@ -52,7 +52,7 @@ namespace Galmevo.SPUground.Printing
 			return page;
 		}
 
-		// Previews the pages asked for with the options: the page orientation, the scale and, for ring printing, the rings.
+		// Previews the pages made with the options (orientation, scale, rings).
 		public void Preview<T>(IWin32Window owner, string caption, T options, Func<T, Image[]> pages) where T : PrintOptions
 		{
 			options.Landscape = _Ps.PageSettings.Landscape;
