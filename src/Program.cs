@@ -14,6 +14,7 @@ namespace Galmevo.SHOTPlusUG
 			AppUtils.CmdLineParams = args;
 			// As on Windows (Mono would end), a handler's exception shows the standard error dialog.
 			Application.ThreadException += (s, e) => { using (var d = new ThreadExceptionDialog(e.Exception)) if (d.ShowDialog() == DialogResult.Abort) Application.Exit(); };
+			LocalizationMgr.SetLanguage();
 			Application.Run(new SPUGMainForm());
 		}
 

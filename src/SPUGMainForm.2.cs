@@ -646,9 +646,7 @@ namespace Galmevo.SHOTPlusUG
         private bool ImportDxfPointFilter(T3DVector p)
         {
 
-            // The first point after _DxfImportLastPoint is cleared is always kept. Until it is
-            // cleared, the first point of a later run is measured against the last point kept
-            // before that run.
+            // The first point of each import is always kept: ImportDXF clears _DxfImportLastPoint.
             if (_DxfImportLastPoint == null)
             {
                 _DxfImportLastPoint = p;

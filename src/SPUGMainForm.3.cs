@@ -51,6 +51,7 @@ namespace Galmevo.SHOTPlusUG
                     return;
 
                 _DxfImportMinDist = dxfMinDistBetweenPoints;
+                _DxfImportLastPoint = null;
                 // A minimum distance of 0 passes no point filter, so every point is kept. Any
                 // other value is stored in _DxfImportMinDist for ImportDxfPointFilter to use.
                 if (useLegacyReader)

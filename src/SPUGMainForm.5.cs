@@ -279,20 +279,6 @@ namespace Galmevo.SHOTPlusUG
             }
         }
 
-        [Obsolete]
-        private void ImportSurpacHoles()
-        {
-            if (frmImportSurpacHoles.Execute(this, _Project))
-            {
-                _Project.IsDirty = true;
-                _Project.RefreshViews();
-                glControl1.ZoomAll();
-                SetModified();
-            }
-            ProcessIsolatedData();
-            UpdateEnableState();
-        }
-
         private void mnuFileExportText_ItemClick(object sender, ItemClickEventArgs e)
         {
             if (_Project == null) return;

@@ -379,8 +379,9 @@ namespace Galmevo.SHOTPlusUG {
 		}
 
 		private void AfterFindHole(string message = null) {
-			// The view zooms only to the first selected hole. When nothing is selected, only the
-			// status message changes.
+			// Every view and the menus follow the selection; the view zooms only to the first
+			// selected hole.
+			_Project.RefreshViews();
 			var firstHole = _Project.Selected().OfType<SPUGHole>().FirstOrDefault();
 			if (firstHole != null) {
 				glControl1.ZoomTo(firstHole.Coords);

@@ -362,7 +362,7 @@ namespace Galmevo.SHOTPlusUG
 			dockLoggerAssignment = P( DockingStyle.Right, false, ucLoggerAssignment1 = new ucLoggerAssignment() );
 			dockEBSHoleView = P( DockingStyle.Right, false, loadingChart1 = new LoadingChart() );
 			dockTimingDependency = P( DockingStyle.Bottom, false, ucTimingDependency1 = new ucTimingDependency() );
-			dockEBSControls = P( DockingStyle.Bottom, false, ucEBSTool1 = new ucEBSTool() );
+			dockEBSControls = P( DockingStyle.Bottom, true, ucEBSTool1 = new ucEBSTool() );
 			dockRingViewControls = P( DockingStyle.Bottom, false, ucRingViewControls1 = new ucRingViewControls() );
 			dockRingViewControls.VisibilityChanged += dockRingViewControls_VisibilityChanged;
 

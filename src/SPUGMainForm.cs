@@ -30,8 +30,8 @@ namespace Galmevo.SHOTPlusUG
 		// Caption height of a DockPanel (the DevExpress stand-in's header).
 		private const int DOCK_PANEL_HEADER_HEIGHT = 20;
 		// The help and the release notes are files shipped beside the exe.
-		private static readonly string helpAddress = Path.Combine( Application.StartupPath, "SPUG Help.pdf" );
-		private static readonly string releaseNotesAddress = Path.Combine( Application.StartupPath, "Release Notes.pdf" );
+		private static readonly string helpAddress = Path.Combine( Application.StartupPath, "SPUG Help.txt" );
+		private static readonly string releaseNotesAddress = Path.Combine( Application.StartupPath, "Release Notes.txt" );
 		private const uint WMAPP_FORCECLOSE = 0x8000 + 1; // WM_APP + 1
 
 		private SPUGBlast _Project;
@@ -97,7 +97,7 @@ namespace Galmevo.SHOTPlusUG
 
 		private void SetCoordinates( double x, double y, double z )
 		{
-			statusCoordinates.Text = string.Format( "X: {0:F2}  Y: {1:F2}  Z: {2:F2}", UnitsMgr.Convert( x, UnitType.Distance ), UnitsMgr.Convert( y, UnitType.Distance ), UnitsMgr.Convert( z, UnitType.Distance ) );
+			statusCoordinates.Text = string.Format( "X: {0}  Y: {1}  Z: {2}", UnitsMgr.Format( x ), UnitsMgr.Format( y ), UnitsMgr.Format( z ) );
 		}
 
 		private void PopulateLayerCombo()
@@ -576,6 +576,10 @@ namespace Galmevo.SHOTPlusUG
 					}
 				}
 			}
+			else if ( anObject is NotifyProductLengthsUpdate )
+			{
+				ucISPalette1.Sync( _Project.Resources );
+			}
 			else if ( anObject is NotifyHoleVisibilityChanged )
 			{
 			}
@@ -735,6 +739,7 @@ namespace Galmevo.SHOTPlusUG
 			glControl1.FocussedObject = basePlane;
 			_Project.FocussedRing = basePlane;
 			_Project.FocussedPlan = ring as SPUGPlanClass;
+			glControl1.RefreshView();
 			ucRingManager1.SelectedRing = ring;
 			ucRingViewControls1.SelectedRing = ring;
 

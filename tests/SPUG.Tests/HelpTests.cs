@@ -43,6 +43,9 @@ namespace SPUG.Tests
 			Assert.Equal(1 / 0.3048, UnitsMgr.Convert(1, UnitType.Distance), 9);
 			Assert.Equal(0.3048, UnitsMgr.ConvertExternal(1, UnitType.Distance), 9);
 			Assert.True(TestApp.Get<DevExpress.XtraBars.BarCheckItem>(form, "mnuEditDisplayUnitsImperial").Checked);
+			TestApp.Get<DevExpress.XtraBars.BarCheckItem>(form, "mnuDisplayUnitsImperialFeetAndInches").Checked = true;
+			TestApp.Call(form, "SetCoordinates", 0.0, 0.0, 7.5);
+			Assert.EndsWith("Z: 24' 7.3\"", TestApp.Get<ToolStripStatusLabel>(form, "statusCoordinates").Text);
 			TestApp.Call(form, "mnuDisplayUnits_CheckedChanged", TestApp.Get<object>(form, "mnuEditDisplayUnitsMetric"), null);
 			Assert.Equal(2, UnitsMgr.Convert(2, UnitType.Distance));
 		});
@@ -54,12 +57,9 @@ namespace SPUG.Tests
 			Click(form, "MnuHelpAbout_ItemClick");
 			Assert.Contains("Licence: not licensed", about());
 			string refusal = null;
-			Func<string> status = TestApp.Script(("Activate", f => TestApp.Find<TextBox>(f, "txtKey").Text = "ABCD-1234"), ("OK", f => refusal = TestApp.Get<string>(f, "msgbox_text")), ("Close", null));
+			TestApp.Script(("Activate", f => TestApp.Find<TextBox>(f, "txtKey").Text = "ABCD-1234"), ("OK", f => refusal = TestApp.Get<string>(f, "msgbox_text")), ("Close", null));
 			Click(form, "mnuHelpManageProductKeys_ItemClick");
 			Assert.Contains("The product key was refused.", refusal);
-			Assert.Contains("SPUG2PRO: not licensed", status());
-			TestApp.Answer("OK");
-			Click(form, "mnuHelpRequestBlastIqLicence_ItemClick");
 			TestApp.Answer("Close");
 			Click(form, "MnuHelpCheckFormsTranslation_ItemClick");
 			Assert.Throws<System.Reflection.TargetInvocationException>(() => Click(form, "MnuHelpTestMethod_ItemClick"));

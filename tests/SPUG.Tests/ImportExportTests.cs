@@ -68,6 +68,7 @@ namespace SPUG.Tests
 			Opened("dxf.suz", (form, p) =>
 			{
 				var result = TestApp.Script(("Open", f => TestApp.FileName(f, dxf)), ("OK", f => { var o = (DxfImportOptions)TestApp.Find<PropertyGrid>(f, "grid").SelectedObject; o.MinDistanceBetweenPoints = 0.5; o.CreateBoundary = true; }), ("OK", null), ("Keep view", null));
+				TestApp.Set(form, "_DxfImportLastPoint", new Galmevo.Utils.T3DVector(10, 10, 5));    // an earlier import's last point
 				Click(form, "MnuFileImportDxfFiles_ItemClick");
 				Assert.Contains("6 point(s), 5 entities, 1 failed", result());
 				p.SelectAll();

@@ -190,7 +190,7 @@ namespace SPUG.Tests
 			p.SelectAll();
 			Assert.Equal(8, p.SelectionCount);    // not the text on the hidden layer
 			Click(form, "MnuViewAll_ItemClick");
-			Assert.True(p.LayerManager.LayerByID(7).Visible);
+			Assert.Equal(4, combo.Items.Count);
 			TestApp.Get<BarButtonItem>(form, "mnuViewHoleIdsAtCollar").Down = true;
 			Click(form, "MnuViewHoleIdsAtCollar_ItemClick");
 			Assert.True(p.UserSettings.HoleIdsAtCollar);

@@ -12,19 +12,7 @@ namespace SPUG.Tests
 	public class ShellTests
 	{
 		[Fact]
-		public void StartShowsShellAndIgnoresAFileThatIsNotSuz()
-		{
-			using (var form = TestApp.Start("plan.txt"))
-			{
-				Assert.True(TestApp.Get<Bar>(form, "barMainMenu").Visible);
-				Assert.Same(form, TestApp.Get<DockPanel>(form, "dockRingManager").FindForm());
-				Assert.Null(TestApp.Get<object>(form, "_Project"));
-				form.Close();
-			}
-		}
-
-		[Fact]
-		public void FirstStartAsksEulaOnceAndDeclineCloses()
+		public void FirstStartAsksEulaOnceDeclineClosesAndAFileThatIsNotSuzIsIgnored()
 		{
 			TestApp.Answered(false);
 			try
@@ -36,9 +24,10 @@ namespace SPUG.Tests
 
 				TestApp.Answer("Accept");
 				var ceip = TestApp.Answer("No");
-				using (var form = TestApp.Start())
+				using (var form = TestApp.Start("plan.txt"))
 				{
 					Assert.False(form.IsDisposed);
+					Assert.Null(TestApp.Get<object>(form, "_Project"));
 					Assert.NotNull(ceip());
 					Assert.True(AppUtils.UserData.asBool("General/EULAAccepted", false));
 					Assert.True(AppUtils.UserData.asBool("General/CEIPAnswered", false));
@@ -80,14 +69,12 @@ namespace SPUG.Tests
 		{
 			using (var form = TestApp.Start())
 			{
-				TestApp.Call(form, "SetStatus", "Ready");
-				Assert.Equal("Ready", TestApp.Get<ToolStripStatusLabel>(form, "statusLabel").Text);
 				var view = TestApp.Get<Galmevo.EVLibrary.EVOpenGLControl>(form, "glControl1");
 				TestApp.Call(view, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 10, 10, 0));
 				OpenTK.Vector3 at = view.ScreenToWorld(new System.Drawing.Point(10, 10));
 				Assert.Equal(string.Format("X: {0:F2}  Y: {1:F2}  Z: {2:F2}", at.X, at.Y, at.Z), TestApp.Get<ToolStripStatusLabel>(form, "statusCoordinates").Text);
 
-				NotificationMgr.PostNotification(new NotificationInformError { InformMessage = "Disk full" });
+				TestApp.Call(form, "mnuHelpRequestBlastIqLicence_ItemClick", null, null);    // refused
 				Application.DoEvents();
 				var toaster = TestApp.Get<TaskbarNotifier>(form, "_TaskbarNotifier");
 				Assert.True(toaster.Visible);

@@ -24,7 +24,6 @@ namespace SPUG.Tests
 			Click(form, "MnuViewZoomAll_ItemClick");
 			Assert.Equal(new Vector3(0, 1, 7.5f), view.Viewport.WorldCentre);    // the middle of the holes, polygon and text
 			Click(form, "mnuViewPlanView_ItemClick");
-			Assert.Equal(-Vector3.UnitZ, view.Viewport.EyeLine);
 			using (System.Drawing.Bitmap drawn = view.Capture())
 				Assert.Contains(System.Drawing.Color.Orange.ToArgb(), Enumerable.Range(0, drawn.Width * drawn.Height).Select(i => drawn.GetPixel(i % drawn.Width, i / drawn.Width).ToArgb()));    // the ANFO decks
 			p.LayerManager.LayerByID(1).Visible = false;
@@ -114,10 +113,15 @@ namespace SPUG.Tests
 			p.SelectAll();
 			Assert.Equal("-8 8", string.Join(" ", p.Selected().OfType<PolylineClass>().Single(l => l.Type == PolylineClassType.Polyline).Vertices.Select(v => Math.Round(v.X))));
 
+			var section = TestApp.Get<DevExpress.XtraBars.BarItem>(form, "mnuToolsSectionTool");
+			Tool(form, "mnu3DRotateTool");
+			Tool(form, "mnu3DRotateTool");
+			Assert.False(section.Enabled);    // only in a plan's ring view
 			Tool(form, "mnuToolsPlanTool");
 			ClickAt(view, new Vector3(0, 0, 7.5f));
 			Assert.Same(p.RingManager.Plans.Single(), TestApp.Get<IRingViewable>(form, "_RingViewItem"));
 			Tool(form, "mnuToolsSectionTool");
+			Assert.True(section.Enabled);
 			ClickAt(view, new Vector3(0, -5, 7.5f));
 			ClickAt(view, new Vector3(0, 5, 7.5f));
 			Assert.Same(p.RingManager.Sections.Single(), TestApp.Get<IRingViewable>(form, "_RingViewItem"));

@@ -48,6 +48,8 @@ namespace SPUG.Tests
 				grid[4, 0].Value = 102.0;
 				Application.DoEvents();
 				Assert.Equal("Edit hole R4-1", Project(form).UndoManager.NextUndoDescription());
+				grid[0, 0].Value = "R4-9";
+				Assert.Equal("R4-9", Project(form).EntitiesOfType(ItemSelection.All).OfType<TieClass>().Single().FromHole);    // the tie follows
 				Assert.Contains(" 27 156.04 ", Rows(Content(form, "_QuantitiesCalculationWindow"))[6]);
 				Form table = TestApp.Get<Form>(form, "_HoleTableViewWindow");
 				table.Close();

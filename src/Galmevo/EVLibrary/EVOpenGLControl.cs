@@ -235,6 +235,7 @@ namespace Galmevo.EVLibrary
 			GL.MatrixMode(MatrixMode.Modelview);
 			GL.LoadMatrix(ref v);
 			GL.Disable(EnableCap.DepthTest);
+			GL.LineWidth(1);
 			GL.Begin(PrimitiveType.Lines);
 			if (_ShowGrid)
 				DrawGrid();

@@ -93,7 +93,7 @@ namespace Galmevo.EVLibrary
 		{
 			foreach (BaseTool t in _Tools)
 			{
-				t.Button.Enabled = _EntityOwner != null || !t.NeedsOwner;
+				t.Button.Enabled = _EntityOwner != null ? !(t is SPUground.Tools.SPUGSectionTool) || _EntityOwner.FocussedPlan != null : !t.NeedsOwner;
 				BarButtonItem b = t.Button as BarButtonItem;
 				if (b != null && b.ButtonStyle == BarButtonStyle.Check)
 					b.Down = t == _CurrentTool || t == _CurrentViewTool;

@@ -18,6 +18,13 @@ namespace Galmevo.Utils
 		public static bool ImperialFeetAndInches { get { return !IsMetric && AppUtils.UserData.asBool("General/Units/FeetAndInches", false); } set { AppUtils.UserData.SetValue("General/Units/FeetAndInches", value); } }
 		public static double Convert(double value, UnitType type) { return IsMetric ? value : value / METRES_PER_FOOT; }
 		public static double ConvertExternal(double value, UnitType type) { return IsMetric ? value : value * METRES_PER_FOOT; }
+
+		// A distance shown: metres or feet to two places, or feet and inches (24' 7.3").
+		public static string Format(double metres)
+		{
+			double feet = Convert(metres, UnitType.Distance), inches = Math.Round(Math.Abs(feet) * 12, 1);
+			return ImperialFeetAndInches ? string.Format("{0}{1}' {2:F1}\"", feet < 0 ? "-" : "", Math.Floor(inches / 12), inches % 12) : feet.ToString("F2");
+		}
 	}
 
 	// Filter strings for file dialogs ("Text (*.csv;*.txt)|*.csv;*.txt").

@@ -174,7 +174,7 @@ namespace Galmevo.SPUground.Classes
 		public ILayer CurrentLayer { get { return LayerByID(CurrentLayerID); } set { CurrentLayerID = value.ID; } }
 		public ILayer LayerByID(int id) { return Layers.Find(l => l.ID == id); }
 		public void Invalidate(SPInvalidationSet flags) { DataState.Set(flags); }
-		public void ShowAll() { Layers.ForEach(l => l.Visible = true); }
+		public void ShowAll() { Layers.ForEach(l => l.Visible = true); Update(); }
 
 		// Brings the layer combo and the views in step with the layers.
 		public void Update()

@@ -237,7 +237,10 @@ namespace Galmevo.SPUground.Classes
 				Change("Edit", () =>
 				{
 					for (int i = 0; i < items.Count; i++)
+					{
+						if (items[i] is SPUGHole h) Rename(h, ((SPUGHole)copies[i]).ID);
 						_Data.Entities[_Data.Entities.IndexOf(items[i])] = copies[i];
+					}
 					copies.ForEach(e => e.Selected = true);
 				});
 		}
@@ -265,6 +268,17 @@ namespace Galmevo.SPUground.Classes
 			foreach (PropertyDescriptor p in TypeDescriptor.GetProperties(copy[0]))
 				if (p.Category == "Position") p.SetValue(copy[0], null);
 			return Write(_ItemSerializer, copy);
+		}
+
+		// Within an edit: the hole's new ID, in the ties that name it too.
+		public void Rename(SPUGHole hole, string id)
+		{
+			foreach (TieClass t in _Data.Entities.OfType<TieClass>())
+			{
+				if (t.FromHole == hole.ID) t.FromHole = id;
+				if (t.ToHole == hole.ID) t.ToHole = id;
+			}
+			hole.ID = id;
 		}
 
 		public void SelectRange(IEnumerable<SPUGHole> holes, bool select) { foreach (SPUGHole h in holes) h.Selected = select; }
@@ -297,6 +311,7 @@ namespace Galmevo.SPUground.Classes
 			if (!frmPropertyGrid.Execute(null, description, new[] { view }, Readonly))
 			{
 				Load(new StringReader(before));
+				RefreshViews();
 				return false;
 			}
 			UndoManager.Keep(description, before);

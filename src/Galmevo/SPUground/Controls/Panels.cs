@@ -174,7 +174,7 @@ namespace Galmevo.SPUground.Controls
 				if (_Filling) return;
 				var hole = (SPUGHole)Grid.Rows[e.RowIndex].Tag;
 				object value = Grid[e.ColumnIndex, e.RowIndex].Value;
-				_Project.Change("Edit hole " + hole.ID, () => { if (e.ColumnIndex == 0) hole.ID = (string)value; else if (e.ColumnIndex == 1) hole.Ring = (string)value; else hole.Diameter = (double)value; });
+				_Project.Change("Edit hole " + hole.ID, () => { if (e.ColumnIndex == 0) _Project.Rename(hole, (string)value); else if (e.ColumnIndex == 1) hole.Ring = (string)value; else hole.Diameter = (double)value; });
 				BeginInvoke(new Action(_Project.RefreshViews));
 			};
 		}

@@ -14,7 +14,7 @@ namespace Galmevo.SPUground.Cosmos
 		{
 			bool granted = LicenceServer.RequestLicence(PRODUCT_ID, Environment.UserName, Environment.MachineName);
 			AppUtils.LogInfo("Licence request for " + PRODUCT_ID + (granted ? " granted" : " refused"));
-			if (!granted) MessageBoxEnh.Show("The licence request was refused.");
+			if (!granted) NotificationMgr.PostNotification(new NotificationInformError { InformMessage = "The licence request was refused." });
 			return granted;
 		}
 	}

@@ -91,7 +91,7 @@ namespace Galmevo.SPUground.Entities
 		internal override void Draw(EVOpenGLControl view, SPUGBlast project)
 		{
 			view.Line(Colour(Color.Khaki), 1, From.ToVector3(), To.ToVector3());
-			view.Label(UnitsMgr.Convert(From.MagnOfDifference(To), UnitType.Distance).ToString("F2"), (From.ToVector3() + To.ToVector3()) / 2, Colour(Color.Khaki));
+			view.Label(UnitsMgr.Format(From.MagnOfDifference(To)), (From.ToVector3() + To.ToVector3()) / 2, Colour(Color.Khaki));
 		}
 	}
 

@@ -19,7 +19,7 @@ namespace Galmevo.SPUground.Forms
 	// Asks whether all the items or only the selected ones.
 	public class frmAllOrSelectedDlg : AppDialogBase
 	{
-		private frmAllOrSelectedDlg(string caption) : base(caption, 260, 60) { }
+		private frmAllOrSelectedDlg(string caption) : base(caption, 260, 100) { }
 
 		public static bool Execute(IWin32Window owner, out bool allHoles, string caption, string itemName, bool selectedFirst)
 		{
@@ -45,7 +45,7 @@ namespace Galmevo.SPUground.Forms
 		{
 			using (var dlg = new frmBlastOutcomesDlg())
 			{
-				var holes = new CheckedListBox { Name = "lstMisfired", Dock = DockStyle.Fill, CheckOnClick = true };
+				var holes = new CheckedListBox { Name = "lstMisfired", Dock = DockStyle.Fill, CheckOnClick = true, DisplayMember = "ID" };
 				var notes = new TextBox { Name = "txtOutcome", Dock = DockStyle.Bottom, Multiline = true, Height = 60, Text = blast.BlastHeader.Outcome };
 				foreach (SPUGHole h in blast.Holes()) holes.Items.Add(h, h.Misfired);
 				dlg.Controls.Add(holes);

@@ -108,11 +108,6 @@ namespace Galmevo.SPUground.Imports
 		public static void ExportSPUHoles(string path, IEnumerable<SPUGHole> holes) { HoleText.Write(path, holes); }
 	}
 
-	public class frmImportSurpacHoles : Form
-	{
-		public static bool Execute(IWin32Window owner, SPUGBlast blast) { throw new NotImplementedException(); }
-	}
-
 	// Surpac string files into the project, and whether to zoom to them.
 	public class frmSurpacImportDialog : Form
 	{

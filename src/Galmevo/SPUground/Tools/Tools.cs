@@ -151,7 +151,7 @@ namespace Galmevo.SPUground.Tools
 		{
 			if (points.Count < 2) return;
 			if (_Dimension) Owner.Add("Dimension", new DimensionClass { From = points[0], To = points[1] });
-			else NotificationMgr.PostNotification(new NotificationStatusProgress { _Status = string.Format("Distance: {0:F2} {1}", UnitsMgr.Convert(points[0].MagnOfDifference(points[1]), UnitType.Distance), UnitsMgr.IsMetric ? "m" : "ft"), _Progess = -1 });
+			else NotificationMgr.PostNotification(new NotificationStatusProgress { _Status = "Distance: " + UnitsMgr.Format(points[0].MagnOfDifference(points[1])) + (UnitsMgr.ImperialFeetAndInches ? "" : UnitsMgr.IsMetric ? " m" : " ft"), _Progess = -1 });
 		}
 	}
 
@@ -172,7 +172,7 @@ namespace Galmevo.SPUground.Tools
 		{
 			SPUGHole hole = PickHole(view, points[0].ToVector3());
 			string id = hole == null ? null : AppDialogBase.Prompt(view.FindForm(), "Hole ID", hole.ID);
-			if (!string.IsNullOrEmpty(id)) Owner.Change("Hole ID", () => hole.ID = id);
+			if (!string.IsNullOrEmpty(id)) Owner.Change("Hole ID", () => Owner.Rename(hole, id));
 		}
 	}
 
