@@ -22,8 +22,8 @@ namespace Galmevo.Utils
 		// A distance shown: metres or feet to two places, or feet and inches (24' 7.3").
 		public static string Format(double metres)
 		{
-			double feet = Convert(metres, UnitType.Distance), inches = Math.Round(Math.Abs(feet) * 12, 1);
-			return ImperialFeetAndInches ? string.Format("{0}{1}' {2:F1}\"", feet < 0 ? "-" : "", Math.Floor(inches / 12), inches % 12) : feet.ToString("F2");
+			double shown = Convert(metres, UnitType.Distance), inches = Math.Round(Math.Abs(shown) * 12, 1);
+			return ImperialFeetAndInches ? string.Format("{0}{1}' {2:F1}\"", shown < 0 ? "-" : "", Math.Floor(inches / 12), inches % 12) : shown.ToString("F2");
 		}
 	}
 
