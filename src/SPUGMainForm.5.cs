@@ -192,9 +192,15 @@ namespace Galmevo.SHOTPlusUG
                 // Counts every process whose name contains this one's name. The count includes
                 // this process itself and any process with a longer name containing it, so a
                 // single running copy gives 1.
-                if (p.ProcessName.Contains(currentProcName))
+                try
                 {
-                    retVal++;
+                    if (p.ProcessName.Contains(currentProcName))
+                    {
+                        retVal++;
+                    }
+                }
+                catch (InvalidOperationException)    // it ended after it was listed: not counted
+                {
                 }
             }
             return retVal;

@@ -459,6 +459,12 @@ namespace Galmevo.SHOTPlusUG
 			}
 			else if ( anObject is NotifyOwnerRefreshed )
 			{
+				// After a reload (undo, redo, a cancelled edit) ring view follows its ring, or closes.
+				IRingViewable ring = _RingViewItem == null ? null : _Project.RingByGuid( _RingViewItem.GlobalId );
+				if ( ring == null && _RingViewItem != null )
+					CloseRingViewMode( false );
+				else if ( ring != _RingViewItem )
+					EnterRingViewMode( _RingViewItem = ring, false );
 				UpdateEnableState();
 			}
 			else if ( anObject is NotifyPreferencesUpdated )

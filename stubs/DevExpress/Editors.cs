@@ -50,7 +50,6 @@ namespace DevExpress.XtraEditors
 			Controls.Add(_Num);
 		}
 
-		protected override Size DefaultSize => new Size(100, 20);
 		public RepositoryItemSpinEdit Properties { get; } = new RepositoryItemSpinEdit();
 		public decimal Value { get => _Num.Value; set => _Num.Value = value; }
 	}

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Entities;
 using Galmevo.SPUground.Imports.DXF;
-using Galmevo.SPUground.Exports.DXF;
 using Xunit;
 
 namespace SPUG.Tests

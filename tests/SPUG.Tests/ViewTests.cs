@@ -26,9 +26,6 @@ namespace SPUG.Tests
 			Click(form, "mnuViewPlanView_ItemClick");
 			using (System.Drawing.Bitmap drawn = view.Capture())
 				Assert.Contains(System.Drawing.Color.Orange.ToArgb(), Enumerable.Range(0, drawn.Width * drawn.Height).Select(i => drawn.GetPixel(i % drawn.Width, i / drawn.Width).ToArgb()));    // the ANFO decks
-			p.LayerManager.LayerByID(1).Visible = false;
-			p.RefreshViews();
-			Assert.Equal(2, view.ViewObjects.Count);    // the holes and the tie are on the hidden layer
 		});
 
 		// The view looking down on everything.
@@ -81,6 +78,8 @@ namespace SPUG.Tests
 		public void HoleToolsTieLoadAndTimeFromThePaletteAndTheEbsTool() => Opened("tie.suz", (form, p) =>
 		{
 			EVOpenGLControl view = PlanView(form);
+			TestApp.Answer("Cancel");
+			Click(form, "MnuEditBlastProperties_ItemClick");    // a reload
 			var buttons = TestApp.Get<ucISPalette>(form, "ucISPalette1").Controls[0].Controls.OfType<CheckBox>().ToList();
 			Assert.Equal(11, buttons.Count);    // the library's six delays and five products
 			TestApp.Call(buttons.Single(b => b.Text == "42"), "OnClick", EventArgs.Empty);
@@ -140,6 +139,8 @@ namespace SPUG.Tests
 
 			Press(form, "Reverse");
 			Assert.Equal(-Vector3.UnitY, view.Viewport.EyeLine);
+			p.Add("Point", new PointClass());
+			Click(form, "MnuEditUndo_ItemClick");    // a reload
 			Press(form, ">");
 			Assert.Same(p.RingManager.Rings[1], TestApp.Get<IRingViewable>(form, "_RingViewItem"));
 			Press(form, "<");

@@ -42,7 +42,6 @@ namespace Calnoza.WinForms
 	public static class AppSettingsMgr
 	{
 		private static readonly List<object> _DataModules = new List<object>();
-		public static void RegisterDataModule(object module) { if (!_DataModules.Contains(module)) _DataModules.Add(module); }
 		public static void DeRegisterDataModules() { _DataModules.Clear(); }
 		public static System.Windows.Forms.DialogResult EditSettings(string caption, bool noProjectOpen)
 		{

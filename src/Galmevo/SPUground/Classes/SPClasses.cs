@@ -27,6 +27,7 @@ namespace Galmevo.SPUground.Classes
 
 	public interface IRingViewable
 	{
+		Guid GlobalId { get; }
 		EVOpenGLControlState GetRingView(int slot);
 		void ToggleViewDirection(EVOpenGLControlState viewport);
 	}

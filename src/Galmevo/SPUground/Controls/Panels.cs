@@ -316,7 +316,7 @@ namespace Galmevo.SPUground.Controls
 					button.Click += (s, e) =>
 					{
 						foreach (CheckBox b in _Buttons.Controls) b.Checked = b == s || b.Checked && b.Tag.GetType() != item.GetType();
-						pickLists.Product = Pressed<RMProduct>()?.Name;
+						resources.PickLists.Product = Pressed<RMProduct>()?.Name;
 					};
 					button.Checked = !_Buttons.Controls.OfType<CheckBox>().Any(b => b.Tag.GetType() == item.GetType());
 					_Buttons.Controls.Add(button);

@@ -106,7 +106,7 @@ namespace Galmevo.SPUground.Entities
 
 		internal override void Draw(EVOpenGLControl view, SPUGBlast project)
 		{
-			SPUGHole from = project.Holes().FirstOrDefault(h => h.ID == FromHole), to = project.Holes().FirstOrDefault(h => h.ID == ToHole);
+			SPUGHole from = view.ViewObjects.OfType<SPUGHole>().FirstOrDefault(h => h.ID == FromHole), to = view.ViewObjects.OfType<SPUGHole>().FirstOrDefault(h => h.ID == ToHole);
 			if (from == null || to == null || !project.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.TIES)) return;
 			view.Line(Colour(Color.Cyan), 1, from.Coords.ToVector3(), to.Coords.ToVector3());
 			view.Label(Delay + " ms", (from.Coords.ToVector3() + to.Coords.ToVector3()) / 2, Colour(Color.Cyan));

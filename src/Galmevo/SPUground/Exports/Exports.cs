@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using Galmevo.SHOTPlusUG.Forms;
 using Galmevo.SPUground.Forms;
 using Galmevo.Utils;
-using Galmevo.EVLibrary;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Entities;
 

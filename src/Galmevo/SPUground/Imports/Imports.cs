@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Calnoza.WinForms;
 using Galmevo.SHOTPlusUG.Forms;
-using Galmevo.EVLibrary;
 using Galmevo.SPUground.Classes;
 using Galmevo.SPUground.Entities;
 using Galmevo.Utils;
