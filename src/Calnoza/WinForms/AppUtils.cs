@@ -38,7 +38,7 @@ namespace Calnoza.WinForms
 		public static void LogSession(string msg) { LogFile.Instance.AddSession(msg); }
 	}
 
-	// Settings pages of the open project register here; the program and preference settings dialogs.
+	// The open project's settings pages (none register yet); the program and preference settings dialogs.
 	public static class AppSettingsMgr
 	{
 		private static readonly List<object> _DataModules = new List<object>();
