@@ -150,9 +150,7 @@ namespace Galmevo.SHOTPlusUG
             PrintOptions.OpenGlControlSize = glControl1.Size;
 
             if (_Project == null) return;
-            // GetTempFileName creates a .tmp file, and only the renamed .jpg path is passed on to
-            // SafeDelete.
-            string bitmap = Path.ChangeExtension(Path.GetTempFileName(), "jpg");
+            string temp = Path.GetTempFileName(), bitmap = Path.ChangeExtension(temp, "jpg");
             try
             {
                 SaveScreenBitmapToFile(bitmap);
@@ -173,6 +171,7 @@ namespace Galmevo.SHOTPlusUG
             finally
             {
                 SafeDelete(bitmap);
+                SafeDelete(temp);
             }
         }
 
@@ -445,8 +444,10 @@ namespace Galmevo.SHOTPlusUG
                     UpdateHelper.RunUpdater(DEV_MODE, SKIP_SHOTPlusUG_INSTALLER, userProxyAddress, userProxyPort.HasValue ? (uint?)Math.Abs(userProxyPort.Value) : null, userProxyUsername, userProxyPassword, null);
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    AppUtils.LogException(ex);
+                    XtraMessageBox.Show(this, ex.Message);
                 }
             }
         }

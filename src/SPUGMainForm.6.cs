@@ -247,11 +247,12 @@ namespace Galmevo.SHOTPlusUG {
 			if (_Project != null) {
 				if (findByEBSInitIDDialog == null || findByEBSInitIDDialog.IsDisposed)
 					findByEBSInitIDDialog = new frmFindHoleByEBSInitIDDlg();
+				findByEBSInitIDDialog.Text = strResources.stFindByEBSInitID;
 
-				// This handler has no visibility check, so the dialog is centred and shown again
-				// even when it is already open.
-				findByEBSInitIDDialog.StartPosition = FormStartPosition.Manual;
-				findByEBSInitIDDialog.Location = new Point(Location.X + (Width - findByEBSInitIDDialog.Width) / 2, Location.Y + (Height - findByEBSInitIDDialog.Height) / 2);
+				if (!findByEBSInitIDDialog.Visible) {
+					findByEBSInitIDDialog.StartPosition = FormStartPosition.Manual;
+					findByEBSInitIDDialog.Location = new Point(Location.X + (Width - findByEBSInitIDDialog.Width) / 2, Location.Y + (Height - findByEBSInitIDDialog.Height) / 2);
+				}
 				var defaultFindArgs = lastFindHoleCriteria == null || lastFindHoleCriteria.Item1 != FindHoleMode.ByEBSInitID || _Project.Selected().OfType<SPUGHole>().Any()
 					? null
 					: new Tuple<string, bool>(lastFindHoleCriteria.Item2, lastFindHoleCriteria.Item3);
@@ -304,11 +305,11 @@ namespace Galmevo.SHOTPlusUG {
 			if (!findByEBSInitIDDialog.Visible) {
 				findByEBSInitIDDialog.StartPosition = FormStartPosition.Manual;
 				findByEBSInitIDDialog.Location = new Point(Location.X + (Width - findByEBSInitIDDialog.Width) / 2, Location.Y + (Height - findByEBSInitIDDialog.Height) / 2);
-				var defaultFindArgs = lastFindHoleCriteria == null || lastFindHoleCriteria.Item1 != FindHoleMode.ByWirelessDrxID || _Project.Selected().OfType<SPUGHole>().Any()
-					? null
-					: new Tuple<string, bool>(lastFindHoleCriteria.Item2, lastFindHoleCriteria.Item3);
-				findByEBSInitIDDialog.Show(this, _Project, FindHoleMode.ByWirelessDrxID, AfterFindMatchingHoleByWirelessDrxID, defaultFindArgs);
 			}
+			var defaultFindArgs = lastFindHoleCriteria == null || lastFindHoleCriteria.Item1 != FindHoleMode.ByWirelessDrxID || _Project.Selected().OfType<SPUGHole>().Any()
+				? null
+				: new Tuple<string, bool>(lastFindHoleCriteria.Item2, lastFindHoleCriteria.Item3);
+			findByEBSInitIDDialog.Show(this, _Project, FindHoleMode.ByWirelessDrxID, AfterFindMatchingHoleByWirelessDrxID, defaultFindArgs);
 		}
 
 		private void mnuToolsHolesFindHolesWirelessBoosterID_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e) {
@@ -321,11 +322,11 @@ namespace Galmevo.SHOTPlusUG {
 			if (!findByEBSInitIDDialog.Visible) {
 				findByEBSInitIDDialog.StartPosition = FormStartPosition.Manual;
 				findByEBSInitIDDialog.Location = new Point(Location.X + (Width - findByEBSInitIDDialog.Width) / 2, Location.Y + (Height - findByEBSInitIDDialog.Height) / 2);
-				var defaultFindArgs = lastFindHoleCriteria == null || lastFindHoleCriteria.Item1 != FindHoleMode.ByWirelessBoosterID || _Project.Selected().OfType<SPUGHole>().Any()
-					? null
-					: new Tuple<string, bool>(lastFindHoleCriteria.Item2, lastFindHoleCriteria.Item3);
-				findByEBSInitIDDialog.Show(this, _Project, FindHoleMode.ByWirelessBoosterID, AfterFindMatchingHoleByWirelessBoosterID, defaultFindArgs);
 			}
+			var defaultFindArgs = lastFindHoleCriteria == null || lastFindHoleCriteria.Item1 != FindHoleMode.ByWirelessBoosterID || _Project.Selected().OfType<SPUGHole>().Any()
+				? null
+				: new Tuple<string, bool>(lastFindHoleCriteria.Item2, lastFindHoleCriteria.Item3);
+			findByEBSInitIDDialog.Show(this, _Project, FindHoleMode.ByWirelessBoosterID, AfterFindMatchingHoleByWirelessBoosterID, defaultFindArgs);
 		}
 
 		private void mnuToolsHolesFindHolesNext_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e) {

@@ -305,7 +305,7 @@ namespace Galmevo.SHOTPlusUG
             bool cefResult = frmCEIP.Execute(this);
 
             //Launch telemetry service
-            AnalyticsService.Instance.Enabled = true;
+            AnalyticsService.Instance.Enabled = cefResult;
             AnalyticsService.Instance.UserID = Program.GetApplicationInsightsUserId();
 
             if (AnalyticsService.Instance.Enabled)
@@ -408,6 +408,7 @@ namespace Galmevo.SHOTPlusUG
 			glControl1.AfterRender -= AfterRender;
 			glControl1.AfterRender -= AfterRender_HoleLegend;
 			glControl1.AfterRender -= AfterRender_HoleColorLegend;
+			glControl1.AfterRender -= AfterRender_ExplColorLegend;
 
 			SaveUserPreferences();
 

@@ -21,7 +21,6 @@ namespace DevExpress.XtraBars.Docking
 		private Form _Form;
 		private readonly List<DockPanel> _Panels = new List<DockPanel>();
 
-		public DockManager() { }
 		public DockManager(IContainer c) { c?.Add(this); }
 
 		// Panels are placed again when the form's handle is made (z-order: inside the bars, outside the rest) and when it is shown (floats).

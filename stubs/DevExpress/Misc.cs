@@ -18,7 +18,6 @@ namespace DevExpress.LookAndFeel
 
 	public class DefaultLookAndFeel : Component
 	{
-		public DefaultLookAndFeel() { }
 		public DefaultLookAndFeel(IContainer c) { c?.Add(this); }
 		public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
 	}

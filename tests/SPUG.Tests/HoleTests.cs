@@ -27,6 +27,11 @@ namespace SPUG.Tests
 
 			Click(form, "mnuToolsHolesFindHolesEmpty_ItemClick");
 			Assert.Equal(new[] { "R4-3", "R5-2", "R5-3" }, p.Selected().Cast<SPUGHole>().Select(h => h.ID));
+
+			Click(form, "mnuToolsHolesFindHolesWirelessDrxID_ItemClick");
+			Click(form, "mnuToolsHolesFindHolesWirelessBoosterID_ItemClick");    // the open dialog takes the new search
+			TestApp.Find<Button>(TestApp.Get<Form>(form, "findByEBSInitIDDialog"), "btnFindAll").PerformClick();
+			Assert.Contains("booster", status.Text);
 			dialog.Close();
 		});
 

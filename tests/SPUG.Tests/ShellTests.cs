@@ -31,6 +31,7 @@ namespace SPUG.Tests
 					Assert.NotNull(ceip());
 					Assert.True(AppUtils.UserData.asBool("General/EULAAccepted", false));
 					Assert.True(AppUtils.UserData.asBool("General/CEIPAnswered", false));
+					Assert.False(SHOTPlus.Services.AnalyticsService.Instance.Enabled);    // declined
 					form.Close();
 				}
 			}

@@ -85,14 +85,11 @@ namespace Galmevo.EVLibrary
 		private readonly EVOpenGLControlState _State = new EVOpenGLControlState();
 		private readonly Stack<EVOpenGLControlState> _ZoomStack = new Stack<EVOpenGLControlState>();
 		private readonly List<object> _ViewObjects = new List<object>();
-		private bool _BlackBackground = true, _ShowGrid, _ShowAxes, _SnapToGrid, _Painted;
+		private bool _BlackBackground = true, _ShowGrid, _ShowAxes, _Painted;
 		private float _MinimumZoomSize, _FontSize = 10f;
 		private EVGridMode _GridMode;
-		private ZoomMode _Zoomable;
 		private Vector3 _MouseRef;
 		private object _FocussedObject;
-		private ITextureProvider _TextureProvider;
-		private string _UniqueID;
 		private ToolManager _ToolManager;
 		private SPUGBlast _Owner;
 		private readonly List<Tuple<string, Vector3, Color, Vector3>> _Labels = new List<Tuple<string, Vector3, Color, Vector3>>();
@@ -118,12 +115,12 @@ namespace Galmevo.EVLibrary
 		public bool ShowAxes { set { _ShowAxes = value; Invalidate(); } }
 		public bool Perspective { set { _State.Perspective = value; Invalidate(); } }
 		public bool ReverseDrawOrder { get; set; }
-		public bool SnapToGrid { set { _SnapToGrid = value; } }
+		public bool SnapToGrid { get; set; }
 		public EVGridMode GridMode { set { _GridMode = value; Invalidate(); } }
-		public ZoomMode Zoomable { set { _Zoomable = value; } }
+		public ZoomMode Zoomable { get; set; }
 		public object FocussedObject { set { _FocussedObject = value; Invalidate(); } }
-		public ITextureProvider TextureProvider { set { _TextureProvider = value; } }
-		public string UniqueID { set { _UniqueID = value; } }
+		public ITextureProvider TextureProvider { get; set; }
+		public string UniqueID { get; set; }
 		public ToolManager ToolManager { set { _ToolManager = value; } }
 		public SPUGBlast DataOwner { set { _Owner = value; RefreshView(); } }
 

@@ -57,11 +57,10 @@ namespace Galmevo.Utils
 		}
 	}
 
-	// Screen recording is not offered; Initialize records whether it is enabled.
+	// Screen recording is not offered.
 	public static class AviRecorder
 	{
-		private static bool _Enabled;
-		public static void Initialize(bool flag) { _Enabled = flag; }
+		public static void Initialize(bool flag) { }
 	}
 
 	[System.ComponentModel.TypeConverter(typeof(System.ComponentModel.ExpandableObjectConverter))]

@@ -333,8 +333,6 @@ namespace Galmevo.SPUground.Controls
 	public class ucRingViewControls : UserControl
 	{
 		private EVOpenGLControl _GlControl;
-		private ToolManager _ToolManager;
-		private SPUGBlast _Project;
 		private string _Ring;
 		private readonly TrackBar _Depth = new TrackBar { AutoSize = false, Size = new Size(120, 22), TickStyle = TickStyle.None };
 		private readonly Label _Direction = new Label { Width = 110, TextAlign = ContentAlignment.MiddleLeft };
@@ -361,9 +359,9 @@ namespace Galmevo.SPUground.Controls
 		}
 
 		public EVOpenGLControl GlControl { set { _GlControl = value; } }
-		public ToolManager ToolManager { set { _ToolManager = value; } }
+		public ToolManager ToolManager { get; set; }
 		public bool ShowCurrentOnly { get { return _CurrentOnly.Checked; } set { _CurrentOnly.Checked = value; } }
-		public SPUGBlast Project { set { _Project = value; } }
+		public SPUGBlast Project { get; set; }
 		public IRingViewable SelectedRing { set { _Ring = (value as SPUGBasePlane)?.Name ?? (value as SPViewPlane)?.Name; } }
 
 		// Depths along the eye line from the view centre, in 0.1 steps; the trackbar starts where nothing is clipped.

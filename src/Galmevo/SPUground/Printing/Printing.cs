@@ -66,9 +66,7 @@ namespace Galmevo.SPUground.Printing
 
 	public class PrintOptions
 	{
-		private static Size _OpenGlControlSize;
-
-		public static Size OpenGlControlSize { set { _OpenGlControlSize = value; } }
+		public static Size OpenGlControlSize { get; set; }
 		public bool Landscape { get; set; }
 		public double Scale { get; set; } = 500;
 	}

@@ -134,8 +134,7 @@ namespace Galmevo.SPUground.Tools
 	// The centre, then a point on the circle.
 	public class CircleTool : PointsTool
 	{
-		private readonly bool _Flag;
-		public CircleTool(BarItem b, bool flag) : base(b) { _Flag = flag; }
+		public CircleTool(BarItem b, bool flag) : base(b) { }
 		protected override int Count { get { return 2; } }
 		protected override void Finish(EVOpenGLControl view, List<T3DVector> points) { if (points.Count == 2) Owner.Add("Circle", new CircleClass { Centre = points[0], Radius = points[0].MagnOfDifference(points[1]) }); }
 	}

@@ -5,8 +5,6 @@ namespace Galmevo.SPUground.ViewObjects
 	// Hole-symbol textures of a view (the textures themselves come with the drawing of holes).
 	public class SPHoleBitmaps : ITextureProvider
 	{
-		private readonly EVOpenGLControl _Control;
-
-		public SPHoleBitmaps(EVOpenGLControl control) { _Control = control; }
+		public SPHoleBitmaps(EVOpenGLControl control) { }
 	}
 }
