@@ -9,7 +9,7 @@ using Xunit;
 
 namespace SPUG.Tests
 {
-	// Jobs G1 to G3: printing, the program settings and units, help and the licence.
+	// Printing, the program settings and units, help and the licence.
 	public class HelpTests : FormTests
 	{
 		private static object Grid(Form dialog) { return TestApp.Find<PropertyGrid>(dialog, "grid").SelectedObject; }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SPUG.Tests
 {
-	// Jobs E1 to E5: finding holes, EBS, loading rules, resources.
+	// Finding holes, EBS, loading rules, resources.
 	public class HoleTests : FormTests
 	{
 		[Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SPUG.Tests
 {
-	// Jobs D1 to D9: imports and exports from the File menu.
+	// Imports and exports from the File menu.
 	public class ImportExportTests : FormTests
 	{
 

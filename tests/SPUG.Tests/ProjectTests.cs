@@ -13,7 +13,7 @@ using Xunit;
 
 namespace SPUG.Tests
 {
-	// Jobs B1 to B9: the project, its file, undo, selection and layers.
+	// The project, its file, undo, selection and layers.
 	public class ProjectTests : FormTests
 	{
 		private static void Drop(SPUGMainForm form, string path) { TestApp.Call(form, "SPUGMainForm_DragDrop", null, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy)); }

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace SPUG.Tests
 {
-	// Jobs C1 to C6: the 3D view, its tools and ring view.
+	// The 3D view, its tools and ring view.
 	public class ViewTests : FormTests
 	{
 		private static void Press(SPUGMainForm form, string text) { TestApp.Get<ucRingViewControls>(form, "ucRingViewControls1").Controls[0].Controls.OfType<Button>().Single(b => b.Text == text).PerformClick(); }

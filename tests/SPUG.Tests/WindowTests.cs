@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SPUG.Tests
 {
-	// Jobs F1 to F3: the windows of the View and Calculations menus and the docked panels.
+	// The windows of the View and Calculations menus and the docked panels.
 	public class WindowTests : FormTests
 	{
 		private static string[] Rows(Control list) { return ((ListView)list).Items.Cast<ListViewItem>().Select(i => string.Join(" ", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray(); }
