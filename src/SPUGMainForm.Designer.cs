@@ -118,7 +118,7 @@ namespace Galmevo.SHOTPlusUG
 			BarButtonItem Tool( ItemClickEventHandler click = null ) { var b = B( click ); b.ButtonStyle = BarButtonStyle.Check; return b; }
 			BarCheckItem C( ItemClickEventHandler click = null ) => I( new BarCheckItem( m, "" ), click );
 			BarSubItem S( params BarItem[] items ) { var s = new BarSubItem( m, "" ); s.AddItems( items ); return s; }
-			Bar NewBar( string name, params BarItem[] items ) { var b = new Bar( m, name ); b.AddItems( items ); b.VisibleChanged += BarStandardButtons_VisibleChanged; return b; }
+			Bar NewBar( string name, params BarItem[] items ) { var b = new Bar( m, name ); b.AddItems( items ); b.VisibleChanged += Bar_VisibleChanged; return b; }
 			PopupControlContainer Popup( BarButtonItem button, Size size, params Control[] content )
 			{
 				var p = new PopupControlContainer { Manager = m, Size = size };

@@ -59,11 +59,11 @@ namespace Galmevo.SHOTPlusUG
                             new SPDxfReader.DxfPointFilter(ImportDxfPointFilter), out entCount, out pointCount, out failCount, 1d);
                 else
                 {
-                    string lsMessage;
+                    string message;
                     SPnetDxfReader.ReadDXF(fileName, _Project, createBoundary, useClosestPoint, (dxfMinDistBetweenPoints == 0.0) ? null :
-                            new SPDxfReader.DxfPointFilter(ImportDxfPointFilter), out entCount, out pointCount, out failCount, out lsMessage, 1d);
-                    if (lsMessage != "")
-                        XtraMessageBox.Show(lsMessage, Properties.strResources.stWarning);
+                            new SPDxfReader.DxfPointFilter(ImportDxfPointFilter), out entCount, out pointCount, out failCount, out message, 1d);
+                    if (message != "")
+                        XtraMessageBox.Show(message, Properties.strResources.stWarning);
                 }
                 // Very large imports, above 1000 entities, end with nothing selected.
                 if (entCount > 1000)
@@ -195,10 +195,9 @@ namespace Galmevo.SHOTPlusUG
             {
                 _ProjectPrintManager = new BlastPrintManager(printingSystem1, _Project, glControl1, AfterPrintRender, Properties.strResources.stPrintPlanTitle);
             }
-            var plane = _RingViewItem as SPUGBasePlane;
             // Stores the current ring view before the ring printing dialog opens, but only when
             // the ring view item is an SPUGBasePlane.
-            plane?.SaveRingView(glControl1.Viewport, 0);
+            (_RingViewItem as SPUGBasePlane)?.SaveRingView(glControl1.Viewport, 0);
             frmRingPrinting.Execute(this, printingSystem1, _Project, Properties.strResources.stPrintPlanTitle, glControl1.Size);
             AppUtils.UserData.SetValue("PrintPlanLandscape", printingSystem1.PageSettings.Landscape);
         }
@@ -437,11 +436,9 @@ namespace Galmevo.SHOTPlusUG
                 try
                 {
                     Program.GetProxySettingsForUpdater(out string userProxyAddress, out int? userProxyPort, out string userProxyUsername, out string userProxyPassword);
-                    bool DEV_MODE = false;
-                    bool SKIP_SHOTPlusUG_INSTALLER = false;
                     // A negative proxy port is made positive before it is converted to uint. No
                     // proxy port gives null.
-                    UpdateHelper.RunUpdater(DEV_MODE, SKIP_SHOTPlusUG_INSTALLER, userProxyAddress, userProxyPort.HasValue ? (uint?)Math.Abs(userProxyPort.Value) : null, userProxyUsername, userProxyPassword, null);
+                    UpdateHelper.RunUpdater(false, false, userProxyAddress, userProxyPort.HasValue ? (uint?)Math.Abs(userProxyPort.Value) : null, userProxyUsername, userProxyPassword, null);
 
                 }
                 catch (Exception ex)
@@ -458,11 +455,9 @@ namespace Galmevo.SHOTPlusUG
             var runningInstances = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
             // Skips this window by comparing handles. Every other process with the same name is
             // sent WMAPP_FORCECLOSE. PostMessage does not wait for those instances to handle it.
-            var lmwindowHandles = runningInstances.Where(x => x.MainWindowHandle != base.Handle).Select(x => x.MainWindowHandle).ToList();
-
-            foreach (var windowHandle in lmwindowHandles)
+            foreach (var windowHandle in runningInstances.Where(x => x.MainWindowHandle != base.Handle).Select(x => x.MainWindowHandle).ToList())
             {
-                PostMessage(windowHandle, WMAPP_FORCECLOSE, (IntPtr)0, (IntPtr)0);
+                PostMessage(windowHandle, WMAPP_FORCECLOSE, IntPtr.Zero, IntPtr.Zero);
             }
         }
         private void MnuHelpSendEmailSupport_ItemClick(object sender, ItemClickEventArgs e)
@@ -586,12 +581,12 @@ namespace Galmevo.SHOTPlusUG
             // Bar visibility
             string[] names = new string[_BarVisibility.Count];
             bool[] values = new bool[_BarVisibility.Count];
-            int i2 = 0;
+            int j = 0;
             foreach (KeyValuePair<Bar, bool> ent in _BarVisibility)
             {
-                names[i2] = ent.Key.BarName;
-                values[i2] = ent.Value;
-                i2++;
+                names[j] = ent.Key.BarName;
+                values[j] = ent.Value;
+                j++;
             }
             AppUtils.UserData.SetValue("BarVisibility/Names", names);
             AppUtils.UserData.SetValue("BarVisibility/Visible", values);

@@ -48,11 +48,11 @@ namespace Galmevo.SHOTPlusUG
             string mine = "";
             string location = "";
             string comment = "";
-            string files = string.Empty;
+            string template = string.Empty;
 
 			// A false result means the dialog was cancelled. The current project is left as it is;
 			// only the file name is cleared.
-			if (!frmEditProjectHeader.Execute(this, ref title, ref desc, ref author, ref mine, ref location, ref reference, ref comment, out files, true, false))
+			if (!frmEditProjectHeader.Execute(this, ref title, ref desc, ref author, ref mine, ref location, ref reference, ref comment, out template, true, false))
 			{
 				_FileName = "";
 				return;
@@ -64,11 +64,11 @@ namespace Galmevo.SHOTPlusUG
 
             // A template that fails to load is replaced by an empty project, so a new file is
             // still created.
-            if (files != "")
+            if (template != "")
             {
                 try
                 {
-                    _Project.ReadTemplate(files);
+                    _Project.ReadTemplate(template);
                 }
                 catch (Exception ex)
                 {
@@ -181,8 +181,7 @@ namespace Galmevo.SHOTPlusUG
                         }
                         errBuilder.AppendLine();
                     }
-                    string errorMsg = errBuilder.ToString();
-                    AppUtils.LogError(errorMsg);
+                    AppUtils.LogError(errBuilder.ToString());
 
                     _Project = null;
 
@@ -319,7 +318,7 @@ namespace Galmevo.SHOTPlusUG
 			_Project.UIDefaults.InRingView = (_RingViewItem != null);
 			// Only a SPUGBasePlane has a GlobalId to store; any other ring view item, or none,
 			// saves Guid.Empty.
-			_Project.UIDefaults.RingViewId = _RingViewItem is SPUGBasePlane ? ((SPUGBasePlane)_RingViewItem).GlobalId : Guid.Empty;
+			_Project.UIDefaults.RingViewId = _RingViewItem is SPUGBasePlane ? _RingViewItem.GlobalId : Guid.Empty;
 
 			Cursor.Current = Cursors.WaitCursor;
 			try
@@ -399,10 +398,7 @@ namespace Galmevo.SHOTPlusUG
 			// saved.
 			if (_Project != null && _Project.IsDirty)
 			{
-                wishToSaveMsg = wishToSaveMsg ?? strResources.stWishToSave;
-				var result = MessageBoxEnh.Show(wishToSaveMsg, strResources.stConfirmation, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
-
-				switch (result)
+				switch (MessageBoxEnh.Show(wishToSaveMsg ?? strResources.stWishToSave, strResources.stConfirmation, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question))
 				{
                     case DialogResult.Yes:
 						MnuFileSave_ItemClick(null, null);
@@ -616,8 +612,7 @@ namespace Galmevo.SHOTPlusUG
                     }
                 }
 
-                // The "as" cast gives null when the header is not a Galmevo.Utils.FileHeader.
-                builder.Add("FileCreatedWithApplicationVersion", (_Project.FileHeader as Galmevo.Utils.FileHeader)?.ApplicationVersion);
+                builder.Add("FileCreatedWithApplicationVersion", _Project.FileHeader?.ApplicationVersion);
             }
 
             return builder.ToDictionary();
@@ -772,7 +767,7 @@ namespace Galmevo.SHOTPlusUG
 
                 _LastTaskbarNotifierCaption = title;
                 _LastTaskbarNotifierMessage = msg;
-                _LastTaskbatNotifierTime = DateTime.Now;
+                _LastTaskbarNotifierTime = DateTime.Now;
 
                 _TaskbarNotifier.Show(title, msg, 500, 3000, 500, toaster);
 
@@ -785,7 +780,7 @@ namespace Galmevo.SHOTPlusUG
         {
             // The notification button stays enabled for 180 seconds after the last notification is
             // shown. After that the button and the timer are both switched off.
-            if (DateTime.Now.Subtract(_LastTaskbatNotifierTime).TotalSeconds > 180)
+            if (DateTime.Now.Subtract(_LastTaskbarNotifierTime).TotalSeconds > 180)
             {
                 timerNotificationMsg.Enabled = false;
                 barButtonNotification.Enabled = false;

@@ -31,13 +31,10 @@ namespace Galmevo.SHOTPlusUG
         private void SetFormCaption()
         {
             var version = new Version(Application.ProductVersion);
-            string AppName = APP_DISPLAY_NAME;
-            string suffix = "";
-
-            suffix = "Production";
+            string suffix = "Production";
 
             // Only major, minor and build are shown. The revision number is left out.
-            string title = string.Format(strResources.stVersionBuild, AppName, version.Major, version.Minor, version.Build);
+            string title = string.Format(strResources.stVersionBuild, APP_DISPLAY_NAME, version.Major, version.Minor, version.Build);
 
             if (suffix != "") title += " " + suffix;
 
@@ -409,7 +406,7 @@ namespace Galmevo.SHOTPlusUG
             }
         }
 
-        private void BarStandardButtons_VisibleChanged(object sender, EventArgs e)
+        private void Bar_VisibleChanged(object sender, EventArgs e)
         {
             // Ignores visibility changes made by code (see _UserSetBarVisibility). Only a user
             // toggle updates the remembered preference.

@@ -45,7 +45,7 @@ namespace Galmevo.SHOTPlusUG
 		private TaskbarNotifier _TaskbarNotifier;
 		private Control _TaskbarNotifierParent;
 		private string _LastTaskbarNotifierCaption, _LastTaskbarNotifierMessage;
-		private DateTime _LastTaskbatNotifierTime;
+		private DateTime _LastTaskbarNotifierTime;
 		private T3DVector _DxfImportLastPoint;
 		private double _DxfImportMinDist;
 		private Galmevo.SPUground.Printing.BlastPrintManager _ProjectPrintManager;
@@ -302,10 +302,9 @@ namespace Galmevo.SHOTPlusUG
                 Close();
                 return;
             }
-            bool cefResult = frmCEIP.Execute(this);
 
             //Launch telemetry service
-            AnalyticsService.Instance.Enabled = cefResult;
+            AnalyticsService.Instance.Enabled = frmCEIP.Execute(this);
             AnalyticsService.Instance.UserID = Program.GetApplicationInsightsUserId();
 
             if (AnalyticsService.Instance.Enabled)
@@ -434,17 +433,17 @@ namespace Galmevo.SHOTPlusUG
 		{
 			// Each message is handled by the first type test it matches; the first three return at
 			// once.
-			NotifyMouseRealCoords nameNotifyMouse = anObject as NotifyMouseRealCoords;
-			if ( nameNotifyMouse != null )
+			NotifyMouseRealCoords coords = anObject as NotifyMouseRealCoords;
+			if ( coords != null )
 			{
-				SetCoordinates( nameNotifyMouse.X, nameNotifyMouse.Y, nameNotifyMouse.Z );
+				SetCoordinates( coords.X, coords.Y, coords.Z );
 				return;
 			}
 
-			NotificationInformError nameNotifyErr = anObject as NotificationInformError;
-			if ( nameNotifyErr != null )
+			NotificationInformError error = anObject as NotificationInformError;
+			if ( error != null )
 			{
-				ShowNotification( Properties.strResources.stError, nameNotifyErr.InformMessage );
+				ShowNotification( Properties.strResources.stError, error.InformMessage );
 				return;
 			}
 
@@ -517,8 +516,8 @@ namespace Galmevo.SHOTPlusUG
 				// progress bar as is.
 				if ( nmsp._Status != null )
 					SetStatus( nmsp._Status );
-				if ( nmsp._Progess >= 0 )
-					SetProgress( nmsp._Progess );
+				if ( nmsp._Progress >= 0 )
+					SetProgress( nmsp._Progress );
 			}
 			else if ( anObject is NotifyProjectRefreshViews )
 			{
@@ -527,8 +526,7 @@ namespace Galmevo.SHOTPlusUG
 			}
 			else if ( anObject is NotificationSnapToGrid )
 			{
-				NotificationSnapToGrid snap = anObject as NotificationSnapToGrid;
-				glControl1.SnapToGrid = snap._NewState;
+				glControl1.SnapToGrid = ( anObject as NotificationSnapToGrid )._NewState;
 			}
 			else if ( anObject is NotifyToolChanged )
 			{
@@ -611,8 +609,7 @@ namespace Galmevo.SHOTPlusUG
 			}
 			else if ( anObject is NotificationExitMode )
 			{
-				NotificationExitMode nem = anObject as NotificationExitMode;
-				if ( nem._Mode == "RingView" )
+				if ( ( anObject as NotificationExitMode )._Mode == "RingView" )
 				{
 					CloseRingViewMode( false );
 				}
@@ -636,10 +633,9 @@ namespace Galmevo.SHOTPlusUG
 			}
 			else if ( anObject is NotificationReverseView )
 			{
-				NotificationReverseView nrv = anObject as NotificationReverseView;
 				// All ring views are reversed before the current one is toggled, so the current
 				// ring ends up flipped once, in step with the rest.
-				if ( nrv._ReverseAll )
+				if ( ( anObject as NotificationReverseView )._ReverseAll )
 					_Project.ReverseRingViews( _RingViewItem );
 				if ( _RingViewItem != null )
 				{
@@ -668,25 +664,23 @@ namespace Galmevo.SHOTPlusUG
 			}
 			else if ( anObject is NotificationSaveView )
 			{
-				NotificationSaveView nsv = anObject as NotificationSaveView;
 				SPUGBasePlane p = _RingViewItem as SPUGBasePlane;
 				if ( p != null )
 				{
 					EVOpenGLControl v = _ToolManager.EditView as EVOpenGLControl;
 					if ( v != null )
-						p.SaveRingView( v.Viewport, int.Parse( nsv._ViewId ) );
+						p.SaveRingView( v.Viewport, int.Parse( ( anObject as NotificationSaveView )._ViewId ) );
 				}
 			}
 			else if ( anObject is NotificationRestoreView )
 			{
-				NotificationRestoreView nsv = anObject as NotificationRestoreView;
 				SPUGBasePlane p = _RingViewItem as SPUGBasePlane;
 				if ( p != null )
 				{
 					EVOpenGLControl v = _ToolManager.EditView as EVOpenGLControl;
 					if ( v != null )
 					{
-						int id = int.Parse( nsv._ViewId );
+						int id = int.Parse( ( anObject as NotificationRestoreView )._ViewId );
 						// Id 0 is the slot that entering and leaving ring view overwrite, so it is
 						// reset before being read back.
 						if ( id == 0 )
@@ -863,11 +857,11 @@ namespace Galmevo.SHOTPlusUG
 					ucRingViewControls1.ResetTrackbarLimits( min - .5, max + .5 );
 				}
 			}
-			else if ( _RingViewItem as SPUGPlanClass != null )
+			else if ( _RingViewItem is SPUGPlanClass )
 			{
 				ucRingViewControls1.ResetTrackbarLimits();
 			}
-			else if ( _RingViewItem as SectionClass != null )
+			else if ( _RingViewItem is SectionClass )
 			{
 				ucRingViewControls1.ResetTrackbarLimits();
 			}

@@ -40,7 +40,7 @@ namespace Calnoza.WinForms
 	public class NotificationProjectChanged : NotificationMessage { }
 	public class NotificationSelectionChanged : NotificationMessage { }
 	public class NotificationSnapToGrid : NotificationMessage { public bool _NewState; }
-	public class NotificationStatusProgress : NotificationMessage { public string _Status; public int _Progess; }
+	public class NotificationStatusProgress : NotificationMessage { public string _Status; public int _Progress; }
 	public class NotificationUndoStateChanged : NotificationMessage { }
 	public class NotificationUpdate : NotificationMessage { }
 }

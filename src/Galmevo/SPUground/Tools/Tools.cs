@@ -150,7 +150,7 @@ namespace Galmevo.SPUground.Tools
 		{
 			if (points.Count < 2) return;
 			if (_Dimension) Owner.Add("Dimension", new DimensionClass { From = points[0], To = points[1] });
-			else NotificationMgr.PostNotification(new NotificationStatusProgress { _Status = "Distance: " + UnitsMgr.Format(points[0].MagnOfDifference(points[1])) + (UnitsMgr.ImperialFeetAndInches ? "" : UnitsMgr.IsMetric ? " m" : " ft"), _Progess = -1 });
+			else NotificationMgr.PostNotification(new NotificationStatusProgress { _Status = "Distance: " + UnitsMgr.Format(points[0].MagnOfDifference(points[1])) + (UnitsMgr.ImperialFeetAndInches ? "" : UnitsMgr.IsMetric ? " m" : " ft"), _Progress = -1 });
 		}
 	}
 
