@@ -166,8 +166,7 @@ namespace Galmevo.SHOTPlusUG {
 
 			// The hint's decimal places follow the step size. With the steps set above, the radius
 			// is shown to one decimal place.
-			string increment = spinTargetRadius.Properties.Increment < 0.1M ? "F2" : "F1";
-			barButtonTargetRadius.Hint = string.Format(strResources.stTargetRadiusHint, radius.ToString(increment));
+			barButtonTargetRadius.Hint = string.Format(strResources.stTargetRadiusHint, radius.ToString(spinTargetRadius.Properties.Increment < 0.1M ? "F2" : "F1"));
 			if (BlastContext.Context != null) {
 				BlastContext.Context.HoleTargetRadius = radius;
 				glControl1.InvalidateView();
@@ -262,33 +261,25 @@ namespace Galmevo.SHOTPlusUG {
 
 		private void mnuToolsHolesFindHolesEmpty_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e) {
 			if (_Project != null) {
-				int count = _Project.FindAllEmptyHoles(true);
-				string message = string.Format(Properties.strResources.stAfterFindAllEmptyHoles, count);
-				AfterFindHole(FindHoleMode.Empty, message);
+				AfterFindHole(FindHoleMode.Empty, string.Format(Properties.strResources.stAfterFindAllEmptyHoles, _Project.FindAllEmptyHoles(true)));
 			}
 		}
 
 		private void mnuToolsHolesFindHolesWithChargingData_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e) {
 			if (_Project != null) {
-				int count = _Project.FindAllHolesWithChargingData(true);
-				string message = string.Format(Properties.strResources.stAfterFindAllHolesWithChargingData, count);
-				AfterFindHole(FindHoleMode.LoadedWithChargingData, message);
+				AfterFindHole(FindHoleMode.LoadedWithChargingData, string.Format(Properties.strResources.stAfterFindAllHolesWithChargingData, _Project.FindAllHolesWithChargingData(true)));
 			}
 		}
 
 		private void mnuToolsHolesFindHolesMisfires_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e) {
 			if (_Project != null) {
-				int count = _Project.FindAllMisfiredHoles(true);
-				string message = string.Format(Properties.strResources.stAfterFindAllMisfires, count);
-				AfterFindHole(FindHoleMode.Misfired, message);
+				AfterFindHole(FindHoleMode.Misfired, string.Format(Properties.strResources.stAfterFindAllMisfires, _Project.FindAllMisfiredHoles(true)));
 			}
 		}
 
 		private void mnuToolsHolesFindHolesUnprogrammedEBSInits_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e) {
 			if (_Project != null) {
-				int count = _Project.FindAllHolesWithUnprogrammedEBSInits(true);
-				string message = string.Format(Properties.strResources.stAfterFindAllHolesWithUnprogrammedEBSInits, count);
-				AfterFindHole(FindHoleMode.IkonNotProgrammed, message);
+				AfterFindHole(FindHoleMode.IkonNotProgrammed, string.Format(Properties.strResources.stAfterFindAllHolesWithUnprogrammedEBSInits, _Project.FindAllHolesWithUnprogrammedEBSInits(true)));
 			}
 		}
 

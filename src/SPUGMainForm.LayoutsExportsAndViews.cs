@@ -47,9 +47,8 @@ namespace Galmevo.SHOTPlusUG
             ms.Position = 0;
             using (StreamReader sr = new StreamReader(ms))
             {
-                string l = sr.ReadToEnd();
                 // Stored as text under BarLayout. RestoreBarLayout encodes it back to UTF-8 bytes.
-                AppUtils.UserData.SetValue("BarLayout", l);
+                AppUtils.UserData.SetValue("BarLayout", sr.ReadToEnd());
             }
         }
 
@@ -98,8 +97,7 @@ namespace Galmevo.SHOTPlusUG
             // Same rewind and disposal rules as in SaveBarLayout.
             using (StreamReader sr = new StreamReader(ms))
             {
-                string l = sr.ReadToEnd();
-                AppUtils.UserData.SetValue("DockLayout", l);
+                AppUtils.UserData.SetValue("DockLayout", sr.ReadToEnd());
             }
         }
 
@@ -143,11 +141,10 @@ namespace Galmevo.SHOTPlusUG
                 string version = OpenTK.Graphics.OpenGL.GL.GetString(OpenTK.Graphics.OpenGL.StringName.Version);
                 AppUtils.LogSession("OpenGL version " + version);
                 // Parse version into known major and minor version
-                var r = new System.Text.RegularExpressions.Regex(@"(\d+)\.(\d+)\.*(\d*)");
                 // Example: a version string of 4.6.0 followed by vendor text gives major 4 and
                 // minor 6. The third group may be empty because the dots and trailing digits are
                 // optional.
-                var m = r.Match(version);
+                var m = new System.Text.RegularExpressions.Regex(@"(\d+)\.(\d+)\.*(\d*)").Match(version);
                 if (!m.Success || m.Groups.Count < 3)
                 {
                     AppUtils.LogSession("Failed to parse OpenGL version");
@@ -162,8 +159,7 @@ namespace Galmevo.SHOTPlusUG
                     AppUtils.MachineData.NavigatePath("OpenGL").SetInteger("MinorVersion", minor_version);
                     AppUtils.LogSession("Parsed OpenGL version " + major_version + "." + minor_version);
                 }
-                string extensions = OpenTK.Graphics.OpenGL.GL.GetString(OpenTK.Graphics.OpenGL.StringName.Extensions);
-                string[] split = extensions.Split(" ".ToCharArray());
+                string[] split = OpenTK.Graphics.OpenGL.GL.GetString(OpenTK.Graphics.OpenGL.StringName.Extensions).Split(" ".ToCharArray());
                 AppUtils.LogSession("OpenGL extensions:");
                 foreach (var ext in split)
                 {
@@ -221,9 +217,8 @@ namespace Galmevo.SHOTPlusUG
                 AppUtils.UserData.SetValue("SurpacImport/LastFolder", Path.GetDirectoryName(dlgFile.FileName));
                 filepath = dlgFile.FileName;
             }
-            var sp = new SPSurpacFiles();
             string results;
-            if (sp.ImportDTMFile(filepath, _Project, out results))
+            if (new SPSurpacFiles().ImportDTMFile(filepath, _Project, out results))
             {
                 glControl1.ZoomAll();
                 _Project.IsDirty = true;
@@ -255,9 +250,8 @@ namespace Galmevo.SHOTPlusUG
                 filepath = dlgFile.FileName;
             }
 
-            var sp = new SPSurpacFiles();
             string results;
-            if (sp.ImportFile(filepath, _Project, out results))
+            if (new SPSurpacFiles().ImportFile(filepath, _Project, out results))
             {
                 glControl1.ZoomAll();
                 _Project.IsDirty = true;
@@ -389,8 +383,7 @@ namespace Galmevo.SHOTPlusUG
                 int connectors;
                 // The whole text is built before the file is written. An error while building
                 // leaves any existing file untouched.
-                var outText = _Project.WriteTimingLinkedList(out connectors, out points, true, format, true);
-                File.WriteAllText(fileName, outText);
+                File.WriteAllText(fileName, _Project.WriteTimingLinkedList(out connectors, out points, true, format, true));
                 XtraMessageBox.Show(this, strResources.stAfterLinkedExport);
                 SetStatus(strResources.stAfterLinkedExport);
             }

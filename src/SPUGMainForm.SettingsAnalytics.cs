@@ -27,8 +27,7 @@ namespace Galmevo.SHOTPlusUG
                 var key = string.Join("/", path);
                 if (!string.IsNullOrEmpty(key) && PreferenceMgr.UserData.DoesPathExist(key))
                 {
-                    var value = PreferenceMgr.UserData.asBool(key).ToString();
-                    Properties.Add("UserData/" + key, value);
+                    Properties.Add("UserData/" + key, PreferenceMgr.UserData.asBool(key).ToString());
                 }
             }
 
@@ -39,8 +38,7 @@ namespace Galmevo.SHOTPlusUG
                 {
                     // double.ToString uses the current culture, so the decimal separator follows
                     // the user's locale.
-                    var value = PreferenceMgr.UserData.asDouble(key).ToString();
-                    Properties.Add("UserData/" + key, value);
+                    Properties.Add("UserData/" + key, PreferenceMgr.UserData.asDouble(key).ToString());
                 }
             }
 
@@ -49,8 +47,7 @@ namespace Galmevo.SHOTPlusUG
                 var key = string.Join("/", path);
                 if (!string.IsNullOrEmpty(key) && PreferenceMgr.UserData.DoesPathExist(key))
                 {
-                    var value = PreferenceMgr.UserData.asInteger(key).ToString();
-                    Properties.Add("UserData/" + key, value);
+                    Properties.Add("UserData/" + key, PreferenceMgr.UserData.asInteger(key).ToString());
                 }
             }
         }
@@ -69,8 +66,7 @@ namespace Galmevo.SHOTPlusUG
                     var enumType = typeof(TEnum);
                     // Value is the enum type name, a dot, then the stored member, e.g.
                     // "Mode.Fast".
-                    var value = enumType.Name + "." + PreferenceMgr.UserData.asEnum(key, enumType);
-                    Properties.Add("UserData/" + key,value);
+                    Properties.Add("UserData/" + key, enumType.Name + "." + PreferenceMgr.UserData.asEnum(key, enumType));
                 }
             }
         }
