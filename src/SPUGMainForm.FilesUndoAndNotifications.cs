@@ -687,12 +687,12 @@ namespace Galmevo.SHOTPlusUG
                 builder.AddUserDataDouble(RMLibraryMgr.PREF_NODENAME, RMSelectorMgr.PREF_SURFACEMINTAIL);
                 builder.AddUserDataDouble(RMLibraryMgr.PREF_NODENAME, RMSelectorMgr.PREF_SURFACEWASTE);
 
-                builder.AddUserDataDouble(SPUserSettings.PREF_NODENAME3, SPUserSettings.PREF_ExceptionLoadingTolerance);
-                builder.AddUserDataBool(SPUserSettings.PREF_NODENAME3, SPUserSettings.PREF_ExceptionRechargeInDays);
-                builder.AddUserDataDouble(SPUserSettings.PREF_NODENAME3, SPUserSettings.PREF_ExceptionRechargeMax);
-                builder.AddUserDataDouble(SPUserSettings.PREF_NODENAME3, SPUserSettings.PREF_ExceptionRechargeMin);
-                builder.AddUserDataDouble(SPUserSettings.PREF_NODENAME3, SPUserSettings.PREF_ExceptionPowderFactorMax);
-                builder.AddUserDataDouble(SPUserSettings.PREF_NODENAME3, SPUserSettings.PREF_ExceptionPowderFactorMin);
+                builder.AddUserDataDouble(SPUserSettings.PREF_NODENAME, SPUserSettings.PREF_ExceptionLoadingTolerance);
+                builder.AddUserDataBool(SPUserSettings.PREF_NODENAME, SPUserSettings.PREF_ExceptionRechargeInDays);
+                builder.AddUserDataDouble(SPUserSettings.PREF_NODENAME, SPUserSettings.PREF_ExceptionRechargeMax);
+                builder.AddUserDataDouble(SPUserSettings.PREF_NODENAME, SPUserSettings.PREF_ExceptionRechargeMin);
+                builder.AddUserDataDouble(SPUserSettings.PREF_NODENAME, SPUserSettings.PREF_ExceptionPowderFactorMax);
+                builder.AddUserDataDouble(SPUserSettings.PREF_NODENAME, SPUserSettings.PREF_ExceptionPowderFactorMin);
             }
 
             return builder.ToDictionary();

@@ -14,7 +14,7 @@ namespace Calnoza.WinForms
 		private static IEnumerable<string> _CmdLineParams;
 
 		// The program's folder under the user's application data; read on every call so a test can point XDG_CONFIG_HOME elsewhere first.
-		internal static string ProgramDataFolder { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SPUG"); } }
+		internal static string AppDataFolder { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SPUG"); } }
 
 		// Chosen per machine (MachineData "TestConfiguration"); a release installation has no entry.
 		public static TestConfiguration AppTestConfiguration { get { return (TestConfiguration)MachineData.asEnum("TestConfiguration", typeof(TestConfiguration), TestConfiguration.Release); } }
@@ -29,7 +29,7 @@ namespace Calnoza.WinForms
 			return dir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? dir : dir + Path.DirectorySeparatorChar;
 		}
 
-		public static string GetAppDataSubfolder(string subFolder) { return Directory.CreateDirectory(Path.Combine(ProgramDataFolder, subFolder)).FullName; }
+		public static string GetAppDataSubfolder(string subFolder) { return Directory.CreateDirectory(Path.Combine(AppDataFolder, subFolder)).FullName; }
 		public static void SavePreferences() { UserData.Save(); MachineData.Save(); }
 		public static void LogDebug(string msg) { LogFile.Add(LogLevel.debug, msg); }
 		public static void LogInfo(string msg) { LogFile.Add(LogLevel.info, msg); }

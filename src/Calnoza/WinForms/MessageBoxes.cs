@@ -10,14 +10,14 @@ namespace Calnoza.WinForms
 		public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) { return MessageBox.Show(text, caption, buttons, icon); }
 
 		// A box with the given buttons; returns the Result of the one chosen (Esc or the close box choose the cancel button; without one a button must be clicked).
-		public static int Show(IWin32Window owner, string text, string caption, string unknownNullArgument, MessageBoxIcon icon, params MessageBoxEnhButton[] buttons)
+		public static int Show(IWin32Window owner, string text, string caption, string details, MessageBoxIcon icon, params MessageBoxEnhButton[] buttons)
 		{
 			using (Form f = new Form { Text = caption, FormBorderStyle = FormBorderStyle.FixedDialog, MaximizeBox = false, MinimizeBox = false, ShowInTaskbar = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Padding = new Padding(10), StartPosition = owner == null ? FormStartPosition.CenterScreen : FormStartPosition.CenterParent })
 			{
 				TableLayoutPanel table = new TableLayoutPanel { AutoSize = true, ColumnCount = 2, RowCount = 2, Dock = DockStyle.Fill };
 				Icon ic = icon == MessageBoxIcon.Error ? SystemIcons.Error : icon == MessageBoxIcon.Warning ? SystemIcons.Warning : icon == MessageBoxIcon.Question ? SystemIcons.Question : icon == MessageBoxIcon.Information ? SystemIcons.Information : null;
 				if (ic != null) table.Controls.Add(new PictureBox { Image = ic.ToBitmap(), SizeMode = PictureBoxSizeMode.AutoSize, Margin = new Padding(0, 0, 10, 10) }, 0, 0);
-				table.Controls.Add(new Label { Text = string.IsNullOrEmpty(unknownNullArgument) ? text : text + "\n\n" + unknownNullArgument, AutoSize = true, MaximumSize = new Size(480, 0), Margin = new Padding(0, 0, 0, 15) }, 1, 0);
+				table.Controls.Add(new Label { Text = string.IsNullOrEmpty(details) ? text : text + "\n\n" + details, AutoSize = true, MaximumSize = new Size(480, 0), Margin = new Padding(0, 0, 0, 15) }, 1, 0);
 				FlowLayoutPanel flow = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right, WrapContents = false };
 				table.Controls.Add(flow, 0, 1);
 				table.SetColumnSpan(flow, 2);

@@ -46,7 +46,7 @@ namespace Galmevo.EVLibrary
 	public class EVOpenGLControlState
 	{
 		public const float FarClip = 1e5f;
-		public static readonly float FieldOfView = (float)(Math.PI / 4);
+		public static readonly float FieldOfView = MathHelper.PiOver4;
 
 		public Vector3 WorldCentre { get; set; }
 		public Vector3 EyeLine { get; set; } = -Vector3.UnitZ;
@@ -270,8 +270,7 @@ namespace Galmevo.EVLibrary
 			GL.Color3(_BlackBackground ? Color.DimGray : Color.LightGray);
 			if (_GridMode == EVGridMode.WRingView)
 			{
-				Vector3 u = Vector3.Cross(_State.EyeLine, _State.Up).Normalized();
-				GridPlane(_State.WorldCentre, u, Vector3.Cross(u, _State.EyeLine).Normalized(), s, n);
+				GridPlane(_State.WorldCentre, Right, ScreenUp, s, n);
 				return;
 			}
 			Vector3 c = _State.WorldCentre;

@@ -120,7 +120,7 @@ namespace Calnoza.Utils.IO
 	public static class PreferenceMgr
 	{
 		private static PreferenceNode _UserData, _MachineData;
-		public static PreferenceNode UserData { get { return _UserData ?? (_UserData = PreferenceNode.Load(Path.Combine(AppUtils.ProgramDataFolder, "UserData.xml"))); } }
-		public static PreferenceNode MachineData { get { return _MachineData ?? (_MachineData = PreferenceNode.Load(Path.Combine(AppUtils.ProgramDataFolder, "MachineData.xml"))); } }
+		public static PreferenceNode UserData { get { return _UserData ?? (_UserData = PreferenceNode.Load(Path.Combine(AppUtils.AppDataFolder, "UserData.xml"))); } }
+		public static PreferenceNode MachineData { get { return _MachineData ?? (_MachineData = PreferenceNode.Load(Path.Combine(AppUtils.AppDataFolder, "MachineData.xml"))); } }
 	}
 }

@@ -29,8 +29,7 @@ namespace Galmevo.SPReporting.Forms
 			using (var font = new Font(FontFamily.GenericMonospace, 9))
 			{
 				g.Clear(Color.White);
-				var rows = SPUground.Controls.ucQuantities.Rows(blast);
-				string text = string.Join("\n", new[] { blast.FileHeader.Title, blast.FileHeader.Description, blast.BlastHeader.Mine + "  " + blast.BlastHeader.Location, "" }.Concat(rows.Select(r => string.Join(" ", r.Select(v => string.Format("{0,-12:0.##}", v))))));
+				string text = string.Join("\n", new[] { blast.FileHeader.Title, blast.FileHeader.Description, blast.BlastHeader.Mine + "  " + blast.BlastHeader.Location, "" }.Concat(SPUground.Controls.ucQuantities.Rows(blast).Select(r => string.Join(" ", r.Select(v => string.Format("{0,-12:0.##}", v))))));
 				g.DrawString(text, font, Brushes.Black, 10, 10);
 				if (File.Exists(blast.MainWindowBitmapFilename))
 					using (Image picture = Image.FromFile(blast.MainWindowBitmapFilename))

@@ -52,7 +52,7 @@ namespace Galmevo.SPUground.Classes
 
 	public class SPUserSettings
 	{
-		public const string PREF_NODENAME3 = "Exceptions";
+		public const string PREF_NODENAME = "Exceptions";
 		public const string PREF_ExceptionLoadingTolerance = "LoadingTolerance";
 		public const string PREF_ExceptionRechargeInDays = "RechargeInDays";
 		public const string PREF_ExceptionRechargeMax = "RechargeMax";

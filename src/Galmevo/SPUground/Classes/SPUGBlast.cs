@@ -209,7 +209,7 @@ namespace Galmevo.SPUground.Classes
 
 		public int GetCount() { return _Data.Entities.Count; }
 		public bool PasteAvailable() { return _Clipboard != null; }
-		public void Copy() { _Clipboard = Write(_ItemSerializer, Selected().Cast<SPEntity>().ToList()); }
+		public void Copy() { _Clipboard = Write(_ItemSerializer, Selected().ToList()); }
 
 		public void Cut()
 		{
@@ -232,7 +232,7 @@ namespace Galmevo.SPUground.Classes
 		public void Edit(ToolManager toolManager)
 		{
 			if (!toolManager.FinishAllEdits()) return;
-			List<SPEntity> items = Selected().Cast<SPEntity>().ToList(), copies = Clone(items);
+			List<SPEntity> items = Selected().ToList(), copies = Clone(items);
 			if (frmPropertyGrid.Execute(null, "Edit selected", copies.ToArray<object>(), Readonly))
 				Change("Edit", () =>
 				{
@@ -257,7 +257,7 @@ namespace Galmevo.SPUground.Classes
 		// Selects every shown item whose key is the key of a selected item.
 		private void SelectMatching(Func<SPEntity, string> key)
 		{
-			var keys = new HashSet<string>(Selected().Cast<SPEntity>().Select(key));
+			var keys = new HashSet<string>(Selected().Select(key));
 			foreach (SPEntity e in Shown()) e.Selected |= keys.Contains(key(e));
 		}
 
@@ -282,7 +282,7 @@ namespace Galmevo.SPUground.Classes
 		}
 
 		public void SelectRange(IEnumerable<SPUGHole> holes, bool select) { foreach (SPUGHole h in holes) h.Selected = select; }
-		public IEnumerable<object> Selected() { return _Data.Entities.Where(e => e.Selected); }
+		public IEnumerable<SPEntity> Selected() { return _Data.Entities.Where(e => e.Selected); }
 		public IEnumerable<SPUGHole> Holes() { return _Data.Entities.OfType<SPUGHole>(); }
 
 		// Each product charged gets a colour of its own, in the order the holes first use them.
@@ -297,7 +297,7 @@ namespace Galmevo.SPUground.Classes
 			return RingManager.Rings.Find(r => r.GlobalId == id) ?? (IRingViewable)RingManager.Plans.Find(p => p.GlobalId == id) ?? RingManager.Sections.Find(s => s.GlobalId == id);
 		}
 
-		public IEnumerable<SPEntity> EntitiesOfType(ItemSelection selection) { return selection == ItemSelection.All ? _Data.Entities : Selected().Cast<SPEntity>(); }
+		public IEnumerable<SPEntity> EntitiesOfType(ItemSelection selection) { return selection == ItemSelection.All ? _Data.Entities : Selected(); }
 		// Every other ring's views turn to look from the other side (the caller turns the current one).
 		public void ReverseRingViews(IRingViewable current)
 		{

@@ -142,9 +142,7 @@ namespace Galmevo.SPUground.Entities
 				}
 			if (normal.Length < 1e-6f) normal = Vector3.UnitY;
 			normal.Normalize();
-			Vector3 up = Math.Abs(normal.Z) > 0.99f ? Vector3.UnitY : Vector3.UnitZ;
-			float size = points.Max(p => (p - centre).Length) * 2.4f;
-			return new EVOpenGLControlState { WorldCentre = centre, EyeLine = Reversed ? -normal : normal, Up = up, ViewSize = Math.Max(size, 10) };
+			return new EVOpenGLControlState { WorldCentre = centre, EyeLine = Reversed ? -normal : normal, Up = Math.Abs(normal.Z) > 0.99f ? Vector3.UnitY : Vector3.UnitZ, ViewSize = Math.Max(points.Max(p => (p - centre).Length) * 2.4f, 10) };
 		}
 
 		// Turns this ring's views (and the given view, the one on screen) to look from the other side.

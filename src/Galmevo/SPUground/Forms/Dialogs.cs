@@ -148,7 +148,7 @@ namespace Galmevo.SPUground.Forms
 		private void Fill()
 		{
 			_List.Items.Clear();
-			_List.Items.AddRange(SPTemplateMgr.Templates(_Extension).Select(Path.GetFileNameWithoutExtension).ToArray<object>());
+			_List.Items.AddRange(SPTemplateMgr.Templates(_Extension).Select(Path.GetFileNameWithoutExtension).ToArray());
 		}
 
 		private void Act(Action<string> action)
