@@ -183,8 +183,7 @@ namespace SPUG.Tests
 			Assert.Equal(4, combo.Items.Count);
 			TestApp.Get<BarEditItem>(form, "barLayerCombo").EditValue = combo.Items.Cast<object>().First();
 			Assert.Equal(1, p.LayerManager.CurrentLayerID);
-			var list = (ListView)TestApp.Get<frmLayerManager>(form, "frmLayerManager1").Controls[0];
-			list.Items.Cast<ListViewItem>().Single(i => i.Text == "Text").Checked = false;
+			((ListView)TestApp.Get<frmLayerManager>(form, "frmLayerManager1").Controls[0]).Items.Cast<ListViewItem>().Single(i => i.Text == "Text").Checked = false;
 			Application.DoEvents();
 			Assert.Equal(3, combo.Items.Count);
 			p.SelectAll();

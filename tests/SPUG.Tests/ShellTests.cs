@@ -18,8 +18,7 @@ namespace SPUG.Tests
 			try
 			{
 				TestApp.Answer("Decline");
-				var declined = TestApp.Start();
-				Assert.True(declined.IsDisposed);
+				Assert.True(TestApp.Start().IsDisposed);
 				Assert.False(AppUtils.UserData.asBool("General/EULAAccepted", false));
 
 				TestApp.Answer("Accept");
@@ -56,8 +55,7 @@ namespace SPUG.Tests
 			Assert.Single(AppUtils.UserData.asStringArray("Files/MainFileMRU"), recent);
 			using (var form = TestApp.Start())
 			{
-				var visibility = TestApp.Get<System.Collections.Generic.Dictionary<Bar, bool>>(form, "_BarVisibility");
-				Assert.False(visibility[TestApp.Get<Bar>(form, "barEBSTools")]);
+				Assert.False(TestApp.Get<System.Collections.Generic.Dictionary<Bar, bool>>(form, "_BarVisibility")[TestApp.Get<Bar>(form, "barEBSTools")]);
 				Assert.Equal(DockVisibility.Hidden, TestApp.Get<DockPanel>(form, "dockRingManager").Visibility);
 				Assert.Equal(recent, TestApp.Get<System.Collections.Generic.List<string>>(form, "_MRUFiles").First());
 				TestApp.Get<DockPanel>(form, "dockRingManager").Visibility = DockVisibility.Visible;

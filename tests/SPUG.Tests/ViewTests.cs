@@ -133,8 +133,7 @@ namespace SPUG.Tests
 			var view = TestApp.Get<EVOpenGLControl>(form, "glControl1");
 			var tree = (TreeView)TestApp.Get<ucRingManager>(form, "ucRingManager1").Controls[0];
 			TestApp.Call(tree, "OnNodeMouseDoubleClick", new TreeNodeMouseClickEventArgs(tree.Nodes[0], MouseButtons.Left, 2, 0, 0));
-			SPUGBasePlane r4 = p.RingManager.Rings[0];
-			Assert.Same(r4, TestApp.Get<IRingViewable>(form, "_RingViewItem"));
+			Assert.Same(p.RingManager.Rings[0], TestApp.Get<IRingViewable>(form, "_RingViewItem"));
 			Assert.Equal(Vector3.UnitY, view.Viewport.EyeLine);    // square onto the ring's plane (y = 0)
 
 			Press(form, "Reverse");
